@@ -1,0 +1,26 @@
+namespace QuaraTix.Services.AudioSettings
+{
+    /// <summary>
+    /// Sets capture-side effect settings, keyed by repository id.
+    /// </summary>
+    public interface ICaptureSettings
+    {
+        void SetGlobalEnableState(string repositoryId, bool isEnabled);
+        void SetNoiseReductionState(string repositoryId, bool isEnabled);
+        void SetNoiseReductionLevel(string repositoryId, float level);
+        void SetVolumeStabilizerState(string repositoryId, bool isEnabled);
+        void SetVolumeStabilizerLevel(string repositoryId, float level);
+        void SetNoiseGateState(string repositoryId, bool isEnabled);
+        void SetNoiseGateThreshold(string repositoryId, float threshold);
+        void SetAutomaticNoiseGateState(string repositoryId, bool isAutomatic);
+        /// <summary>
+        /// Takes an offset value that sits alongside the noise gate threshold.
+        /// </summary>
+        void SetAutomaticNoiseGateOffset(string repositoryId, float offSet);
+        void SetImpactNoiseReductionState(string repositoryId, bool isEnabled);
+        void SetImpactNoiseReductionAggressiveness(string repositoryId, float value);
+        void SetNoiseCancelingState(string repositoryId, bool isEnabled);
+        void SetNoiseCancelingMixFactor(string repositoryId, float mixFactor);
+        void SetAcousticEchoCancelingState(string repositoryId, bool isEnabled);
+    }
+}

@@ -1,0 +1,13 @@
+namespace QuaraTix.Services.Redirections;
+
+/// <summary>
+/// Listens for classic redirection errors.
+/// </summary>
+public interface IClassicRedirectionErrorService  
+{
+    /// <summary>
+    /// Errors are handled only after Register.
+    /// </summary>
+    void Register();
+    void UnRegister();
+}

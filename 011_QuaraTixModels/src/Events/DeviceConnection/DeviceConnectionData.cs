@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace QuaraTix.Models.Events.DeviceConnection;
+
+/// <summary>
+/// Both fields are required: reading JSON where either is missing or null throws.
+/// </summary>
+[JsonObject(NamingStrategyType = typeof(Serialization.SnakeCaseNamingStrategy))]
+public record DeviceConnectionData([property: JsonProperty(Required = Required.Always)] int Id, [property: JsonProperty(Required = Required.Always)] string Name);

@@ -1,0 +1,13 @@
+namespace GG.Models.AppWindowParser;
+
+public enum WindowInformationStatus
+{
+    /// <summary>
+    /// Success is 0, so a default-initialized status reads as Success.
+    /// </summary>
+    Success,
+    NotFound,
+    AccessDenied,
+    Error,
+    Cancelled,
+}

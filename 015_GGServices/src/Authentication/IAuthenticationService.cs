@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Concurrent;
+using GG.Models.Authentication;
+using GG.Models.CoreProps;
+using GG.Services.ApplicationConfiguration;
+using GG.Services.CoreProps;
+using GG.Services.HttpClients;
+using Serialization.NET;
+using static System.String;
+using GG.Logging;
+
+namespace GG.Services.Authentication
+{
+    /// <summary>
+    /// Reports which authentication environment sign-in is using.
+    /// </summary>
+    public interface IAuthenticationService
+    {
+        string AuthEnvironment { get; }
+    }
+}
