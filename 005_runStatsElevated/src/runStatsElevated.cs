@@ -27,7 +27,9 @@ namespace runStatsElevated
             processInfo.FileName = exeName;
             // The "runas" verb is what triggers the elevation prompt, and it only takes effect
             // through the shell, hence UseShellExecute above.
-            processInfo.Verb = "runas";
+            // Only Windows has that prompt; elsewhere the program is started as it is.
+            if (OperatingSystem.IsWindows())
+                processInfo.Verb = "runas";
             processInfo.Arguments = parameters;
             processInfo.ErrorDialog = true;
 

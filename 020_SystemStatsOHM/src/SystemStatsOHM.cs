@@ -86,6 +86,7 @@ namespace SystemStatsOHM
             gpuSensors = new LinkedList<ISensor>();
             cpuTempSensors = new LinkedList<ISensor>();
             gpuTempSensors = new LinkedList<ISensor>();
+            coreCount = 0;
             //first we need to open the object
             computer.Open();
             //we care about cpu and gpu, can expand to disk in the future but idc
@@ -206,8 +207,7 @@ namespace SystemStatsOHM
                     // coreCount is the number of clock sensors counted in GetHardware, excluding
                     // Bus Speed, so this gives the average core clock. Example: four cores at
                     // 4000, 4200, 3800 and 4000 MHz sum to 16000, and 16000 / 4 = 4000, which
-                    // shows as "4 GHz". coreCount is never reset, so calling GetHardware again
-                    // makes it keep growing.
+                    // shows as "4 GHz".
                     coreClock /= coreCount;
                     stats[0] = utilization.ToString() + " %";//convert these to a string per index
                     stats[1] = MhzToGhz(coreClock);
