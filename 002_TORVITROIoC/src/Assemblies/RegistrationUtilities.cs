@@ -1,15 +1,15 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 
-namespace TORVITRO.IoC.Assemblies;
+namespace GG.IoC.Assemblies;
 
 [ExcludeFromCodeCoverage]
 public static class RegistrationUtilities
 {
     /// <summary>
-    /// Retrieves the entry assembly and all TORVITRO assemblies it references.
+    /// Retrieves the entry assembly and all GG assemblies it references.
     /// </summary>
-    /// <returns>List of TORVITRO assemblies</returns>
+    /// <returns>List of GG assemblies</returns>
     public static IEnumerable<Assembly> GetGGAssemblies() => GetAssemblies(IsGGAssembly);
 
     /// <summary>
@@ -29,17 +29,17 @@ public static class RegistrationUtilities
     }
 
     /// <summary>
-    /// The first segment must match exactly. "TORVITROX.Core" is not matched, and a null namespace
+    /// The first segment must match exactly. "GGX.Core" is not matched, and a null namespace
     /// gives false.
     /// </summary>
-    public static Boolean IsGGNamespace(String? @namespace) => @namespace?.Split('.')[0] == "TORVITRO";
+    public static Boolean IsGGNamespace(String? @namespace) => @namespace?.Split('.')[0] == "GG";
 
     public static Boolean IsStandardNamespace(String? @namespace) =>
         (@namespace?.Split('.')[0]) is "System" or "Microsoft";
 
     /// <summary>
     /// FullName starts with the simple name followed by a comma. Splitting on '.' still yields the
-    /// first dotted segment, for example "TORVITRO" from "TORVITRO.Core, Version=…".
+    /// first dotted segment, for example "GG" from "GG.Core, Version=…".
     /// </summary>
     private static Boolean IsGGAssembly(AssemblyName? assemblyName) =>
         IsGGNamespace(assemblyName?.FullName ?? "");

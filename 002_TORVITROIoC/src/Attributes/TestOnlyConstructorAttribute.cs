@@ -1,6 +1,6 @@
 using System;
 
-namespace TORVITRO.IoC.Attributes;
+namespace GG.IoC.Attributes;
 
 /// <summary>
 /// Marks a constructor to be ignored by AddGGByConventions.  The justification argument is there

@@ -1,11 +1,11 @@
-using TORVITRO.IoC.Assemblies;
-using TORVITRO.IoC.Attributes;
+using GG.IoC.Assemblies;
+using GG.IoC.Attributes;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 
-namespace TORVITRO.IoC.Extensions;
+namespace GG.IoC.Extensions;
 
 /// <summary>
 /// Extensions to the ServiceProvider
@@ -25,7 +25,7 @@ public static class ServiceProviderExtensions
 
     /// <summary>
     /// Registers all implementations of an interface in the entry assembly and all Assemblies it references that
-    /// belong to the TORVITRO namespace.
+    /// belong to the GG namespace.
     /// </summary>
     public static IServiceCollection AddGGByConventions(this IServiceCollection services) =>
         AddGGByConventions(services, RegistrationUtilities.GetGGAssemblies());
@@ -105,7 +105,7 @@ public static class ServiceProviderExtensions
     {
         var type = parameterInfo.ParameterType;
 
-        // Only interface parameters count. A parameter of a TORVITRO namespace is assumed to be
+        // Only interface parameters count. A parameter of a GG namespace is assumed to be
         // registered by this scan. IEnumerable of anything resolves, even when it is empty. Any
         // other interface must already be in the collection when the scan runs, so registration
         // order matters.

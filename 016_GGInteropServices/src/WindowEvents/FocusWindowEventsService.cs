@@ -1,5 +1,4 @@
 using System;
-using GG.Models.System;
 using SteelSeries.GG.Logging;
 
 namespace GG.Interop.Services.WindowEvents;

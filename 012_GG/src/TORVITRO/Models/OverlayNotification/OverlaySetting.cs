@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 /// <summary>
 /// Missing string keys keep their empty-string defaults, but an explicit JSON null still assigns

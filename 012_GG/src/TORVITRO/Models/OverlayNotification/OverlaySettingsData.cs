@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 public sealed record OverlaySettingsData
 {

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 /// <summary>
 /// Represents an overlay settings payload - overrides the default overlay properties

@@ -1,4 +1,4 @@
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 /// <summary>
 /// Represents an overlay list - containing a Dictionary of overlay settings and product overlay settings  

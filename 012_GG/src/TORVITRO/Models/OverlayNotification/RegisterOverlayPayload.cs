@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 /// <summary>
 /// Every property is nullable with no default, so omitted keys deserialize as null and need

@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.OverlayNotification;
+namespace GG.Models.OverlayNotification;
 
 /// <summary>
 /// Keys are snake_case through the attributes, which override any serializer naming policy. An

@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace TORVITRO.Models.Serializers;
+namespace GG.Models.Serializers;
 
 public class NullToEmptyStringSerializer : JsonConverter<string>
 {

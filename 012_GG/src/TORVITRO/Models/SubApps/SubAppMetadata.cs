@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
-using TORVITRO.Models.Serializers;
+using GG.Models.Serializers;
 
-namespace TORVITRO.Models.SubApps;
+namespace GG.Models.SubApps;
 
 /// <summary>
 /// Represents the one or more servers the main app queries information from

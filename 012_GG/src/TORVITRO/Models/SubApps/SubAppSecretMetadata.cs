@@ -1,4 +1,4 @@
-namespace TORVITRO.Models.SubApps;
+namespace GG.Models.SubApps;
 
 public record SubAppSecretMetadata
 {

@@ -1,6 +1,6 @@
-namespace TORVITRO.Models.WebSocket;
+namespace GG.Models.WebSocket;
 using System.Text.Json.Serialization;
-using TORVITRO.Models.Eventing;
+using GG.Models.Eventing;
 
 public record WebSocketEvent
 {

@@ -1,4 +1,3 @@
-using GG.UniversalTrigger;
 
 namespace GG.Models.InputLib.Serializable;
 

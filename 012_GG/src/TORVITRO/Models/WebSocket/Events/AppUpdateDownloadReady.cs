@@ -1,4 +1,4 @@
-namespace TORVITRO.Models.WebSocket.Events;
+namespace GG.Models.WebSocket.Events;
 using System.Runtime;
 using System.Text.Json.Serialization;
 
