@@ -34,6 +34,15 @@ namespace GG.Database
 				Mode = SqliteOpenMode.ReadWriteCreate,
 				Cache = SqliteCacheMode.Shared,
 			}.ConnectionString;
+
+			// There are no migrations: a database that does not exist yet is created here with its
+			// tables and the rows that GGDbContext seeds.
+			if (!File.Exists(databaseFile))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(databaseFile))!);
+				using var context = ((IDbContextFactory)this).CreateDbContext<GGDbContext>();
+				context.Database.EnsureCreated();
+			}
 		}
 
 		TDbContext IDbContextFactory.CreateDbContext<TDbContext>()

@@ -37,6 +37,14 @@ public sealed class GGDbContext : DbContext, IGGDbContext
 	protected override void OnModelCreating(ModelBuilder modelBuilder)
 	{
 		ArgumentNullException.ThrowIfNull(modelBuilder);
+
+		// The sub-apps that GG knows from the start; they go in when the database is created.
+		// oldGG must exist, as the start runs it. Its executable is the old GG stand-in program.
+		var seeded = DateTimeOffset.UnixEpoch;
+		modelBuilder.Entity<SubApp>().HasData(
+			new SubApp { Id = 1, Name = "oldGG", ExecutableName = "OldGG", IsEnabled = true, IsWindowsSupported = true, AutoStart = true, CreatedAt = seeded, UpdatedAt = seeded },
+			new SubApp { Id = 2, Name = "engine", ExecutableName = "engine", IsWindowsSupported = true, CreatedAt = seeded, UpdatedAt = seeded },
+			new SubApp { Id = 3, Name = "performanceCoach", ExecutableName = "performanceCoach", IsWindowsSupported = true, CreatedAt = seeded, UpdatedAt = seeded });
 	}
 
 	public override int SaveChanges()

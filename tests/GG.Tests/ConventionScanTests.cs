@@ -1,5 +1,7 @@
+using GG.Interop.Services.InputLib;
 using GG.IoC.Extensions;
 using Microsoft.Extensions.DependencyInjection;
+using OSStandIns;
 
 namespace GG.Tests;
 
@@ -30,5 +32,16 @@ public class ConventionScanTests
         Assert.IsType<Greeter>(greeter);
         Assert.IsType<Clock>(greeter.Clock);
         Assert.Same(greeter, provider.GetRequiredService<IGreeter>());
+    }
+
+    [Fact]
+    public void The_scan_keeps_the_operating_system_stand_ins_registered_before_it()
+    {
+        var provider = new ServiceCollection()
+            .AddOperatingSystemStandIns()
+            .AddGGByConventions([typeof(InputLibInteropService).Assembly])
+            .BuildServiceProvider();
+
+        Assert.IsType<InputLibStandIn>(provider.GetRequiredService<IInputLibInteropService>());
     }
 }

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using GG.Logging.Events;
 using GG.Logging.Loggers;
 using GG.Models.ApplicationConfiguration;
@@ -45,9 +46,9 @@ public partial class LoggingConfiguration : ILoggingConfiguration
     /// the message.
     /// </summary>
     private readonly ExpressionTemplate _developmentConsoleTemplate =
-        new(@$"{{#if @l = 'Error'}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.highlightRed.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{ConsoleColors.resetColor.StringValue()}"
-            + @$"{{#else if @l = 'Fatal'}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.highlightRed.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{ConsoleColors.resetColor.StringValue()}"
-            + @$"{{#else}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.resetColor.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{{#end}}");
+        new(@$"{{#if @l = 'Error'}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.Red.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{ConsoleColors.Reset.StringValue()}"
+            + @$"{{#else if @l = 'Fatal'}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.Red.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{ConsoleColors.Reset.StringValue()}"
+            + @$"{{#else}}{{#if isSubApp = true}}{SUBAPP_CONSOLE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{ConsoleColors.Reset.StringValue()}{SERILOG_MESSAGE_TEMPLATE}{{#end}}");
 
     private readonly ExpressionTemplate _productionConsoleTemplate =
         new(@$"{{#if isSubApp = true}}{SUBAPP_LOGFILE_PREFIX_TEMPLATE}{{#else}}{GGEZ_PREFIX_TEMPLATE}{{#end}}{SERILOG_MESSAGE_TEMPLATE}");
@@ -79,7 +80,7 @@ public partial class LoggingConfiguration : ILoggingConfiguration
         Serilog.LoggerConfiguration loggerConfiguration = new Serilog.LoggerConfiguration()
             .MinimumLevel.Debug()
             .WriteTo.Console(
-                (ITextFormatter)(environment == Env.DEV ? _developmentConsoleTemplate : _productionConsoleTemplate),
+                (ITextFormatter)(environment == Env.Development ? _developmentConsoleTemplate : _productionConsoleTemplate),
                 restrictedToMinimumLevel: GetLogEventLevel(enableDebugLog).ToSerilog(),
                 standardErrorFromLevel: Serilog.Events.LogEventLevel.Error)
             .Enrich.WithExceptionDetails()
@@ -160,10 +161,17 @@ public partial class LoggingConfiguration : ILoggingConfiguration
 
     /// <summary>
     /// uint.MaxValue is ATTACH_PARENT_PROCESS, attaching to the console of the launching process.
+    /// Other systems have no kernel32 console to attach: the process keeps the one it has.
     /// </summary>
-    public static void InitializeConsole() => AttachConsole(uint.MaxValue);
+    public static void InitializeConsole()
+    {
+        if (OperatingSystem.IsWindows()) AttachConsole(uint.MaxValue);
+    }
 
-    public static void ReleaseConsole() => FreeConsole();
+    public static void ReleaseConsole()
+    {
+        if (OperatingSystem.IsWindows()) FreeConsole();
+    }
 
     private void OnTimedEvent(
         object source,
@@ -194,10 +202,10 @@ public partial class LoggingConfiguration : ILoggingConfiguration
     {
         switch (env)
         {
-            case Env.PROD:
+            case Env.Production:
                 return PRODUCTION_ERROR_SAMPLE_RATE;
-            case Env.DEV:
-            case Env.STAGING:
+            case Env.Development:
+            case Env.Staging:
                 return DEV_STAGING_ERROR_SAMPLE_RATE;
             // Unlisted environments fall back to the production sample rate.
             default:

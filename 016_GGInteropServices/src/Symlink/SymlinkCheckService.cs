@@ -30,7 +30,7 @@ public class SymlinkCheckService : ISymlinkCheckService
 
     /// <summary>
     /// Walks from the full path up to the root one level at a time. Example: C:\a\b is checked as
-    /// C:\a\b, then C:\a, then C:\. The first reparse link found returns SymlinksFound.
+    /// C:\a\b, then C:\a, then C:\. The first reparse link found returns STATUS_FILEPATH_SYMLINK.
     /// </summary>
     public VerificationStatus CheckForSymlink(string path)
     {
@@ -42,7 +42,7 @@ public class SymlinkCheckService : ISymlinkCheckService
         {
             if (isSymlink(fullPath))
             {
-                return VerificationStatus.SymlinksFound;
+                return VerificationStatus.STATUS_FILEPATH_SYMLINK;
             }
 
             // GetParent returns null at the root, which ends the loop. A missing path makes
@@ -57,7 +57,7 @@ public class SymlinkCheckService : ISymlinkCheckService
             fullPath = parentPath;
         }
 
-        return VerificationStatus.Success;
+        return VerificationStatus.STATUS_OK;
     }
 
     /// <summary>

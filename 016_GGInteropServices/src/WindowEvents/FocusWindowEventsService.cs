@@ -4,12 +4,12 @@ using SteelSeries.GG.Logging;
 namespace GG.Interop.Services.WindowEvents;
 
 /// <summary>
-/// Window is the newly focused window reported by the event.
+/// Hwnd is the newly focused window reported by the event.
 /// </summary>
 public class FocusWindowChangedEventArgs : EventArgs
 {
-    public IAppWindow Window { get; }
-    public FocusWindowChangedEventArgs(IAppWindow window) => Window = window;
+    public nint Hwnd { get; }
+    public FocusWindowChangedEventArgs(nint hwnd) => Hwnd = hwnd;
 }
 
 /// <summary>

@@ -10,4 +10,8 @@ public enum WindowInformationStatus
     AccessDenied,
     Error,
     Cancelled,
+    /// <summary>
+    /// No hosted application window was found for the handle; the result holds at most the handle.
+    /// </summary>
+    Fallback,
 }

@@ -19,4 +19,10 @@ public enum Env
 
     [StringValue("staging")]
     Staging = 2,
+
+    /// <summary>
+    /// Unlike the others, a prerelease version does not move it to Staging.
+    /// </summary>
+    [StringValue("local")]
+    Local = 3,
 }

@@ -19,6 +19,7 @@ public enum ConsoleColors
     [StringValue("\x1b[35m")] Magenta,
     [StringValue("\x1b[36m")] Cyan,
     [StringValue("\x1b[31m")] Red,
+    [StringValue("\x1b[37m")] White,
     /// <summary>
     /// "\x1b[0m" clears every text attribute, not only the colour.
     /// </summary>

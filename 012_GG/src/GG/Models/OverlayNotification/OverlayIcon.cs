@@ -24,4 +24,5 @@ public enum OverlayIcon
     LineOut,
     NextDevice,
     PreviousDevice,
+    Coach,
 }
