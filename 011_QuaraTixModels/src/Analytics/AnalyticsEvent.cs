@@ -382,7 +382,7 @@ namespace QuaraTix.Models.Analytics
         }
 
         public static AnalyticsEvent CreateSingleActionOverlayShowEvent(
-            OverlayEvent.OverlayEventType type,
+            Overlays.OverlayEvent.OverlayEventType type,
             ActionSource source,
             DeviceRole? role,
             StreamRedirectionId? redirectionId,
@@ -415,7 +415,7 @@ namespace QuaraTix.Models.Analytics
 
         public static AnalyticsEvent CreateMultipleActionsOverlayShowEvent(
             List<ActionSource> overlaysSources,
-            List<OverlayEvent.OverlayEventType> overlaysTypes)
+            List<Overlays.OverlayEvent.OverlayEventType> overlaysTypes)
         {
             // If either list is null, the result is null and not an event. Callers must check for
             // null.

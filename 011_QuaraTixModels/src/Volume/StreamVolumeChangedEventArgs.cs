@@ -1,5 +1,5 @@
 using QuaraTix.Models.AudioSettings;
-using QuaraTix.Models.StreamRedirection;
+using QuaraTix.Models.Redirection;
 using QuaraTix.Models.SubAppActions;
 
 namespace QuaraTix.Models.Volume {

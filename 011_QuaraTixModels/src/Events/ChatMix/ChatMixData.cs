@@ -3,7 +3,7 @@ using QuaraTix.Models.ChatMix;
 
 namespace QuaraTix.Models.Events.ChatMix;
 
-[JsonObject(NamingStrategyType = typeof(Serialization.CamelCaseNamingStrategy))]
+[JsonObject(NamingStrategyType = typeof(Newtonsoft.Json.Serialization.CamelCaseNamingStrategy))]
 public record ChatMixData
 {
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using QuaraTix.Models.SubAppActions;
-using static QuaraTix.Models.AudioSettings;
+using QuaraTix.Models.AudioSettings;
 
 namespace QuaraTix.Models.Events.Volume {
     /// <summary>

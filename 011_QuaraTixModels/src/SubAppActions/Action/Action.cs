@@ -21,7 +21,7 @@ public interface IActionBase
     IEnumerable<string> Tags { get; init; }
 
     /// Event action for this action
-    EventAction? EventAction { get; init; }
+    EventAction EventAction { get; init; }
 
     /// Check if this action matches the specified info predicate
     bool IsAction(IActionInfo predicate);

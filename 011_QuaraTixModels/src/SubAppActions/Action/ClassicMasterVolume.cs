@@ -8,6 +8,13 @@ public record ClassicMasterVolume<T> : GenericAction<T>
 
     public IEnumerable<string>? AdditionalTags { get; init; }
 
+    public ClassicMasterVolume(Guid id, string name, ActionType type, EventAction eventAction, IEnumerable<string> additionalTags,
+        Func<T> getActionValue, Action<T> setActionValueFromSystem)
+        : base(id, name, type, eventAction, _baseTags.Concat(additionalTags), getActionValue, setActionValueFromSystem)
+    {
+        AdditionalTags = additionalTags;
+    }
+
     /// <summary>
     /// Matched by info type alone; unlike ClassicVolume, no device role is compared.
     /// </summary>

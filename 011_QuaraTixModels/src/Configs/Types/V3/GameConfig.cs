@@ -20,17 +20,17 @@ public record GameConfig : VadConfig {
 	public float GeneralGain { get; set; } = 0.0f;
 	[JsonProperty("parametricEQ")]
 	public ParametricEQ ParametricEQ { get; set; } = new(
-		isParametricState: true,
-		lowShelfFilter: new Filter(true, 0.7071f, 35, 0, Filter.FilterType.PeakingEQ),
-		lowMidPeakFilter: new Filter(true, 0.7071f, 120, 0, Filter.FilterType.PeakingEQ),
-		midPeakFilter: new Filter(true, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
-		highMidPeakFilter: new Filter(true, 0.7071f, 6000, 0, Filter.FilterType.PeakingEQ),
-		highShelfFilter: new Filter(true, 0.7071f, 18000, 0, Filter.FilterType.PeakingEQ),
-		filter2: new Filter(false, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
-		filter3: new Filter(false, 0.7071f, 2000, 0, Filter.FilterType.PeakingEQ),
-		filter4: new Filter(false, 0.7071f, 4000, 0, Filter.FilterType.PeakingEQ),
-		filter5: new Filter(false, 0.7071f, 8000, 0, Filter.FilterType.PeakingEQ),
-		filter6: new Filter(false, 0.7071f, 16000, 0, Filter.FilterType.PeakingEQ)
+		true,
+		new Filter(true, 0.7071f, 35, 0, Filter.FilterType.PeakingEQ),
+		new Filter(true, 0.7071f, 120, 0, Filter.FilterType.PeakingEQ),
+		new Filter(true, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(true, 0.7071f, 6000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(true, 0.7071f, 18000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(false, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(false, 0.7071f, 2000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(false, 0.7071f, 4000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(false, 0.7071f, 8000, 0, Filter.FilterType.PeakingEQ),
+		new Filter(false, 0.7071f, 16000, 0, Filter.FilterType.PeakingEQ)
 	);
 	[JsonProperty("virtualSurroundState")]
 	public bool VirtualSurroundState { get; set; } = false;

@@ -10,16 +10,16 @@ namespace QuaraTix.Models.Configs.Types.V5;
 public record BaseCaptureConfig : VadConfig
 {
     [JsonProperty("noiseReductionState")]
-    public StateWithFloatValue NoiseReductionState { get; set; } = new(State: false, Value: 0);
+    public StateWithFloatValue NoiseReductionState { get; set; } = new(false, 0);
 
     [JsonProperty("volumeStabilizerState")]
-    public StateWithFloatValue VolumeStabilizerState { get; set; } = new(State: false, Value: 0);
+    public StateWithFloatValue VolumeStabilizerState { get; set; } = new(false, 0);
 
     [JsonProperty("noiseGateState")]
-    public StateWithFloatValue NoiseGateState { get; set; } = new(State: false, Value: -60);
+    public StateWithFloatValue NoiseGateState { get; set; } = new(false, -60);
 
     [JsonProperty("automaticNoiseGateState")]
-    public StateWithFloatValue AutomaticNoiseGateState { get; set; } = new(State: false, Value: 3);
+    public StateWithFloatValue AutomaticNoiseGateState { get; set; } = new(false, 3);
 
     /// <summary>
     /// Q 0.7071 is 1/√2, the Butterworth value. Bands 1–5 start on at 35, 120, 1000, 6000 and
@@ -27,23 +27,23 @@ public record BaseCaptureConfig : VadConfig
     /// </summary>
     [JsonProperty("parametricEQ")]
     public ParametricEQ ParametricEQ { get; set; } = new(
-        State: true,
-        Band1: new(State: true, Q: 0.7071f, Frequency: 35, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band2: new(State: true, Q: 0.7071f, Frequency: 120, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band3: new(State: true, Q: 0.7071f, Frequency: 1000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band4: new(State: true, Q: 0.7071f, Frequency: 6000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band5: new(State: true, Q: 0.7071f, Frequency: 18000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band6: new(State: false, Q: 0.7071f, Frequency: 1000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band7: new(State: false, Q: 0.7071f, Frequency: 2000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band8: new(State: false, Q: 0.7071f, Frequency: 4000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band9: new(State: false, Q: 0.7071f, Frequency: 8000, Gain: 0, Type: Filter.FilterType.PeakingEQ),
-        Band10: new(State: false, Q: 0.7071f, Frequency: 16000, Gain: 0, Type: Filter.FilterType.PeakingEQ));
+        true,
+        new(true, 0.7071f, 35, 0, Filter.FilterType.PeakingEQ),
+        new(true, 0.7071f, 120, 0, Filter.FilterType.PeakingEQ),
+        new(true, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
+        new(true, 0.7071f, 6000, 0, Filter.FilterType.PeakingEQ),
+        new(true, 0.7071f, 18000, 0, Filter.FilterType.PeakingEQ),
+        new(false, 0.7071f, 1000, 0, Filter.FilterType.PeakingEQ),
+        new(false, 0.7071f, 2000, 0, Filter.FilterType.PeakingEQ),
+        new(false, 0.7071f, 4000, 0, Filter.FilterType.PeakingEQ),
+        new(false, 0.7071f, 8000, 0, Filter.FilterType.PeakingEQ),
+        new(false, 0.7071f, 16000, 0, Filter.FilterType.PeakingEQ));
 
     [JsonProperty("impactNoiseReductionState")]
-    public StateWithFloatValue ImpactNoiseReductionState { get; set; } = new(State: false, Value: 0);
+    public StateWithFloatValue ImpactNoiseReductionState { get; set; } = new(false, 0);
 
     [JsonProperty("noiseCancelingState")]
-    public StateWithFloatValue NoiseCancelingState { get; set; } = new(State: true, Value: 0.9f);
+    public StateWithFloatValue NoiseCancelingState { get; set; } = new(true, 0.9f);
 
     /// <summary>
     /// Plain bool, unlike the other states, with no value; false unless set.
