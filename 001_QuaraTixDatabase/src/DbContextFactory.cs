@@ -1,6 +1,8 @@
 #nullable enable
 
 using System;
+using System.IO;
+using System.Linq;
 using EntityFramework.DbContextScope.Interfaces;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -44,6 +46,27 @@ namespace QuaraTix.Database
                 Mode = SqliteOpenMode.ReadWrite,
                 Cache = SqliteCacheMode.Shared
             }.ConnectionString;
+
+            // The schema's migrations are not shipped: a missing database file is created here
+            // with the context's tables and the seeded key_value rows.
+            if (!File.Exists(databaseFile)) {
+                CreateDatabase(databaseFile);
+            }
+        }
+
+        private void CreateDatabase(string databaseFile)
+        {
+            var connectionString = new SqliteConnectionStringBuilder {
+                DataSource = databaseFile,
+                Mode = SqliteOpenMode.ReadWriteCreate
+            }.ConnectionString;
+            var dbOptions = new DbContextOptionsBuilder<QuaraTixDbContext>().UseSqlite(connectionString).Options;
+
+            using (var dbContext = new QuaraTixDbContext(dbOptions, _logger)) {
+                dbContext.Database.EnsureCreated();
+                dbContext.KeysValues.AddRange(KeyValueSeed.Rows.Select(row => new Models.Entities.KeyValuePair { Key = row.Key, Value = row.Value }));
+                dbContext.SaveChanges();
+            }
         }
 
         TDbContext IDbContextFactory.CreateDbContext<TDbContext>()

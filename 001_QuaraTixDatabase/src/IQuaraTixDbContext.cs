@@ -13,6 +13,7 @@ namespace QuaraTix.Database
         DbSet<GooseDatabaseVersion> GooseDatabaseVersions { get; set; }
         DbSet<Config> Configs { get; set; }
         DbSet<KeyValuePair> KeysValues { get; set; }
+        DbSet<Application> Applications { get; set; }
 
         /// <summary>
         /// These act on the entity's change-tracker entry. Setting a state on an untracked entity

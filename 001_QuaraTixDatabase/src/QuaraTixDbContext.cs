@@ -25,6 +25,7 @@ namespace QuaraTix.Database
         public DbSet<Config> Configs { get; set; }
         public DbSet<KeyValuePair> KeysValues { get; set; }
         public DbSet<SelectedConfig> SelectedConfigs { get; set; }
+        public DbSet<Application> Applications { get; set; }
 
         public QuaraTixDbContext(DbContextOptions dbOptions, ILogger logger) : base(dbOptions)
         {

@@ -1,11 +1,12 @@
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using QuaraTix.Database.Entities.BaseEntity;
 
 namespace QuaraTix.Database.Entities
 {
     /// <summary>
-    /// Row in the applications table that one or more configs can be tied to through the Configs
-    /// navigation.
+    /// Row in the applications table. The configs table has no key to it, so the Configs
+    /// navigation is not mapped.
     /// </summary>
     [Table("applications")]
     public class Application : IdentifiableBaseEntity<Guid>
@@ -22,7 +23,8 @@ namespace QuaraTix.Database.Entities
         [Column("unique_identifier")]
         public string? UniqueIdentifier { get; set; }
 
-        public virtual ICollection<Config>? Configs { get; init; }
+        [NotMapped]
+        public virtual ICollection<Models.Entities.Config>? Configs { get; init; }
 
         /// <summary>
         /// Equality compares key and all scalar columns but ignores Configs, so two loaded copies

@@ -38,7 +38,7 @@ namespace QuaraTix.Database.Entities.BaseEntity
     /// Base for entities with an Id key of type T; repeats the timestamp columns rather than
     /// inheriting BaseEntity, so changes to those columns must be made in both classes.
     /// </summary>
-    public abstract class IdentifiableBaseEntity<T> : IIdentifiableEntity<T>, IBaseEntity
+    public abstract class IdentifiableBaseEntity<T> : IIdentifiableEntity<T>, IBaseEntity, Models.Entities.BaseEntity.IBaseEntity
     {
         [Key]
         [Column("id")]
