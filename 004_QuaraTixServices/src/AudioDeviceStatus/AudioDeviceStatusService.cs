@@ -38,19 +38,19 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
             {
                 DeviceDataFlow.Render, new Dictionary<DeviceDefaultRoles, DeviceRole>
                 {
-                    { DeviceDefaultRoles.None, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultCommunications, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultMultimedia, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultVoiceCommunications, DeviceRole.None }
+                    { DeviceDefaultRoles.Console, DeviceRole.None },
+                    { DeviceDefaultRoles.Communications, DeviceRole.None },
+                    { DeviceDefaultRoles.Multimedia, DeviceRole.None },
+                    { DeviceDefaultRoles.All, DeviceRole.None }
                 }
             },
             {
                 DeviceDataFlow.Capture, new Dictionary<DeviceDefaultRoles, DeviceRole>
                 {
-                    { DeviceDefaultRoles.None, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultCommunications, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultMultimedia, DeviceRole.None },
-                    { DeviceDefaultRoles.DefaultVoiceCommunications, DeviceRole.None }
+                    { DeviceDefaultRoles.Console, DeviceRole.None },
+                    { DeviceDefaultRoles.Communications, DeviceRole.None },
+                    { DeviceDefaultRoles.Multimedia, DeviceRole.None },
+                    { DeviceDefaultRoles.All, DeviceRole.None }
                 }
             }
         };
@@ -194,7 +194,7 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
             var lastUpdatedRole = _lastUpdatedRoles[device.DataFlow][device.DefaultRole];
             // device.Role is None here, so this clears the slot.
             _lastUpdatedRoles[device.DataFlow][device.DefaultRole] = device.Role;
-            return AnalyticsEvent.CreateVadDefaultedEvent(lastUpdatedRole, device.DataFlow, DeviceDefaultRoles.None, device.DefaultRole);
+            return AnalyticsEvent.CreateVadDefaultedEvent(lastUpdatedRole, device.DataFlow, DeviceDefaultRoles.Console, device.DefaultRole);
         }
 
         return null;

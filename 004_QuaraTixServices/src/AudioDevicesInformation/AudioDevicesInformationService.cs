@@ -87,7 +87,7 @@ public class AudioDevicesInformationService : IAudioDevicesInformationService
         using (_logger.TimeAnalysis())
         {
             AudioDevice gameAudioDevice = GetAudioDevice(id);
-            return gameAudioDevice?.State == State.ACTIVE
+            return gameAudioDevice?.State == State.Active
                 ? gameAudioDevice
                 : null;
         }
@@ -95,7 +95,7 @@ public class AudioDevicesInformationService : IAudioDevicesInformationService
 
     private static bool IsVirtualAudioDevice(AudioDevice audioDevice)
     {
-        return audioDevice != null && audioDevice.Role != DeviceRole.NoVAD;
+        return audioDevice != null && audioDevice.Role != DeviceRole.None;
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ public class AudioDevicesInformationService : IAudioDevicesInformationService
         {
             var deviceFeatures = _engineCommunicationService.GetDeviceFeatures(id);
             return deviceFeatures is not null
-                && deviceFeatures.Contains(Feature.FactoryResetFirmwareUpdate);
+                && deviceFeatures.Contains(Feature.SonarFwUpdateRequired);
         }
         catch (Exception e)
         {

@@ -136,7 +136,7 @@ namespace QuaraTix.Services.AudioSamples
                     }
                     // Turning off the mic player redirection keeps the VAD role from staying
                     // routed after playback ends.
-                    if (deviceRole == DeviceRole.VAD)
+                    if (deviceRole == DeviceRole.ChatCapture)
                     {
                         _redirectionService.IsMicPlayerEnabled = false;
                     }
@@ -153,7 +153,7 @@ namespace QuaraTix.Services.AudioSamples
         {
             using (_logger.TimeAnalysis())
             {
-                Stop(DeviceRole.VAD, notifyClient: true);
+                Stop(DeviceRole.ChatCapture, notifyClient: true);
                 return _micRecorder.StartRecord();
             }
         }
@@ -180,7 +180,7 @@ namespace QuaraTix.Services.AudioSamples
         /// </summary>
         void Play(DeviceRole deviceRole)
         {
-            if (deviceRole == DeviceRole.VAD)
+            if (deviceRole == DeviceRole.ChatCapture)
             {
                 StopRecord();
                 _redirectionService.IsMicPlayerEnabled = true;
@@ -192,7 +192,7 @@ namespace QuaraTix.Services.AudioSamples
         {
             _playerManager.Pause(deviceRole);
             TrackPlayedDuration(deviceRole, _playerManager.GetPlayedDuration(deviceRole));
-            if (deviceRole == DeviceRole.VAD)
+            if (deviceRole == DeviceRole.ChatCapture)
             {
                 _redirectionService.IsMicPlayerEnabled = false;
             }

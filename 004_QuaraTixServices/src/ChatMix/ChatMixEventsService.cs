@@ -115,7 +115,7 @@ public class ChatMixEventsService : IChatMixEventsService, IDisposable
         {
             // Only the game (Default) and chat (Communications) routes carry chat mix, so other
             // redirection changes are ignored. A null argument also skips the fetch.
-            if (e?.Id is RedirectionId.Default or RedirectionId.Communications)
+            if (e?.Id is RedirectionId.Game or RedirectionId.Chat)
             {
                 FetchDeviceChatMixData(e.NewDeviceId);
             }
@@ -135,8 +135,8 @@ public class ChatMixEventsService : IChatMixEventsService, IDisposable
     /// </summary>
     private void FetchChatmix()
     {
-        var gameDeviceId = _redirectionService.GetDeviceId(RedirectionId.Default);
-        var chatDeviceId = _redirectionService.GetDeviceId(RedirectionId.Communications);
+        var gameDeviceId = _redirectionService.GetDeviceId(RedirectionId.Game);
+        var chatDeviceId = _redirectionService.GetDeviceId(RedirectionId.Chat);
 
         FetchDeviceChatMixData(gameDeviceId);
         FetchDeviceChatMixData(chatDeviceId);

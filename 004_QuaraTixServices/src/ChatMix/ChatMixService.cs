@@ -137,7 +137,7 @@ public class ChatMixService : IChatMixService
         {
             ArgumentNullException.ThrowIfNull(data);
 
-            if (_state != ChatMixState.SoftwareOnly)
+            if (_state != ChatMixState.Enabled)
             {
                 throw new ReadonlyResourceException("ChatMix balance");
             }
@@ -188,7 +188,7 @@ public class ChatMixService : IChatMixService
         if (gameDeviceId.Length == 0 && chatDeviceId.Length == 0)
         {
             DisableChatmix();
-            _state = ChatMixState.Disabled;
+            _state = ChatMixState.NoDeviceSelected;
 
             return;
         }
@@ -196,14 +196,14 @@ public class ChatMixService : IChatMixService
         if (!gameDeviceId.Equals(chatDeviceId, StringComparison.InvariantCulture))
         {
             DisableChatmix();
-            _state = ChatMixState.ForceDisabled;
+            _state = ChatMixState.DifferentDeviceSelected;
 
             return;
         }
 
         var features = _deviceHelper.GetDeviceFeatures(gameDeviceId).ToHashSet();
-        var isGameSupported = features.Contains(Feature.GameSonicVolume);
-        var isChatSupported = features.Contains(Feature.ChatSonicVolume);
+        var isGameSupported = features.Contains(Feature.SoftwareChatmixFinite);
+        var isChatSupported = features.Contains(Feature.SoftwareChatmixInfinite);
 
         // A fallback device in streaming mode never gets hardware chat mix, even if it reports the
         // features.
@@ -216,7 +216,7 @@ public class ChatMixService : IChatMixService
             SetIsHardwareBasedChatMixEnabled(isEnabled: false);
         }
 
-        _state = _isHardwareBasedChatMixEnabled ? ChatMixState.HardwareAndSoftware : ChatMixState.SoftwareOnly;
+        _state = _isHardwareBasedChatMixEnabled ? ChatMixState.FiniteWheel : ChatMixState.Enabled;
         // Software chat mix is enabled in both remaining states, so device input requires hardware
         // support as well.
         SetIsSoftwareBasedChatMixEnabled(isEnabled: true);

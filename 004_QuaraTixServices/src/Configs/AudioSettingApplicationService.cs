@@ -99,15 +99,15 @@ namespace QuaraTix.Services.Configs
             {
                 switch (e.FeatureId)
                 {
-                    case Models.Features.Feature.MicAudioModifications:
+                    case Models.Features.Feature.SonarCiaran:
                         // Have to apply the config character settings here! 
-                        var vadConfig = _configRepository.GetSelectedConfig(VirtualAudioDevice.VoiceAudio);
+                        var vadConfig = _configRepository.GetSelectedConfig(VirtualAudioDevice.ChatCapture);
                         ApplyConfig(vadConfig);
                         break;
-                    case Models.Features.Feature.VirtualSurroundAlwaysActive:
+                    case Models.Features.Feature.SonarCiaran7:
                         MakeCiaran7Compliant();
                         break;
-                    case Models.Features.Feature.DolbySurround:
+                    case Models.Features.Feature.SonarCiaran9:
                         // Each device gets its own scope. If a later device fails, earlier devices
                         // stay saved.
                         foreach (var vad in _virtualSurroundValidVADs)
@@ -132,21 +132,21 @@ namespace QuaraTix.Services.Configs
         {
             switch (vad)
             {
-                case VirtualAudioDevice.Movies:
+                case VirtualAudioDevice.Media:
                 case VirtualAudioDevice.Game:
                 case VirtualAudioDevice.Aux:
                     // Disable dolby based on feature service
-                    (newConfig as BaseGameApoConfig).VirtualSurroundState &= !_featureService.IsEnabled(Models.Features.Feature.DolbySurround);
+                    (newConfig as BaseGameApoConfig).VirtualSurroundState &= !_featureService.IsEnabled(Models.Features.Feature.SonarCiaran9);
                     break;
                 // This guarded case must come before the unguarded VoiceAudio label below.
                 // Otherwise voice configs would never reach it.
-                case VirtualAudioDevice.VoiceAudio when HasNoiseCancelingBeenEnabled(newConfig as ChatCaptureConfig, oldConfig as ChatCaptureConfig):
+                case VirtualAudioDevice.ChatCapture when HasNoiseCancelingBeenEnabled(newConfig as ChatCaptureConfig, oldConfig as ChatCaptureConfig):
                     // Restrict echo canceling based on feature service. 
                     // Only do this when noise canceling has newly been enabled! 
-                    (newConfig as ChatCaptureConfig).AcousticEchoCancelingState &= _featureService.IsEnabled(Models.Features.Feature.MicAudioModifications);
+                    (newConfig as ChatCaptureConfig).AcousticEchoCancelingState &= _featureService.IsEnabled(Models.Features.Feature.SonarCiaran);
                     break;
-                case VirtualAudioDevice.GameChat:
-                case VirtualAudioDevice.VoiceAudio:
+                case VirtualAudioDevice.ChatRender:
+                case VirtualAudioDevice.ChatCapture:
                     break;
                 // Any device without a case, including enum members added later, throws. This
                 // aborts ApplyConfig before the device is touched.
@@ -159,7 +159,7 @@ namespace QuaraTix.Services.Configs
         private void MakeCiaran7Compliant()
         {
             // If disabling then we do not want to remove the form factor from the data, just return. This has implications on USB headsets. 
-            if (!_featureService.IsEnabled(Models.Features.Feature.VirtualSurroundAlwaysActive))
+            if (!_featureService.IsEnabled(Models.Features.Feature.SonarCiaran7))
             {
                 return;
             }
@@ -189,7 +189,7 @@ namespace QuaraTix.Services.Configs
         private void MakeCiaran7Compliant(Config config)
         {
             // If disabling then we do not want to remove the form factor from the data, just return. This has implications on USB headsets.
-            if (!_featureService.IsEnabled(Models.Features.Feature.VirtualSurroundAlwaysActive))
+            if (!_featureService.IsEnabled(Models.Features.Feature.SonarCiaran7))
             {
                 return;
             }
@@ -217,6 +217,6 @@ namespace QuaraTix.Services.Configs
         private static readonly IEnumerable<VirtualAudioDevice> _virtualSurroundValidVADs
             = Enum.GetValues(typeof(VirtualAudioDevice))
                 .Cast<VirtualAudioDevice>()
-                .Where(vad => vad != VirtualAudioDevice.VoiceAudio && vad != VirtualAudioDevice.GameChat);
+                .Where(vad => vad != VirtualAudioDevice.ChatCapture && vad != VirtualAudioDevice.ChatRender);
     }
 }

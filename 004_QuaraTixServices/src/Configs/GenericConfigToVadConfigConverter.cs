@@ -19,11 +19,11 @@ public static class GenericConfigToVadConfigConverter
     {
         return vad switch
         {
-            VirtualAudioDevice.GameDevice => string.IsNullOrEmpty(data) ? new GameConfig() : JsonConvert.DeserializeObject<GameConfig>(data),
-            VirtualAudioDevice.ChatRenderDevice => string.IsNullOrEmpty(data) ? new ChatRenderConfig() : JsonConvert.DeserializeObject<ChatRenderConfig>(data),
-            VirtualAudioDevice.ChatCaptureDevice => string.IsNullOrEmpty(data) ? new ChatCaptureConfig() : JsonConvert.DeserializeObject<ChatCaptureConfig>(data),
-            VirtualAudioDevice.MediaRenderDevice => string.IsNullOrEmpty(data) ? new MediaConfig() : JsonConvert.DeserializeObject<MediaConfig>(data),
-            VirtualAudioDevice.AuxRenderDevice => string.IsNullOrEmpty(data) ? new AuxConfig() : JsonConvert.DeserializeObject<AuxConfig>(data),
+            VirtualAudioDevice.Game => string.IsNullOrEmpty(data) ? new GameConfig() : JsonConvert.DeserializeObject<GameConfig>(data),
+            VirtualAudioDevice.ChatRender => string.IsNullOrEmpty(data) ? new ChatRenderConfig() : JsonConvert.DeserializeObject<ChatRenderConfig>(data),
+            VirtualAudioDevice.ChatCapture => string.IsNullOrEmpty(data) ? new ChatCaptureConfig() : JsonConvert.DeserializeObject<ChatCaptureConfig>(data),
+            VirtualAudioDevice.Media => string.IsNullOrEmpty(data) ? new MediaConfig() : JsonConvert.DeserializeObject<MediaConfig>(data),
+            VirtualAudioDevice.Aux => string.IsNullOrEmpty(data) ? new AuxConfig() : JsonConvert.DeserializeObject<AuxConfig>(data),
             _ => throw new InvalidOperationException($"Failed to convert config; Unknown type {vad}")
         };
     }

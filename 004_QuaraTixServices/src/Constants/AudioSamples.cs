@@ -44,7 +44,7 @@ public class AudioSamples
         new Dictionary<DeviceRole, IEnumerable<File>>
         {
             [DeviceRole.Game] = _renderFiles,
-            [DeviceRole.Chat] = _chatRenderFiles,
+            [DeviceRole.ChatRender] = _chatRenderFiles,
             [DeviceRole.Media] = _renderFiles,
             [DeviceRole.Aux] = _renderFiles,
             [DeviceRole.ChatCapture] = _chatCaptureFiles,

@@ -25,102 +25,102 @@ public static class Shortcuts
     private static readonly Dictionary<int, ShortcutEvent> _sonarShortcuts = new()
     {
         //Master volume
-        {4, new ShortcutEvent(EventAction.ChangeVolumeMute, DeviceRole.Master, Type.Mute)},
-        {5, new ShortcutEvent(EventAction.ChangeVolumeDown, DeviceRole.Master, Type.Down)},
-        {6, new ShortcutEvent(EventAction.ChangeVolumeUp, DeviceRole.Master, Type.Up)},
+        {4, new ShortcutEvent(EventAction.MasterVolumeMute, DeviceRole.None, Type.Mute)},
+        {5, new ShortcutEvent(EventAction.MasterVolumeDown, DeviceRole.None, Type.VolumeDown)},
+        {6, new ShortcutEvent(EventAction.MasterVolumeUp, DeviceRole.None, Type.VolumeUp)},
 
         //ChatCapture volume
-        {7, new ShortcutEvent(EventAction.CaptureChangeVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
-        {8, new ShortcutEvent(EventAction.CaptureChangeVolumeDown, DeviceRole.ChatCapture, Type.Down)},
-        {9, new ShortcutEvent(EventAction.CaptureChangeVolumeUp, DeviceRole.ChatCapture, Type.Up)},
+        {7, new ShortcutEvent(EventAction.MicVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
+        {8, new ShortcutEvent(EventAction.MicVolumeDown, DeviceRole.ChatCapture, Type.VolumeDown)},
+        {9, new ShortcutEvent(EventAction.MicVolumeUp, DeviceRole.ChatCapture, Type.VolumeUp)},
 
         //ChatRender volume
-        {10, new ShortcutEvent(EventAction.ChatRenderChangeVolumeMute, DeviceRole.Chat, Type.Mute)},
-        {11, new ShortcutEvent(EventAction.ChatRenderChangeVolumeDown, DeviceRole.Chat, Type.Down)},
-        {12, new ShortcutEvent(EventAction.ChatRenderChangeVolumeUp, DeviceRole.Chat, Type.Up)},
+        {10, new ShortcutEvent(EventAction.ChatVolumeMute, DeviceRole.ChatRender, Type.Mute)},
+        {11, new ShortcutEvent(EventAction.ChatVolumeDown, DeviceRole.ChatRender, Type.VolumeDown)},
+        {12, new ShortcutEvent(EventAction.ChatVolumeUp, DeviceRole.ChatRender, Type.VolumeUp)},
 
         //Media volume
-        {13, new ShortcutEvent(EventAction.MediaChangeVolumeMute, DeviceRole.Media, Type.Mute)},
-        {14, new ShortcutEvent(EventAction.MediaChangeVolumeDown, DeviceRole.Media, Type.Down)},
-        {15, new ShortcutEvent(EventAction.MediaChangeVolumeUp, DeviceRole.Media, Type.Up)},
+        {13, new ShortcutEvent(EventAction.MediaVolumeMute, DeviceRole.Media, Type.Mute)},
+        {14, new ShortcutEvent(EventAction.MediaVolumeDown, DeviceRole.Media, Type.VolumeDown)},
+        {15, new ShortcutEvent(EventAction.MediaVolumeUp, DeviceRole.Media, Type.VolumeUp)},
 
         //Game volume
-        {16, new ShortcutEvent(EventAction.GameChangeVolumeMute, DeviceRole.Game, Type.Mute)},
-        {17, new ShortcutEvent(EventAction.GameChangeVolumeDown, DeviceRole.Game, Type.Down)},
-        {18, new ShortcutEvent(EventAction.GameChangeVolumeUp, DeviceRole.Game, Type.Up)},
+        {16, new ShortcutEvent(EventAction.GameVolumeMute, DeviceRole.Game, Type.Mute)},
+        {17, new ShortcutEvent(EventAction.GameVolumeDown, DeviceRole.Game, Type.VolumeDown)},
+        {18, new ShortcutEvent(EventAction.GameVolumeUp, DeviceRole.Game, Type.VolumeUp)},
 
         //AUX volume
-        {19, new ShortcutEvent(EventAction.AuxChangeVolumeMute, DeviceRole.Aux, Type.Mute)},
-        {20, new ShortcutEvent(EventAction.AuxChangeVolumeDown, DeviceRole.Aux, Type.Down)},
-        {21, new ShortcutEvent(EventAction.AuxChangeVolumeUp, DeviceRole.Aux, Type.Up)},
+        {19, new ShortcutEvent(EventAction.AuxVolumeMute, DeviceRole.Aux, Type.Mute)},
+        {20, new ShortcutEvent(EventAction.AuxVolumeDown, DeviceRole.Aux, Type.VolumeDown)},
+        {21, new ShortcutEvent(EventAction.AuxVolumeUp, DeviceRole.Aux, Type.VolumeUp)},
 
         //Master
-        {22, new ShortcutEvent(EventAction.ChangeMonitoringVolumeMute, DeviceRole.Master, Type.Mute)},
-        {23, new ShortcutEvent(EventAction.ChangeMonitoringVolumeDown, DeviceRole.Master, Type.Down)},
-        {24, new ShortcutEvent(EventAction.ChangeMonitoringVolumeUp, DeviceRole.Master, Type.Up)},
-        {25, new ShortcutEvent(EventAction.ChangeStreamingVolumeMute, DeviceRole.Master, Type.Mute)},
-        {26, new ShortcutEvent(EventAction.ChangeStreamingVolumeDown, DeviceRole.Master, Type.Down)},
-        {27, new ShortcutEvent(EventAction.ChangeStreamingVolumeUp, DeviceRole.Master, Type.Up)},
+        {22, new ShortcutEvent(EventAction.MasterMonitorVolumeMute, DeviceRole.None, Type.Mute)},
+        {23, new ShortcutEvent(EventAction.MasterMonitorVolumeDown, DeviceRole.None, Type.VolumeDown)},
+        {24, new ShortcutEvent(EventAction.MasterMonitorVolumeUp, DeviceRole.None, Type.VolumeUp)},
+        {25, new ShortcutEvent(EventAction.MasterStreamVolumeMute, DeviceRole.None, Type.Mute)},
+        {26, new ShortcutEvent(EventAction.MasterStreamVolumeDown, DeviceRole.None, Type.VolumeDown)},
+        {27, new ShortcutEvent(EventAction.MasterStreamVolumeUp, DeviceRole.None, Type.VolumeUp)},
 
         //ChatCapture
-        {28, new ShortcutEvent(EventAction.CaptureChangeMonitoringVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
-        {29, new ShortcutEvent(EventAction.CaptureChangeMonitoringVolumeDown, DeviceRole.ChatCapture, Type.Down)},
-        {30, new ShortcutEvent(EventAction.CaptureChangeMonitoringVolumeUp, DeviceRole.ChatCapture, Type.Up)},
-        {31, new ShortcutEvent(EventAction.CaptureChangeStreamingVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
-        {32, new ShortcutEvent(EventAction.CaptureChangeStreamingVolumeDown, DeviceRole.ChatCapture, Type.Down)},
-        {33, new ShortcutEvent(EventAction.CaptureChangeStreamingVolumeUp, DeviceRole.ChatCapture, Type.Up)},
+        {28, new ShortcutEvent(EventAction.MicMonitorVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
+        {29, new ShortcutEvent(EventAction.MicMonitorVolumeDown, DeviceRole.ChatCapture, Type.VolumeDown)},
+        {30, new ShortcutEvent(EventAction.MicMonitorVolumeUp, DeviceRole.ChatCapture, Type.VolumeUp)},
+        {31, new ShortcutEvent(EventAction.MicStreamVolumeMute, DeviceRole.ChatCapture, Type.Mute)},
+        {32, new ShortcutEvent(EventAction.MicStreamVolumeDown, DeviceRole.ChatCapture, Type.VolumeDown)},
+        {33, new ShortcutEvent(EventAction.MicStreamVolumeUp, DeviceRole.ChatCapture, Type.VolumeUp)},
 
         //ChatRender
-        {34, new ShortcutEvent(EventAction.ChatRenderChangeMonitoringVolumeMute, DeviceRole.Chat, Type.Mute)},
-        {35, new ShortcutEvent(EventAction.ChatRenderChangeMonitoringVolumeDown, DeviceRole.Chat, Type.Down)},
-        {36, new ShortcutEvent(EventAction.ChatRenderChangeMonitoringVolumeUp, DeviceRole.Chat, Type.Up)},
-        {37, new ShortcutEvent(EventAction.ChatRenderChangeStreamingVolumeMute, DeviceRole.Chat, Type.Mute)},
-        {38, new ShortcutEvent(EventAction.ChatRenderChangeStreamingVolumeDown, DeviceRole.Chat, Type.Down)},
-        {39, new ShortcutEvent(EventAction.ChatRenderChangeStreamingVolumeUp, DeviceRole.Chat, Type.Up)},
+        {34, new ShortcutEvent(EventAction.ChatMonitorVolumeMute, DeviceRole.ChatRender, Type.Mute)},
+        {35, new ShortcutEvent(EventAction.ChatMonitorVolumeDown, DeviceRole.ChatRender, Type.VolumeDown)},
+        {36, new ShortcutEvent(EventAction.ChatMonitorVolumeUp, DeviceRole.ChatRender, Type.VolumeUp)},
+        {37, new ShortcutEvent(EventAction.ChatStreamVolumeMute, DeviceRole.ChatRender, Type.Mute)},
+        {38, new ShortcutEvent(EventAction.ChatStreamVolumeDown, DeviceRole.ChatRender, Type.VolumeDown)},
+        {39, new ShortcutEvent(EventAction.ChatStreamVolumeUp, DeviceRole.ChatRender, Type.VolumeUp)},
 
         //Media
-        {40, new ShortcutEvent(EventAction.MediaChangeMonitoringVolumeMute, DeviceRole.Media, Type.Mute)},
-        {41, new ShortcutEvent(EventAction.MediaChangeMonitoringVolumeDown, DeviceRole.Media, Type.Down)},
-        {42, new ShortcutEvent(EventAction.MediaChangeMonitoringVolumeUp, DeviceRole.Media, Type.Up)},
-        {43, new ShortcutEvent(EventAction.MediaChangeStreamingVolumeMute, DeviceRole.Media, Type.Mute)},
-        {44, new ShortcutEvent(EventAction.MediaChangeStreamingVolumeDown, DeviceRole.Media, Type.Down)},
-        {45, new ShortcutEvent(EventAction.MediaChangeStreamingVolumeUp, DeviceRole.Media, Type.Up)},
+        {40, new ShortcutEvent(EventAction.MediaMonitorVolumeMute, DeviceRole.Media, Type.Mute)},
+        {41, new ShortcutEvent(EventAction.MediaMonitorVolumeDown, DeviceRole.Media, Type.VolumeDown)},
+        {42, new ShortcutEvent(EventAction.MediaMonitorVolumeUp, DeviceRole.Media, Type.VolumeUp)},
+        {43, new ShortcutEvent(EventAction.MediaStreamVolumeMute, DeviceRole.Media, Type.Mute)},
+        {44, new ShortcutEvent(EventAction.MediaStreamVolumeDown, DeviceRole.Media, Type.VolumeDown)},
+        {45, new ShortcutEvent(EventAction.MediaStreamVolumeUp, DeviceRole.Media, Type.VolumeUp)},
 
         //Game
-        {46, new ShortcutEvent(EventAction.GameChangeMonitoringVolumeMute, DeviceRole.Game, Type.Mute)},
-        {47, new ShortcutEvent(EventAction.GameChangeMonitoringVolumeDown, DeviceRole.Game, Type.Down)},
-        {48, new ShortcutEvent(EventAction.GameChangeMonitoringVolumeUp, DeviceRole.Game, Type.Up)},
-        {49, new ShortcutEvent(EventAction.GameChangeStreamingVolumeMute, DeviceRole.Game, Type.Mute)},
-        {50, new ShortcutEvent(EventAction.GameChangeStreamingVolumeDown, DeviceRole.Game, Type.Down)},
-        {51, new ShortcutEvent(EventAction.GameChangeStreamingVolumeUp, DeviceRole.Game, Type.Up)},
+        {46, new ShortcutEvent(EventAction.GameMonitorVolumeMute, DeviceRole.Game, Type.Mute)},
+        {47, new ShortcutEvent(EventAction.GameMonitorVolumeDown, DeviceRole.Game, Type.VolumeDown)},
+        {48, new ShortcutEvent(EventAction.GameMonitorVolumeUp, DeviceRole.Game, Type.VolumeUp)},
+        {49, new ShortcutEvent(EventAction.GameStreamVolumeMute, DeviceRole.Game, Type.Mute)},
+        {50, new ShortcutEvent(EventAction.GameStreamVolumeDown, DeviceRole.Game, Type.VolumeDown)},
+        {51, new ShortcutEvent(EventAction.GameStreamVolumeUp, DeviceRole.Game, Type.VolumeUp)},
 
         //AUX
-        {52, new ShortcutEvent(EventAction.AuxChangeMonitoringVolumeMute, DeviceRole.Aux, Type.Mute)},
-        {53, new ShortcutEvent(EventAction.AuxChangeMonitoringVolumeDown, DeviceRole.Aux, Type.Down)},
-        {54, new ShortcutEvent(EventAction.AuxChangeMonitoringVolumeUp, DeviceRole.Aux, Type.Up)},
-        {55, new ShortcutEvent(EventAction.AuxChangeStreamingVolumeMute, DeviceRole.Aux, Type.Mute)},
-        {56, new ShortcutEvent(EventAction.AuxChangeStreamingVolumeDown, DeviceRole.Aux, Type.Down)},
-        {57, new ShortcutEvent(EventAction.AuxChangeStreamingVolumeUp, DeviceRole.Aux, Type.Up)},
+        {52, new ShortcutEvent(EventAction.AuxMonitorVolumeMute, DeviceRole.Aux, Type.Mute)},
+        {53, new ShortcutEvent(EventAction.AuxMonitorVolumeDown, DeviceRole.Aux, Type.VolumeDown)},
+        {54, new ShortcutEvent(EventAction.AuxMonitorVolumeUp, DeviceRole.Aux, Type.VolumeUp)},
+        {55, new ShortcutEvent(EventAction.AuxStreamVolumeMute, DeviceRole.Aux, Type.Mute)},
+        {56, new ShortcutEvent(EventAction.AuxStreamVolumeDown, DeviceRole.Aux, Type.VolumeDown)},
+        {57, new ShortcutEvent(EventAction.AuxStreamVolumeUp, DeviceRole.Aux, Type.VolumeUp)},
 
         //Game
-        {59, new ShortcutEvent(EventAction.GameChangeVolumeMuteOn, DeviceRole.Game, Type.MuteOn)},
-        {60, new ShortcutEvent(EventAction.GameChangeVolumeMuteOff, DeviceRole.Game, Type.MuteOff)},
+        {59, new ShortcutEvent(EventAction.GameVolumeMuteOn, DeviceRole.Game, Type.MuteOn)},
+        {60, new ShortcutEvent(EventAction.GameVolumeMuteOff, DeviceRole.Game, Type.MuteOff)},
 
         //ChatRender
-        {61, new ShortcutEvent(EventAction.ChatRenderChangeVolumeMuteOn, DeviceRole.Chat, Type.MuteOn)},
-        {62, new ShortcutEvent(EventAction.ChatRenderChangeVolumeMuteOff, DeviceRole.Chat, Type.MuteOff)},
+        {61, new ShortcutEvent(EventAction.ChatVolumeMuteOn, DeviceRole.ChatRender, Type.MuteOn)},
+        {62, new ShortcutEvent(EventAction.ChatVolumeMuteOff, DeviceRole.ChatRender, Type.MuteOff)},
 
         //Media
-        {63, new ShortcutEvent(EventAction.MediaChangeVolumeMuteOn, DeviceRole.Media, Type.MuteOn)},
-        {64, new ShortcutEvent(EventAction.MediaChangeVolumeMuteOff, DeviceRole.Media, Type.MuteOff)},
+        {63, new ShortcutEvent(EventAction.MediaVolumeMuteOn, DeviceRole.Media, Type.MuteOn)},
+        {64, new ShortcutEvent(EventAction.MediaVolumeMuteOff, DeviceRole.Media, Type.MuteOff)},
 
         //AUX
-        {65, new ShortcutEvent(EventAction.AuxChangeVolumeMuteOn, DeviceRole.Aux, Type.MuteOn)},
-        {66, new ShortcutEvent(EventAction.AuxChangeVolumeMuteOff, DeviceRole.Aux, Type.MuteOff)},
+        {65, new ShortcutEvent(EventAction.AuxVolumeMuteOn, DeviceRole.Aux, Type.MuteOn)},
+        {66, new ShortcutEvent(EventAction.AuxVolumeMuteOff, DeviceRole.Aux, Type.MuteOff)},
 
         //ChatCapture
-        {67, new ShortcutEvent(EventAction.CaptureChangeVolumeMuteOn, DeviceRole.ChatCapture, Type.MuteOn)},
-        {68, new ShortcutEvent(EventAction.CaptureChangeVolumeMuteOff, DeviceRole.ChatCapture, Type.MuteOff)},
+        {67, new ShortcutEvent(EventAction.MicVolumeMuteOn, DeviceRole.ChatCapture, Type.MuteOn)},
+        {68, new ShortcutEvent(EventAction.MicVolumeMuteOff, DeviceRole.ChatCapture, Type.MuteOff)},
     };
 
     /// <summary>

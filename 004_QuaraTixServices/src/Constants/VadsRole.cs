@@ -13,6 +13,6 @@ public static class VadsRole
     /// </summary>
     public static readonly DeviceRole[] RenderRoles =
     {
-        DeviceRole.Game, DeviceRole.Chat, DeviceRole.Media, DeviceRole.Aux
+        DeviceRole.Game, DeviceRole.ChatRender, DeviceRole.Media, DeviceRole.Aux
     };
 }

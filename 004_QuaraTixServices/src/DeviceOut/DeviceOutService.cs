@@ -36,7 +36,7 @@ public class DeviceOutService : IDeviceOutService
     /// The only two outputs this service accepts; ValidateFeature and GetSettings both rely on this
     /// pair.
     /// </summary>
-    private static readonly Feature[] _features = [Feature.Headphone, Feature.LineOut];
+    private static readonly Feature[] _features = [Feature.HeadphoneOut, Feature.LineOut];
 
     public DeviceOutData Data => new()
     {
@@ -109,9 +109,9 @@ public class DeviceOutService : IDeviceOutService
                     },
                     HeadphoneOut = new Setting
                     {
-                        Type = Feature.Headphone.ToLowerSnakeCase(),
-                        Volume = GetDeviceOutVolume(Feature.Headphone) * 100,
-                        Mute = GetDeviceOutMute(Feature.Headphone),
+                        Type = Feature.HeadphoneOut.ToLowerSnakeCase(),
+                        Volume = GetDeviceOutVolume(Feature.HeadphoneOut) * 100,
+                        Mute = GetDeviceOutMute(Feature.HeadphoneOut),
                     },
                     LineOut = new Setting
                     {
@@ -200,7 +200,7 @@ public class DeviceOutService : IDeviceOutService
     /// </summary>
     private static void ValidateFeature(Feature feature)
     {
-        if (feature is not (Feature.Headphone or Feature.LineOut))
+        if (feature is not (Feature.HeadphoneOut or Feature.LineOut))
         {
             throw new ArgumentException($"Volume and mute not handle for device out feature {feature}");
         }
@@ -274,7 +274,7 @@ public class DeviceOutService : IDeviceOutService
             SaveToFlash = true,
             Settings = new Settings
             {
-                HeadphoneOut = feature == Feature.Headphone ? setting : null,
+                HeadphoneOut = feature == Feature.HeadphoneOut ? setting : null,
                 LineOut = feature == Feature.LineOut ? setting : null,
             },
         });
@@ -322,7 +322,7 @@ public class DeviceOutService : IDeviceOutService
             return;
         }
 
-        var feature = e.Setting.Type == Feature.Headphone.ToLowerSnakeCase() ? Feature.Headphone : Feature.LineOut;
+        var feature = e.Setting.Type == Feature.HeadphoneOut.ToLowerSnakeCase() ? Feature.HeadphoneOut : Feature.LineOut;
         // Ignored when the output is disabled or when the event comes from a device other than the
         // one mapped to this feature.
         if (!_featureService.IsEnabled(feature) || TryGetEngineDeviceNameFromFeature(feature) != e.Device)
@@ -346,7 +346,7 @@ public class DeviceOutService : IDeviceOutService
             var newMute = e.Setting.Mute.Value;
             UpdateMute(feature, newMute);
             SendDataToClient(feature, volume, newMute);
-            _overlaysService.AddOverlayEvent(new DeviceOutMuteOverlayEvent(feature, newMute, volume, ActionSource.Physical));
+            _overlaysService.AddOverlayEvent(new DeviceOutMuteOverlayEvent(feature, newMute, volume, ActionSource.Hardware));
         }
         else
         {
@@ -358,7 +358,7 @@ public class DeviceOutService : IDeviceOutService
 
             // A delta of zero counts as Lower.
             var deltaVolume = newVolume - volume;
-            _overlaysService.AddOverlayEvent(new DeviceOutVolumeOverlayEvent(feature, newVolume, deltaVolume > 0 ? OverlayVolumeDirection.Higher : OverlayVolumeDirection.Lower, ActionSource.Physical));
+            _overlaysService.AddOverlayEvent(new DeviceOutVolumeOverlayEvent(feature, newVolume, deltaVolume > 0 ? OverlayVolumeDirection.Up : OverlayVolumeDirection.Down, ActionSource.Hardware));
         }
     }
 

@@ -67,7 +67,7 @@ public class SidetoneService : ISidetoneService
         // URI. An engine id of 0 (name not resolved) is still sent.
         string uri = GetEngineDeviceFeatureUri(
             deviceMetadata.EngineDeviceId.ToString(CultureInfo.InvariantCulture),
-            EngineDeviceFeature.SideTone.GetDescription());
+            EngineDeviceFeature.DeviceSidetone.GetDescription());
 
         EngineFeatureValue<bool> settings = new() { Value = isEnabled };
 

@@ -102,197 +102,197 @@ public class EventActionHandlerService : IEventActionHandlerService
 
         switch (e.ActionToTrigger)
         {
-            case EventAction.ClassicMasterVolumeUp:
+            case EventAction.MasterVolumeUp:
                 _volumeActionHandler.SetClassicMasterVolume(e.Source, VolumeStep);
                 break;
-            case EventAction.ClassicMasterVolumeDown:
+            case EventAction.MasterVolumeDown:
                 _volumeActionHandler.SetClassicMasterVolume(e.Source, -VolumeStep);
                 break;
-            case EventAction.ClassicMasterMute:
+            case EventAction.MasterVolumeMute:
                 _volumeActionHandler.SetClassicMasterMute(e.Source);
                 break;
-            case EventAction.StreamingMonitorMasterVolumeUp:
-                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Monitor, VolumeStep);
+            case EventAction.MasterMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Monitoring, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMasterVolumeDown:
-                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Monitor, -VolumeStep);
+            case EventAction.MasterMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Monitoring, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMasterMute:
-                _volumeActionHandler.SetStreamMasterMute(e.Source, StreamRedirectionId.Monitor);
+            case EventAction.MasterMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMasterMute(e.Source, StreamRedirectionId.Monitoring);
                 break;
-            case EventAction.StreamingStreamMasterVolumeUp:
-                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Stream, VolumeStep);
+            case EventAction.MasterStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Streaming, VolumeStep);
                 break;
-            case EventAction.StreamingStreamMasterVolumeDown:
-                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Stream, -VolumeStep);
+            case EventAction.MasterStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamMasterVolume(e.Source, StreamRedirectionId.Streaming, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamMasterMute:
-                _volumeActionHandler.SetStreamMasterMute(e.Source, StreamRedirectionId.Stream);
+            case EventAction.MasterStreamVolumeMute:
+                _volumeActionHandler.SetStreamMasterMute(e.Source, StreamRedirectionId.Streaming);
                 break;
-            case EventAction.ClassicGameVolumeUp:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.GAME, VolumeStep);
+            case EventAction.GameVolumeUp:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Game, VolumeStep);
                 break;
-            case EventAction.ClassicGameVolumeDown:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.GAME, -VolumeStep);
+            case EventAction.GameVolumeDown:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Game, -VolumeStep);
                 break;
-            case EventAction.ClassicGameMute:
-                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.GAME);
+            case EventAction.GameVolumeMute:
+                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.Game);
                 break;
-            case EventAction.StreamingMonitorGameVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.GAME, VolumeStep);
+            case EventAction.GameMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Game, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorGameVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.GAME, -VolumeStep);
+            case EventAction.GameMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Game, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorGameMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitor, DeviceRole.GAME);
+            case EventAction.GameMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Game);
                 break;
-            case EventAction.StreamingStreamGameVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.GAME, VolumeStep);
+            case EventAction.GameStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Game, VolumeStep);
                 break;
-            case EventAction.StreamingStreamGameVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.GAME, -VolumeStep);
+            case EventAction.GameStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Game, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamGameMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Stream, DeviceRole.GAME);
+            case EventAction.GameStreamVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Streaming, DeviceRole.Game);
                 break;
-            case EventAction.ClassicGamePrevDevice:
-                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.GAME, e.Source);
+            case EventAction.GamePreviousDevice:
+                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.Game, e.Source);
                 break;
-            case EventAction.ClassicGameNextDevice:
-                _deviceChangeActionHandler.SetNextDevice(DeviceRole.GAME, e.Source);
+            case EventAction.GameNextDevice:
+                _deviceChangeActionHandler.SetNextDevice(DeviceRole.Game, e.Source);
                 break;
-            case EventAction.ClassicChatVolumeUp:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.CHAT, VolumeStep);
+            case EventAction.ChatVolumeUp:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.ChatRender, VolumeStep);
                 break;
-            case EventAction.ClassicChatVolumeDown:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.CHAT, -VolumeStep);
+            case EventAction.ChatVolumeDown:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.ChatRender, -VolumeStep);
                 break;
-            case EventAction.ClassicChatMute:
-                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.CHAT);
+            case EventAction.ChatVolumeMute:
+                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.ChatRender);
                 break;
-            case EventAction.StreamingMonitorChatVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.CHAT, VolumeStep);
+            case EventAction.ChatMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatRender, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorChatVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.CHAT, -VolumeStep);
+            case EventAction.ChatMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatRender, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorChatMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitor, DeviceRole.CHAT);
+            case EventAction.ChatMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatRender);
                 break;
-            case EventAction.StreamingStreamChatVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.CHAT, VolumeStep);
+            case EventAction.ChatStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatRender, VolumeStep);
                 break;
-            case EventAction.StreamingStreamChatVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.CHAT, -VolumeStep);
+            case EventAction.ChatStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatRender, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamChatMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Stream, DeviceRole.CHAT);
+            case EventAction.ChatStreamVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatRender);
                 break;
-            case EventAction.ClassicChatPrevDevice:
-                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.CHAT, e.Source);
+            case EventAction.ChatPreviousDevice:
+                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.ChatRender, e.Source);
                 break;
-            case EventAction.ClassicChatNextDevice:
-                _deviceChangeActionHandler.SetNextDevice(DeviceRole.CHAT, e.Source);
+            case EventAction.ChatNextDevice:
+                _deviceChangeActionHandler.SetNextDevice(DeviceRole.ChatRender, e.Source);
                 break;
-            case EventAction.ClassicMediaVolumeUp:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.MEDIA, VolumeStep);
+            case EventAction.MediaVolumeUp:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Media, VolumeStep);
                 break;
-            case EventAction.ClassicMediaVolumeDown:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.MEDIA, -VolumeStep);
+            case EventAction.MediaVolumeDown:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Media, -VolumeStep);
                 break;
-            case EventAction.ClassicMediaMute:
-                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.MEDIA);
+            case EventAction.MediaVolumeMute:
+                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.Media);
                 break;
-            case EventAction.StreamingMonitorMediaVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.MEDIA, VolumeStep);
+            case EventAction.MediaMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Media, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMediaVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.MEDIA, -VolumeStep);
+            case EventAction.MediaMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Media, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMediaMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitor, DeviceRole.MEDIA);
+            case EventAction.MediaMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Media);
                 break;
-            case EventAction.StreamingStreamMediaVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.MEDIA, VolumeStep);
+            case EventAction.MediaStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Media, VolumeStep);
                 break;
-            case EventAction.StreamingStreamMediaVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.MEDIA, -VolumeStep);
+            case EventAction.MediaStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Media, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamMediaMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Stream, DeviceRole.MEDIA);
+            case EventAction.MediaStreamVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Streaming, DeviceRole.Media);
                 break;
-            case EventAction.ClassicMediaPrevDevice:
-                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.MEDIA, e.Source);
+            case EventAction.MediaPreviousDevice:
+                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.Media, e.Source);
                 break;
-            case EventAction.ClassicMediaNextDevice:
-                _deviceChangeActionHandler.SetNextDevice(DeviceRole.MEDIA, e.Source);
+            case EventAction.MediaNextDevice:
+                _deviceChangeActionHandler.SetNextDevice(DeviceRole.Media, e.Source);
                 break;
-            case EventAction.ClassicAuxVolumeUp:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.AUX, VolumeStep);
+            case EventAction.AuxVolumeUp:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Aux, VolumeStep);
                 break;
-            case EventAction.ClassicAuxVolumeDown:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.AUX, -VolumeStep);
+            case EventAction.AuxVolumeDown:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.Aux, -VolumeStep);
                 break;
-            case EventAction.ClassicAuxMute:
-                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.AUX);
+            case EventAction.AuxVolumeMute:
+                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.Aux);
                 break;
-            case EventAction.StreamingMonitorAuxVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.AUX, VolumeStep);
+            case EventAction.AuxMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Aux, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorAuxVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.AUX, -VolumeStep);
+            case EventAction.AuxMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Aux, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorAuxMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitor, DeviceRole.AUX);
+            case EventAction.AuxMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitoring, DeviceRole.Aux);
                 break;
-            case EventAction.StreamingStreamAuxVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.AUX, VolumeStep);
+            case EventAction.AuxStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Aux, VolumeStep);
                 break;
-            case EventAction.StreamingStreamAuxVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.AUX, -VolumeStep);
+            case EventAction.AuxStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.Aux, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamAuxMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Stream, DeviceRole.AUX);
+            case EventAction.AuxStreamVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Streaming, DeviceRole.Aux);
                 break;
-            case EventAction.ClassicAuxPrevDevice:
-                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.AUX, e.Source);
+            case EventAction.AuxPreviousDevice:
+                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.Aux, e.Source);
                 break;
-            case EventAction.ClassicAuxNextDevice:
-                _deviceChangeActionHandler.SetNextDevice(DeviceRole.AUX, e.Source);
+            case EventAction.AuxNextDevice:
+                _deviceChangeActionHandler.SetNextDevice(DeviceRole.Aux, e.Source);
                 break;
-            case EventAction.ClassicMicVolumeUp:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.MIC, VolumeStep);
+            case EventAction.MicVolumeUp:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.ChatCapture, VolumeStep);
                 break;
-            case EventAction.ClassicMicVolumeDown:
-                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.MIC, -VolumeStep);
+            case EventAction.MicVolumeDown:
+                _volumeActionHandler.SetClassicVolume(e.Source, DeviceRole.ChatCapture, -VolumeStep);
                 break;
-            case EventAction.ClassicMicMute:
-                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.MIC);
+            case EventAction.MicVolumeMute:
+                _volumeActionHandler.SetClassicMute(e.Source, DeviceRole.ChatCapture);
                 break;
-            case EventAction.StreamingMonitorMicVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.MIC, VolumeStep);
+            case EventAction.MicMonitorVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatCapture, VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMicVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitor, DeviceRole.MIC, -VolumeStep);
+            case EventAction.MicMonitorVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatCapture, -VolumeStep);
                 break;
-            case EventAction.StreamingMonitorMicMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitor, DeviceRole.MIC);
+            case EventAction.MicMonitorVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Monitoring, DeviceRole.ChatCapture);
                 break;
-            case EventAction.StreamingStreamMicVolumeUp:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.MIC, VolumeStep);
+            case EventAction.MicStreamVolumeUp:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatCapture, VolumeStep);
                 break;
-            case EventAction.StreamingStreamMicVolumeDown:
-                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Stream, DeviceRole.MIC, -VolumeStep);
+            case EventAction.MicStreamVolumeDown:
+                _volumeActionHandler.AdjustStreamVolume(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatCapture, -VolumeStep);
                 break;
-            case EventAction.StreamingStreamMicMute:
-                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Stream, DeviceRole.MIC);
+            case EventAction.MicStreamVolumeMute:
+                _volumeActionHandler.SetStreamMute(e.Source, StreamRedirectionId.Streaming, DeviceRole.ChatCapture);
                 break;
-            case EventAction.ClassicMicPrevDevice:
-                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.MIC, e.Source);
+            case EventAction.MicPreviousDevice:
+                _deviceChangeActionHandler.SetPreviousDevice(DeviceRole.ChatCapture, e.Source);
                 break;
-            case EventAction.ClassicMicNextDevice:
-                _deviceChangeActionHandler.SetNextDevice(DeviceRole.MIC, e.Source);
+            case EventAction.MicNextDevice:
+                _deviceChangeActionHandler.SetNextDevice(DeviceRole.ChatCapture, e.Source);
                 break;
         }
     }
@@ -320,14 +320,14 @@ public class EventActionHandlerService : IEventActionHandlerService
         // here is ignored without logging.
         switch (action.Type)
         {
-            case ActionType.BOOLEAN:
+            case ActionType.Toggle:
                 (action as IAction<bool>).SetActionValueFromSystem((bool)actionValueChangedData.Value);
                 break;
-            case ActionType.NUMERIC:
+            case ActionType.FiniteRange:
                 (action as IAction<float>).SetActionValueFromSystem(GetVolumeValue(actionValueChangedData.Value));
                 break;
             // Zeroary actions carry no value; a fresh object is passed only to fire the action.
-            case ActionType.ZEROARY:
+            case ActionType.Trigger:
                 (action as IAction<object>).SetActionValueFromSystem(new object());
                 break;
         }

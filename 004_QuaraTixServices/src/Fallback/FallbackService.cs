@@ -334,8 +334,8 @@ namespace QuaraTix.Services.Fallback
         /// <inheritdoc />
         public IEnumerable<KeyValuePair<DeviceRole, IEnumerable<ExtendedFallbackDeviceData>>> Link(DeviceRole sourceRole)
         {
-            // Media cannot be a link source, so the lists are returned unchanged.
-            if (sourceRole == DeviceRole.Media)
+            // ChatCapture cannot be a link source, so the lists are returned unchanged.
+            if (sourceRole == DeviceRole.ChatCapture)
             {
                 return GetFallbackDevices();
             }
@@ -343,7 +343,7 @@ namespace QuaraTix.Services.Fallback
             _fallbackListManager.LinkAllRenderRoles(sourceRole);
             var modifiedFallbackDevices = GetFallbackDevices();
 
-            foreach (var role in _roles.Where(r => r != DeviceRole.Media))
+            foreach (var role in _roles.Where(r => r != DeviceRole.ChatCapture))
             {
                 var fallbackDevices = modifiedFallbackDevices.FirstOrDefault(x => x.Key == role).Value;
                 if (fallbackDevices == null)
@@ -535,14 +535,14 @@ namespace QuaraTix.Services.Fallback
 
             if (dataFlow == DeviceDataFlow.Render)
             {
-                foreach (var role in _roles.Where(r => r != DeviceRole.Media))
+                foreach (var role in _roles.Where(r => r != DeviceRole.ChatCapture))
                 {
                     ExcludeOrSetFirst(role, e.DeviceID);
                 }
             }
             else
             {
-                ExcludeOrSetFirst(DeviceRole.Media, e.DeviceID);
+                ExcludeOrSetFirst(DeviceRole.ChatCapture, e.DeviceID);
             }
         }
 
@@ -619,7 +619,7 @@ namespace QuaraTix.Services.Fallback
 
                     case State.Unplugged:
                     case State.Disabled:
-                    case State.NotPresent:
+                    case State.Notpresent:
                         SetDeviceActiveState(e.DeviceID, false);
                         // Both wireless flags are cleared on unplug, so a stale "connected" flag
                         // cannot make the device look usable once it becomes active again.
@@ -660,12 +660,12 @@ namespace QuaraTix.Services.Fallback
 
         private List<DeviceRole> GetDeviceDataFlowRoles(DeviceDataFlow dataFlow)
         {
-            // Render devices belong to every role except Media, and any other data flow belongs to
-            // Media only.
-            var roles = new List<DeviceRole> { DeviceRole.Media };
+            // Render devices belong to every role except ChatCapture, and any other data flow belongs
+            // to ChatCapture only.
+            var roles = new List<DeviceRole> { DeviceRole.ChatCapture };
             if (dataFlow == DeviceDataFlow.Render)
             {
-                roles = _roles.Where(r => r != DeviceRole.Media).ToList();
+                roles = _roles.Where(r => r != DeviceRole.ChatCapture).ToList();
             }
 
             return roles;
@@ -832,14 +832,14 @@ namespace QuaraTix.Services.Fallback
 
             if (device.DataFlow == DeviceDataFlow.Render)
             {
-                foreach (var role in _roles.Where(r => r != DeviceRole.Media))
+                foreach (var role in _roles.Where(r => r != DeviceRole.ChatCapture))
                 {
                     FallbackOnDevice(role, deviceId);
                 }
             }
             else
             {
-                FallbackOnDevice(DeviceRole.Media, deviceId);
+                FallbackOnDevice(DeviceRole.ChatCapture, deviceId);
             }
         }
 

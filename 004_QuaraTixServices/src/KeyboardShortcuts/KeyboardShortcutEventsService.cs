@@ -11,7 +11,7 @@ namespace QuaraTix.Services.KeyboardShortcuts
     public class KeyboardShortcutEventsService : IKeyboardShortcutEventsService
     {
         private const string EventKeyboardShortcut = "EVENT_KEYBOARD_SHORTCUT";
-        private const ActionSource ActionKeyboardShortcut = ActionSource.Hotkey;
+        private const ActionSource ActionKeyboardShortcut = ActionSource.KeyboardShortcut;
 
         public event EventHandler<ActionEventArgs> ShortcutTriggered;
         private readonly IGGWebSocketService _ggWebSocketService;

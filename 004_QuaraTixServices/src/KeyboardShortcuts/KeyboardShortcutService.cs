@@ -147,7 +147,7 @@ namespace QuaraTix.Services.KeyboardShortcuts
         {
             var allSonarShortcuts = GetShortcuts().ToList();
 
-            var (changeDeviceShortcut, changeDeviceShortcuts) = GetRenderShortcutsData(sourceRole, Type.DeviceChange,
+            var (changeDeviceShortcut, changeDeviceShortcuts) = GetRenderShortcutsData(sourceRole, Type.NextDevice,
                 allSonarShortcuts);
             var (sourcePreviousDevice, renderPreviousDeviceShortcuts) =
                 GetRenderShortcutsData(sourceRole, Type.PreviousDevice, allSonarShortcuts);

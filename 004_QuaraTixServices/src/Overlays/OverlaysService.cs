@@ -62,7 +62,7 @@ namespace QuaraTix.Services.Overlays
                 Name = VolumeOverlayName,
                 DisplayName = "quaratix.settings.overlays.volume",
                 DefaultEnabledValue = true,
-                Type = OverlayType.Short,
+                Type = OverlayType.Feedback,
                 DurationSeconds = DefaultDuration,
                 DefaultPosition = DefaultPosition
             },
@@ -71,7 +71,7 @@ namespace QuaraTix.Services.Overlays
                 Name = MuteOverlayName,
                 DisplayName = "quaratix.settings.overlays.mute",
                 DefaultEnabledValue = true,
-                Type = OverlayType.Short,
+                Type = OverlayType.Feedback,
                 DurationSeconds = DefaultDuration,
                 DefaultPosition = DefaultPosition
             },
@@ -80,7 +80,7 @@ namespace QuaraTix.Services.Overlays
                 Name = MultipleVolumeMuteOverlayName,
                 DisplayName = "quaratix.settings.overlays.multipleActions",
                 DefaultEnabledValue = true,
-                Type = OverlayType.Short,
+                Type = OverlayType.Feedback,
                 DurationSeconds = DefaultDuration,
                 DefaultPosition = DefaultPosition
             },
@@ -89,7 +89,7 @@ namespace QuaraTix.Services.Overlays
                 Name = DeviceChangeOverlayName,
                 DisplayName = "quaratix.settings.overlays.deviceChange",
                 DefaultEnabledValue = true,
-                Type = OverlayType.Short,
+                Type = OverlayType.Feedback,
                 DurationSeconds = DefaultDuration,
                 DefaultPosition = DefaultPosition
             }
@@ -529,8 +529,8 @@ namespace QuaraTix.Services.Overlays
                 Title = title,
                 Content = content,
                 Color = OverlayColor.Red,
-                Icon = OverlayIconId.MultipleActions,
-                SecondaryIcon = OverlayIconId.None,
+                Icon = OverlayIconId.Sonar,
+                SecondaryIcon = OverlayIconId.Default,
                 ShowVolumeSlider = false
             };
 
@@ -548,8 +548,8 @@ namespace QuaraTix.Services.Overlays
                 Color = OverlayColor.Red,
                 Icon = GetIconId(role),
                 SecondaryIcon = direction == OverlayVolumeDirection.Up
-                    ? OverlayIconId.ActionVolumeUp
-                    : OverlayIconId.ActionVolumeDown,
+                    ? OverlayIconId.VolumeLevelUp
+                    : OverlayIconId.VolumeLevelDown,
                 Volume = Convert.ToInt32(volume * 100),
                 IsMuted = false,
                 ShowVolumeSlider = true
@@ -568,8 +568,8 @@ namespace QuaraTix.Services.Overlays
                 Color = OverlayColor.Red,
                 Icon = GetIconId(feature),
                 SecondaryIcon = direction == OverlayVolumeDirection.Up
-                    ? OverlayIconId.ActionVolumeUp
-                    : OverlayIconId.ActionVolumeDown,
+                    ? OverlayIconId.VolumeLevelUp
+                    : OverlayIconId.VolumeLevelDown,
                 Volume = Convert.ToInt32(volume * 100),
                 IsMuted = false,
                 ShowVolumeSlider = true
@@ -588,7 +588,7 @@ namespace QuaraTix.Services.Overlays
                 Content = GetContent(role, redirectionId),
                 Color = OverlayColor.Red,
                 Icon = GetIconId(role),
-                SecondaryIcon = isMuted ? OverlayIconId.MuteSelfOff : OverlayIconId.MuteSelfOn,
+                SecondaryIcon = isMuted ? OverlayIconId.SpeakerMuted : OverlayIconId.Speaker,
                 Volume = Convert.ToInt32(volume * 100),
                 IsMuted = isMuted,
                 ShowVolumeSlider = true
@@ -608,7 +608,7 @@ namespace QuaraTix.Services.Overlays
                 Content = GetContent(feature),
                 Color = OverlayColor.Red,
                 Icon = GetIconId(feature),
-                SecondaryIcon = isMuted ? OverlayIconId.MuteSelfOff : OverlayIconId.MuteSelfOn,
+                SecondaryIcon = isMuted ? OverlayIconId.SpeakerMuted : OverlayIconId.Speaker,
                 Volume = Convert.ToInt32(volume * 100),
                 IsMuted = isMuted,
                 ShowVolumeSlider = true
@@ -628,8 +628,8 @@ namespace QuaraTix.Services.Overlays
                 Color = OverlayColor.Red,
                 Icon = GetIconId(role),
                 SecondaryIcon = direction == OverlayDeviceChangeDirection.Next
-                    ? OverlayIconId.ActionSwitchNext
-                    : OverlayIconId.ActionSwitchPrevious,
+                    ? OverlayIconId.NextDevice
+                    : OverlayIconId.PreviousDevice,
                 Volume = 0,
                 IsMuted = false,
                 ShowVolumeSlider = false
@@ -703,7 +703,7 @@ namespace QuaraTix.Services.Overlays
                 case null:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.MasterStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -720,7 +720,7 @@ namespace QuaraTix.Services.Overlays
                 case DeviceRole.Game:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.GameStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -734,10 +734,10 @@ namespace QuaraTix.Services.Overlays
                     }
 
                     break;
-                case DeviceRole.Chat:
+                case DeviceRole.ChatRender:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.ChatStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -754,7 +754,7 @@ namespace QuaraTix.Services.Overlays
                 case DeviceRole.Media:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.MediaStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -771,7 +771,7 @@ namespace QuaraTix.Services.Overlays
                 case DeviceRole.Aux:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.AuxStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -785,10 +785,10 @@ namespace QuaraTix.Services.Overlays
                     }
 
                     break;
-                case DeviceRole.Mic:
+                case DeviceRole.ChatCapture:
                     switch (redirectionId)
                     {
-                        case StreamRedirectionId.Stream:
+                        case StreamRedirectionId.Streaming:
                             content = _ggLocalizationService.Quaratix.Actions.MicStream;
                             break;
                         case StreamRedirectionId.Monitoring:
@@ -843,19 +843,19 @@ namespace QuaraTix.Services.Overlays
                 switch (role)
                 {
                     case DeviceRole.Aux:
-                        iconId = OverlayIconId.AuxVolume;
+                        iconId = OverlayIconId.AuxVad;
                         break;
-                    case DeviceRole.Chat:
-                        iconId = OverlayIconId.ChatVolume;
+                    case DeviceRole.ChatRender:
+                        iconId = OverlayIconId.ChatVad;
                         break;
                     case DeviceRole.Game:
-                        iconId = OverlayIconId.GameVolume;
+                        iconId = OverlayIconId.GameVad;
                         break;
                     case DeviceRole.Media:
-                        iconId = OverlayIconId.MediaVolume;
+                        iconId = OverlayIconId.MediaVad;
                         break;
-                    case DeviceRole.Mic:
-                        iconId = OverlayIconId.Microphone;
+                    case DeviceRole.ChatCapture:
+                        iconId = OverlayIconId.MicVad;
                         break;
                     default:
                         throw new ArgumentException($"Unknown role '{role}'", nameof(role));
@@ -863,7 +863,7 @@ namespace QuaraTix.Services.Overlays
             }
             else
             {
-                iconId = OverlayIconId.MasterVolume;
+                iconId = OverlayIconId.MasterVad;
             }
 
             return iconId;
@@ -878,7 +878,7 @@ namespace QuaraTix.Services.Overlays
             switch (feature)
             {
                 case Feature.HeadphoneOut:
-                    iconId = OverlayIconId.Headphone;
+                    iconId = OverlayIconId.HeadphoneOut;
                     break;
                 case Feature.LineOut:
                     iconId = OverlayIconId.Speaker;

@@ -133,7 +133,7 @@ public class QuicksetService : IQuicksetService
             // Single throws unless exactly one selected config targets the Render device; that
             // throw lands in the catch below and is only logged.
             var selectedMainConfig = _configsService.GetSelectedConfigs()
-                .Single(selectedConfig => selectedConfig.VirtualAudioDevice == VirtualAudioDevice.Render);
+                .Single(selectedConfig => selectedConfig.VirtualAudioDevice == VirtualAudioDevice.Game);
 
             await _ggQuicksetService
                 .PostDefaultConfig(new QuicksetConfig
@@ -153,7 +153,7 @@ public class QuicksetService : IQuicksetService
     {
         try
         {
-            var configs = _configsService.GetConfigs(VirtualAudioDevice.Render);
+            var configs = _configsService.GetConfigs(VirtualAudioDevice.Game);
             var request = new UpdatePresetsPayloadV1();
 
             foreach (var config in configs)
@@ -302,7 +302,7 @@ public class QuicksetService : IQuicksetService
         // The Render config is the one profiles drive; Single throws unless exactly one is
         // selected.
         var selectedMainConfig = _configsService.GetSelectedConfigs()
-            .Single(selectedConfig => selectedConfig.VirtualAudioDevice == VirtualAudioDevice.Render);
+            .Single(selectedConfig => selectedConfig.VirtualAudioDevice == VirtualAudioDevice.Game);
 
         var sonarConfig = quicksetConfigs.FirstOrDefault(x => x.Type == Quickset.SonarConfigType);
 
@@ -345,7 +345,7 @@ public class QuicksetService : IQuicksetService
         if (!e.ShouldNotifyQuickset)
             return;
 
-        if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Render)
+        if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Game)
             return;
 
         await _ggQuicksetService
@@ -358,7 +358,7 @@ public class QuicksetService : IQuicksetService
 
     private async void OnConfigDeleted(object sender, ConfigEventArgs e)
     {
-        if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Render)
+        if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Game)
             return;
 
         await _ggQuicksetService

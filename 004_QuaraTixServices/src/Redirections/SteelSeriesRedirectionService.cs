@@ -78,7 +78,7 @@ public class SteelSeriesRedirectionService : ISteelSeriesRedirectionService
 		{
 			_classicRedirectionService.SetRenderRedirectionsDeviceId(deviceId);
 		}
-		else if (_modeService.ModeId.Equals(ModeId.Streamer))
+		else if (_modeService.ModeId.Equals(ModeId.Stream))
 		{
 			_streamRedirectionService.SetDeviceId(Models.Redirection.StreamRedirectionId.Monitoring, deviceId);
 		}
@@ -89,9 +89,9 @@ public class SteelSeriesRedirectionService : ISteelSeriesRedirectionService
 		// Capture routing follows the same mode split: classic chat capture or the streamer mic.
 		if (_modeService.ModeId.Equals(ModeId.Classic))
 		{
-			_classicRedirectionService.SetDeviceId(Models.Redirection.RedirectionId.ChatCapture, deviceId);
+			_classicRedirectionService.SetDeviceId(Models.Redirection.RedirectionId.Mic, deviceId);
 		}
-		else if (_modeService.ModeId.Equals(ModeId.Streamer))
+		else if (_modeService.ModeId.Equals(ModeId.Stream))
 		{
 			_streamRedirectionService.SetDeviceId(Models.Redirection.StreamRedirectionId.Mic, deviceId);
 		}

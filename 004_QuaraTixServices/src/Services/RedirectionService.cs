@@ -35,15 +35,15 @@ public partial class RedirectionService : IClassicRedirectionService, IRedirecti
 {
     private static readonly IEnumerable<RedirectionId> _libClassicRedirectionIds = new List<RedirectionId>
     {
-        RedirectionId.MicRight,
-        RedirectionId.Main
+        RedirectionId.Chat,
+        RedirectionId.Mic
     };
 
     private static readonly IEnumerable<RedirectionId> _libRedirectionIds = new List<RedirectionId>
     {
-        RedirectionId.MicRight,
-        RedirectionId.Main,
-        RedirectionId.MicListener
+        RedirectionId.Chat,
+        RedirectionId.Mic,
+        RedirectionId.MicCopy
     };
     
     private const string SonarEventRedirectionStatusUpdate = "SONAR_EVENT_REDIRECTION_STATUS_UPDATE";
@@ -311,12 +311,12 @@ public partial class RedirectionService
 
     public bool IsMicPlayerEnabled
     {
-        get => _redirectionEngine.IsEnabled(RedirectionId.MicMixer);
+        get => _redirectionEngine.IsEnabled(RedirectionId.MicPlayer);
         set
         {
-            _redirectionEngine.SetEnabled(RedirectionId.MicMixer, value);
+            _redirectionEngine.SetEnabled(RedirectionId.MicPlayer, value);
             // The redirection is still enabled without a device; only a warning is logged.
-            if (value && string.IsNullOrEmpty(_redirectionEngine.GetOutputDeviceId(RedirectionId.MicMixer)))
+            if (value && string.IsNullOrEmpty(_redirectionEngine.GetOutputDeviceId(RedirectionId.MicPlayer)))
             {
                 _logger.Warning("Cannot start mic recorder redirection without device");
             }
@@ -432,15 +432,15 @@ public partial class RedirectionService
 
     private void SetVadDeviceIds()
     {
-        var vadDeviceId = GetVadDeviceId(DeviceRole.Base, DeviceDataFlow.Render);
+        var vadDeviceId = GetVadDeviceId(DeviceRole.ChatCapture, DeviceDataFlow.Render);
         // The VAD device is used only if it exists and is currently active.
         if (!string.IsNullOrEmpty(vadDeviceId) && _audioDeviceService.GetActiveAudioDevice(vadDeviceId) != null)
         {
             var vaId = vadDeviceId;
             _logger.Debug($"Sonar mic device set for redirection");
-            _redirectionEngine.SetOutputDeviceId(RedirectionId.Main, vaId);
-            _redirectionEngine.SetInputDeviceId(RedirectionId.MicListener, vaId);
-            _redirectionEngine.SetInputDeviceId(RedirectionId.MicMixer, vaId);
+            _redirectionEngine.SetOutputDeviceId(RedirectionId.Mic, vaId);
+            _redirectionEngine.SetInputDeviceId(RedirectionId.MicCopy, vaId);
+            _redirectionEngine.SetInputDeviceId(RedirectionId.MicPlayer, vaId);
         }
         else
         {
@@ -448,9 +448,9 @@ public partial class RedirectionService
             // Otherwise the three slots are set to an empty string so no stale VAD device stays in
             // the engine.
             var vaId = string.Empty;
-            _redirectionEngine.SetOutputDeviceId(RedirectionId.Main, vaId);
-            _redirectionEngine.SetInputDeviceId(RedirectionId.MicListener, vaId);
-            _redirectionEngine.SetInputDeviceId(RedirectionId.MicMixer, vaId);
+            _redirectionEngine.SetOutputDeviceId(RedirectionId.Mic, vaId);
+            _redirectionEngine.SetInputDeviceId(RedirectionId.MicCopy, vaId);
+            _redirectionEngine.SetInputDeviceId(RedirectionId.MicPlayer, vaId);
         }
     }
 
@@ -604,12 +604,12 @@ public partial class RedirectionService
     /// </summary>
     private void StartRedirections()
     {
-        StartRedirection(RedirectionId.MicLeft);
-        StartRedirection(RedirectionId.MicRight);
-        StartRedirection(RedirectionId.Main);
-        StartRedirection(RedirectionId.MediaLeft);
-        StartRedirection(RedirectionId.MediaRight);
-        StartRedirection(RedirectionId.MicListener);
+        StartRedirection(RedirectionId.Game);
+        StartRedirection(RedirectionId.Chat);
+        StartRedirection(RedirectionId.Mic);
+        StartRedirection(RedirectionId.Media);
+        StartRedirection(RedirectionId.Aux);
+        StartRedirection(RedirectionId.MicCopy);
     }
 
     /// <summary>
@@ -619,7 +619,7 @@ public partial class RedirectionService
     private void ResetDisabledDeviceRedirection(RedirectionId id)
     {
         string? deviceId;
-        if (id != RedirectionId.Main)
+        if (id != RedirectionId.Mic)
         {
             deviceId = _redirectionEngine.GetOutputDeviceId(id);
             if (!string.IsNullOrEmpty(deviceId) && _audioDeviceService.GetActiveAudioDevice(deviceId) == null)
@@ -658,8 +658,8 @@ public partial class RedirectionService
 
     private bool IsStreamMonitoringActivable()
     {
-        var chatDeviceId = _streamRedirectionRepository.GetDeviceId(StreamRedirectionId.ChatRender);
-        var gameDeviceId = _streamRedirectionRepository.GetDeviceId(StreamRedirectionId.GameRender);
+        var chatDeviceId = _streamRedirectionRepository.GetDeviceId(StreamRedirectionId.Monitoring);
+        var gameDeviceId = _streamRedirectionRepository.GetDeviceId(StreamRedirectionId.Streaming);
         // Locked when chat and game render share a device or chat has none, e.g. both "A", or chat
         // "" and game "B".
         IsStreamMonitoringLocked = gameDeviceId == chatDeviceId || string.IsNullOrEmpty(chatDeviceId);
@@ -687,7 +687,7 @@ public partial class RedirectionService
 
         // Raised after the repository and the device stream have been updated, with the chat
         // render device at that moment.
-        StreamMonitoringStateChanged?.Invoke(this, new StreamMonitoringStateChangedEventArgs(_streamRedirectionRepository.GetDeviceId(StreamRedirectionId.ChatRender), isEnabled));
+        StreamMonitoringStateChanged?.Invoke(this, new StreamMonitoringStateChangedEventArgs(_streamRedirectionRepository.GetDeviceId(StreamRedirectionId.Monitoring), isEnabled));
     }
 
     private void RefreshStreamMonitoring()
@@ -719,9 +719,9 @@ public partial class RedirectionService
     /// </summary>
     private void EnableStreamMonitoring()
     {
-        _streamRedirections[StreamRedirectionId.ChatRender].SetTargetDeviceId(string.Empty);
+        _streamRedirections[StreamRedirectionId.Monitoring].SetTargetDeviceId(string.Empty);
         _deviceStreamRedirection.Stop();
-        _deviceStreamRedirection.Start(_streamRedirections[StreamRedirectionId.GameRender].GetDeviceId(), _streamRedirections[StreamRedirectionId.ChatRender].GetDeviceId());
+        _deviceStreamRedirection.Start(_streamRedirections[StreamRedirectionId.Streaming].GetDeviceId(), _streamRedirections[StreamRedirectionId.Monitoring].GetDeviceId());
     }
 
     private void DisableStreamMonitoring()
@@ -729,7 +729,7 @@ public partial class RedirectionService
         _deviceStreamRedirection.Stop();
         // Reapplying chat render restores its normal stream mode routing once the device stream
         // has stopped.
-        _streamRedirections[StreamRedirectionId.ChatRender].ApplyStreamModeRedirection();
+        _streamRedirections[StreamRedirectionId.Monitoring].ApplyStreamModeRedirection();
     }
 
     private StreamRedirection GetStreamRedirectionModel(StreamRedirectionId id)

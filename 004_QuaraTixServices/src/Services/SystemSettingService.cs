@@ -31,7 +31,7 @@ namespace QuaraTix.Services.Services
             try
             {
                 // AudioApplicationsVolume is the only id handled; any other id is rejected.
-                if (id is SystemSettingId.AudioApplicationsVolume)
+                if (id is SystemSettingId.AudioApplicationVolume)
                 {
                     // Both the major version and the build must meet the threshold; an older build
                     // opens the general sound page instead.

@@ -37,9 +37,9 @@ namespace QuaraTix.Services.SonarDevices
         /// Main endpoints are always enabled by SetupClassicDevices; side endpoints are enabled
         /// only when the saved setting allows it.
         /// </summary>
-        private static readonly DeviceRole[] _mainVads = new[] { DeviceRole.Media, DeviceRole.Game, DeviceRole.Chat };
+        private static readonly DeviceRole[] _mainVads = new[] { DeviceRole.Media, DeviceRole.Game, DeviceRole.ChatRender };
 
-        private static readonly DeviceRole[] _sideVads = new[] { DeviceRole.CHATRENDER, DeviceRole.CHATCAPTURE };
+        private static readonly DeviceRole[] _sideVads = new[] { DeviceRole.Aux, DeviceRole.ChatCapture };
 
         /// <summary>
         /// Maps each main role to the default role it takes. Stream and the side roles have no
@@ -48,9 +48,9 @@ namespace QuaraTix.Services.SonarDevices
         /// </summary>
         private static readonly Dictionary<DeviceRole, DeviceDefaultRoles> _defaultRoleByDeviceRole = new()
         {
-            { DeviceRole.Media, DeviceDefaultRoles.eMultimedia },
-            { DeviceRole.Game, DeviceDefaultRoles.eConsole },
-            { DeviceRole.Chat, DeviceDefaultRoles.eCommunications }
+            { DeviceRole.Media, DeviceDefaultRoles.Multimedia },
+            { DeviceRole.Game, DeviceDefaultRoles.Console },
+            { DeviceRole.ChatRender, DeviceDefaultRoles.Communications }
         };
 
         public SonarDeviceService(
@@ -208,7 +208,7 @@ namespace QuaraTix.Services.SonarDevices
             // _defaultRoleByDeviceRole.
             var devices = _audioDevicesInformationService.GetAudioDevices(state: State.Active)?.Where(device =>
                 device.Role is DeviceRole.Media or DeviceRole.Game ||
-                (device.DataFlow == DeviceDataFlow.Render && device.Role == DeviceRole.Chat)).ToList();
+                (device.DataFlow == DeviceDataFlow.Render && device.Role == DeviceRole.ChatRender)).ToList();
             if (devices != null)
             {
                 var tasks = GetDefaultRoleChangeTasks(devices);
@@ -306,7 +306,7 @@ namespace QuaraTix.Services.SonarDevices
 
             switch (modeId)
             {
-                case ModeId.Streamer:
+                case ModeId.Stream:
                     vadState = State.Active;
                     SetEnabled(DeviceRole.Stream, true);
                     // Defaults are set again once Stream is enabled.
@@ -340,8 +340,8 @@ namespace QuaraTix.Services.SonarDevices
             {
                 // Only side-endpoint changes are saved, so a switch made outside the app is kept
                 // for the next SetupClassicDevices. Other roles are ignored.
-                case DeviceRole.CHATCAPTURE:
-                case DeviceRole.CHATRENDER:
+                case DeviceRole.ChatCapture:
+                case DeviceRole.Aux:
                     // set setting in database
                     _deviceSettingRepository.Enable(device.Role, isEnabled);
                     if (isEnabled)

@@ -75,7 +75,7 @@ namespace QuaraTix.Services.SonarDevices
 
             // Chat capture is left out of tracking at startup.
             var vadSessions = aSessions
-                .Where(vadSession => !(vadSession.Key.DataFlow == DeviceDataFlow.Capture && vadSession.Key.Role == DeviceRole.Chat))
+                .Where(vadSession => !(vadSession.Key.DataFlow == DeviceDataFlow.Capture && vadSession.Key.Role == DeviceRole.ChatCapture))
                 .ToDictionary(x => x.Key, x => x.Value);
 
             foreach (var device in vadSessions.Keys)

@@ -47,13 +47,13 @@ namespace QuaraTix.Services.SonarDevices
         /// Root is handled like any other role for per-device volume and mute, but it is left out
         /// of _masterRoles. So it never drives or follows a master level or master mute.
         /// </summary>
-        private static readonly DeviceRole[]                                                                     _validRoles             = { DeviceRole.Game, DeviceRole.Chat, DeviceRole.Root, DeviceRole.Music, DeviceRole.Movie };
+        private static readonly DeviceRole[]                                                                     _validRoles             = { DeviceRole.Game, DeviceRole.ChatRender, DeviceRole.ChatCapture, DeviceRole.Media, DeviceRole.Aux };
         /// <summary>
         /// These are the roles a master control scales or mutes, and the roles a master value is
         /// derived from.
         /// </summary>
-        private static readonly DeviceRole[]                                                                     _masterRoles            = { DeviceRole.Game, DeviceRole.Chat, DeviceRole.Music, DeviceRole.Movie };
-        private static readonly StreamRedirectionId[]                                                            _streamRedirectionIds   = { StreamRedirectionId.Monitoring, StreamRedirectionId.Stream };
+        private static readonly DeviceRole[]                                                                     _masterRoles            = { DeviceRole.Game, DeviceRole.ChatRender, DeviceRole.Media, DeviceRole.Aux };
+        private static readonly StreamRedirectionId[]                                                            _streamRedirectionIds   = { StreamRedirectionId.Monitoring, StreamRedirectionId.Streaming };
         #endregion
 
         #region Private Fields
@@ -159,7 +159,7 @@ namespace QuaraTix.Services.SonarDevices
             {
                 if (!_registered)
                 {
-                    IEnumerable<AudioDevice> vads = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Output, State.Active | State.Disabled, true, false)
+                    IEnumerable<AudioDevice> vads = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Render, State.Active | State.Disabled, true, false)
                                                                                    .Where(x => _validRoles.Contains(x.Role));
 
                     _audioDevicesInteropService.VolumeChanged += VolumeChanged;
@@ -235,7 +235,7 @@ namespace QuaraTix.Services.SonarDevices
                 // Raising any master role above its mix master pulls the master up to match. For
                 // example, master 0.6 and Music set to 0.8 make the master 0.8. Lowering a role
                 // never lowers the master, and Root never moves it.
-                if (role != DeviceRole.Root && clampedVolume > currentVolume)
+                if (role != DeviceRole.ChatCapture && clampedVolume > currentVolume)
                 {
                     volumeInfo.Masters.Stream[id] = new VolumeSettings
                     {
@@ -836,8 +836,8 @@ namespace QuaraTix.Services.SonarDevices
 
                 _streamRedirectionService.SetVolume(StreamRedirectionId.Monitoring, vad.Role, _volumeRepository.GetStreamVolume(StreamRedirectionId.Monitoring, vad.Role));
                 _streamRedirectionService.SetMute(StreamRedirectionId.Monitoring,   vad.Role, _volumeRepository.GetStreamMute(StreamRedirectionId.Monitoring,     vad.Role));
-                _streamRedirectionService.SetVolume(StreamRedirectionId.Stream,     vad.Role, _volumeRepository.GetStreamVolume(StreamRedirectionId.Stream,         vad.Role));
-                _streamRedirectionService.SetMute(StreamRedirectionId.Stream,       vad.Role, _volumeRepository.GetStreamMute(StreamRedirectionId.Stream,           vad.Role));
+                _streamRedirectionService.SetVolume(StreamRedirectionId.Streaming,     vad.Role, _volumeRepository.GetStreamVolume(StreamRedirectionId.Streaming,         vad.Role));
+                _streamRedirectionService.SetMute(StreamRedirectionId.Streaming,       vad.Role, _volumeRepository.GetStreamMute(StreamRedirectionId.Streaming,           vad.Role));
             }
 
             if (_registered)
@@ -912,8 +912,8 @@ namespace QuaraTix.Services.SonarDevices
 
                 _streamRedirectionService.SetVolume(StreamRedirectionId.Monitoring, vad.Role, Constants.Volume.Max);
                 _streamRedirectionService.SetMute(StreamRedirectionId.Monitoring,   vad.Role, false);
-                _streamRedirectionService.SetVolume(StreamRedirectionId.Stream,     vad.Role, Constants.Volume.Max);
-                _streamRedirectionService.SetMute(StreamRedirectionId.Stream,       vad.Role, false);
+                _streamRedirectionService.SetVolume(StreamRedirectionId.Streaming,     vad.Role, Constants.Volume.Max);
+                _streamRedirectionService.SetMute(StreamRedirectionId.Streaming,       vad.Role, false);
             }
 
             // The classic master is recomputed as the loudest master-role endpoint, and a role

@@ -33,10 +33,10 @@ namespace QuaraTix.Services.SonarStatus
         /// </summary>
         private readonly List<DeviceRole> _vadStatusValidRoles = [
             DeviceRole.Game,
-            DeviceRole.Chat,
+            DeviceRole.ChatRender,
             DeviceRole.Media,
             DeviceRole.Aux,
-            DeviceRole.Microphone
+            DeviceRole.ChatCapture
             ];
         public event EventHandler<IEnumerable<VadStatus>>? VadStatusUpdated;
 
@@ -143,12 +143,12 @@ namespace QuaraTix.Services.SonarStatus
             if (_modeService.ModeId is Models.Modes.ModeId.Classic)
                 return _classicRedirectionService.GetDeviceId(redirectionId);
 
-            if (redirectionId is RedirectionId.aux)
-                return _streamRedirectionService.GetDeviceId(StreamRedirectionId.defaultAux);
+            if (redirectionId is RedirectionId.Aux)
+                return _streamRedirectionService.GetDeviceId(StreamRedirectionId.Monitoring);
 
-            string streamDevice = _streamRedirectionService.GetDeviceId(StreamRedirectionId.stream);
+            string streamDevice = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
             if (string.IsNullOrEmpty(streamDevice))
-                return _streamRedirectionService.GetDeviceId(StreamRedirectionId.monitoring);
+                return _streamRedirectionService.GetDeviceId(StreamRedirectionId.Monitoring);
 
             return streamDevice;
         }

@@ -504,6 +504,16 @@ namespace QuaraTix.Models.EventsActions
 
 
         OutPathSwitch,
+        GameVolumeMuteOn,
+        GameVolumeMuteOff,
+        ChatVolumeMuteOn,
+        ChatVolumeMuteOff,
+        MediaVolumeMuteOn,
+        MediaVolumeMuteOff,
+        AuxVolumeMuteOn,
+        AuxVolumeMuteOff,
+        MicVolumeMuteOn,
+        MicVolumeMuteOff,
     }
 
 }

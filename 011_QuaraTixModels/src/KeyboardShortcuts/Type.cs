@@ -8,5 +8,7 @@ namespace QuaraTix.Models.KeyboardShortcuts {
         Mute,
         NextDevice,
         PreviousDevice,
+        MuteOn,
+        MuteOff,
     }
 }

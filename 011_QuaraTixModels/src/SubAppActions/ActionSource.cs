@@ -5,5 +5,7 @@ namespace QuaraTix.Models.SubAppActions {
     public enum ActionSource {
         KeyboardShortcut,
         Hardware,
+        Undefined,
+        Web,
     }
 }

@@ -363,34 +363,34 @@ namespace QuaraTix.AudioRepository.Services
             AudioSetting filterTypeAudioSetting;
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQLowFilter;
                     break;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQLowMidFilter;
                     break;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQMidFilter;
                     break;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQPresenceFilter;
                     break;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQHighMidFilter;
                     break;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQHighFilter;
                     break;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQLowFilter2;
                     break;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQLowMidFilter2;
                     break;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQMidFilter2;
                     break;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     filterTypeAudioSetting = AudioSetting.CaptureParametricEQPresenceFilter2;
                     break;
                 default:
@@ -410,25 +410,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.CaptureParametricEQLowState;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.CaptureParametricEQLowMidState;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.CaptureParametricEQMidState;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.CaptureParametricEQPresenceState;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.CaptureParametricEQHighMidState;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.CaptureParametricEQHighState;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.CaptureParametricEQLowState2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.CaptureParametricEQLowMidState2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.CaptureParametricEQMidState2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.CaptureParametricEQPresenceState2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -438,25 +438,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.CaptureParametricEQLowQFactor;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.CaptureParametricEQLowMidQFactor;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.CaptureParametricEQMidQFactor;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.CaptureParametricEQPresenceQFactor;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.CaptureParametricEQHighMidQFactor;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.CaptureParametricEQHighQFactor;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.CaptureParametricEQLowQFactor2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.CaptureParametricEQLowMidQFactor2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.CaptureParametricEQMidQFactor2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.CaptureParametricEQPresenceQFactor2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -466,25 +466,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.CaptureParametricEQLowFreq;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.CaptureParametricEQLowMidFreq;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.CaptureParametricEQMidFreq;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.CaptureParametricEQPresenceFreq;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.CaptureParametricEQHighMidFreq;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.CaptureParametricEQHighFreq;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.CaptureParametricEQLowFreq2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.CaptureParametricEQLowMidFreq2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.CaptureParametricEQMidFreq2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.CaptureParametricEQPresenceFreq2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -494,25 +494,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.CaptureParametricEQLowGain;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.CaptureParametricEQLowMidGain;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.CaptureParametricEQMidGain;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.CaptureParametricEQPresenceGain;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.CaptureParametricEQHighMidGain;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.CaptureParametricEQHighGain;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.CaptureParametricEQLowGain2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.CaptureParametricEQLowMidGain2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.CaptureParametricEQMidGain2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.CaptureParametricEQPresenceGain2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -522,25 +522,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.CaptureParametricEQLowFilter;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.CaptureParametricEQLowMidFilter;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.CaptureParametricEQMidFilter;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.CaptureParametricEQPresenceFilter;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.CaptureParametricEQHighMidFilter;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.CaptureParametricEQHighFilter;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.CaptureParametricEQLowFilter2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.CaptureParametricEQLowMidFilter2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.CaptureParametricEQMidFilter2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.CaptureParametricEQPresenceFilter2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -686,25 +686,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filterType)
             {
-                case FilterType.Peak:
+                case FilterType.PeakingEQ:
                     return 0 ;
-                case FilterType.LowShelf:
+                case FilterType.LowShelving:
                     return 1;
-                case FilterType.HighShelf:
+                case FilterType.HighShelving:
                     return 2;
-                case FilterType.Lowpass:
+                case FilterType.LowPass:
                     return 3;
-                case FilterType.Highpass:
+                case FilterType.HighPass:
                     return 4;
-                case FilterType.Bandpass:
+                case FilterType.BandPassPeakQ:
                     return 5;
-                case FilterType.Notch:
+                case FilterType.NotchFilter:
                     return 6;
-                case FilterType.FiniteImpulseResponse:
+                case FilterType.BandPassPeak0dB:
                     return 7;
                 case FilterType.AllPass:
                     return 8;
-                case FilterType.PhaseInvert:
+                case FilterType.ByPass:
                     return 9;
                 default:
                     return -1;
@@ -721,25 +721,25 @@ namespace QuaraTix.AudioRepository.Services
             switch (filterID)
             {
                 case 0:
-                    return FilterType.Peak ;
+                    return FilterType.PeakingEQ ;
                 case 1:
-                    return FilterType.LowShelf;
+                    return FilterType.LowShelving;
                 case 2:
-                    return FilterType.HighShelf;
+                    return FilterType.HighShelving;
                 case 3:
-                    return FilterType.Lowpass;
+                    return FilterType.LowPass;
                 case 4:
-                    return FilterType.Highpass;
+                    return FilterType.HighPass;
                 case 5:
-                    return FilterType.Bandpass;
+                    return FilterType.BandPassPeakQ;
                 case 6:
-                    return FilterType.Notch;
+                    return FilterType.NotchFilter;
                 case 7:
-                    return FilterType.FiniteImpulseResponse;
+                    return FilterType.BandPassPeak0dB;
                 case 8:
                     return FilterType.AllPass;
                 case 9:
-                    return FilterType.PhaseInvert;
+                    return FilterType.ByPass;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filterID), filterID, "Unsupported EQ filter type");
             }
@@ -1023,34 +1023,34 @@ namespace QuaraTix.AudioRepository.Services
             AudioSetting filterTypeAudioSetting;
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQLowFilter;
                     break;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQLowMidFilter;
                     break;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQMidFilter;
                     break;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQPresenceFilter;
                     break;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQHighMidFilter;
                     break;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQHighFilter;
                     break;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQLowFilter2;
                     break;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQLowMidFilter2;
                     break;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQMidFilter2;
                     break;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     filterTypeAudioSetting = AudioSetting.RenderParametricEQPresenceFilter2;
                     break;
                 default:
@@ -1079,9 +1079,9 @@ namespace QuaraTix.AudioRepository.Services
                         return AudioSetting.RenderSpeakerFrontLeftChannelPosition;
                     case Channel.FrontRight:
                         return AudioSetting.RenderSpeakerFrontRightChannelPosition;
-                    case Channel.FrontCenter:
+                    case Channel.Center:
                         return AudioSetting.RenderSpeakerFrontCenterChannelPosition;
-                    case Channel.LowFrequencyEffects:
+                    case Channel.SubWoofer:
                         return AudioSetting.RenderSpeakerLowFrequencyEffectsChannelPosition;
                     case Channel.RearLeft:
                         return AudioSetting.RenderSpeakerRearLeftChannelPosition;
@@ -1111,9 +1111,9 @@ namespace QuaraTix.AudioRepository.Services
                         return AudioSetting.RenderSpeakerFrontLeftGain;
                     case Channel.FrontRight:
                         return AudioSetting.RenderSpeakerFrontRightGain;
-                    case Channel.FrontCenter:
+                    case Channel.Center:
                         return AudioSetting.RenderSpeakerFrontCenterGain;
-                    case Channel.LowFrequencyEffects:
+                    case Channel.SubWoofer:
                         return AudioSetting.RenderSpeakerLowFrequencyEffectsGain;
                     case Channel.RearLeft:
                         return AudioSetting.RenderSpeakerRearLeftGain;
@@ -1137,25 +1137,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.RenderParametricEQLowState;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.RenderParametricEQLowMidState;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.RenderParametricEQMidState;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.RenderParametricEQPresenceState;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.RenderParametricEQHighMidState;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.RenderParametricEQHighState;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.RenderParametricEQLowState2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.RenderParametricEQLowMidState2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.RenderParametricEQMidState2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.RenderParametricEQPresenceState2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -1165,25 +1165,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.RenderParametricEQLowQFactor;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.RenderParametricEQLowMidQFactor;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.RenderParametricEQMidQFactor;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.RenderParametricEQPresenceQFactor;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.RenderParametricEQHighMidQFactor;
-                case ParametricEQFilter.High :
+                case ParametricEQFilter.Filter6 :
                     return AudioSetting.RenderParametricEQHighQFactor;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.RenderParametricEQLowQFactor2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.RenderParametricEQLowMidQFactor2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.RenderParametricEQMidQFactor2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.RenderParametricEQPresenceQFactor2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -1193,25 +1193,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.RenderParametricEQLowFreq;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.RenderParametricEQLowMidFreq;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.RenderParametricEQMidFreq;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.RenderParametricEQPresenceFreq;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.RenderParametricEQHighMidFreq;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.RenderParametricEQHighFreq;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.RenderParametricEQLowFreq2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.RenderParametricEQLowMidFreq2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.RenderParametricEQMidFreq2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.RenderParametricEQPresenceFreq2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -1221,25 +1221,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.RenderParametricEQLowGain;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.RenderParametricEQLowMidGain;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.RenderParametricEQMidGain;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.RenderParametricEQPresenceGain;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.RenderParametricEQHighMidGain;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.RenderParametricEQHighGain;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.RenderParametricEQLowGain2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.RenderParametricEQLowMidGain2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.RenderParametricEQMidGain2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.RenderParametricEQPresenceGain2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);
@@ -1249,25 +1249,25 @@ namespace QuaraTix.AudioRepository.Services
         {
             switch (filter)
             {
-                case ParametricEQFilter.Low:
+                case ParametricEQFilter.Filter1:
                     return AudioSetting.RenderParametricEQLowFilter;
-                case ParametricEQFilter.LowMid:
+                case ParametricEQFilter.Filter2:
                     return AudioSetting.RenderParametricEQLowMidFilter;
-                case ParametricEQFilter.Mid:
+                case ParametricEQFilter.Filter3:
                     return AudioSetting.RenderParametricEQMidFilter;
-                case ParametricEQFilter.Presence:
+                case ParametricEQFilter.Filter4:
                     return AudioSetting.RenderParametricEQPresenceFilter;
-                case ParametricEQFilter.HighMid:
+                case ParametricEQFilter.Filter5:
                     return AudioSetting.RenderParametricEQHighMidFilter;
-                case ParametricEQFilter.High:
+                case ParametricEQFilter.Filter6:
                     return AudioSetting.RenderParametricEQHighFilter;
-                case ParametricEQFilter.Low2:
+                case ParametricEQFilter.Filter7:
                     return AudioSetting.RenderParametricEQLowFilter2;
-                case ParametricEQFilter.LowMid2:
+                case ParametricEQFilter.Filter8:
                     return AudioSetting.RenderParametricEQLowMidFilter2;
-                case ParametricEQFilter.Mid2:
+                case ParametricEQFilter.Filter9:
                     return AudioSetting.RenderParametricEQMidFilter2;
-                case ParametricEQFilter.Presence2:
+                case ParametricEQFilter.Filter10:
                     return AudioSetting.RenderParametricEQPresenceFilter2;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(filter), filter, ErrorMessageUnsupportedFilter);

@@ -48,17 +48,17 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
                 new Models.SubAppActions.Action.ChatMix(
                     new Guid("{12B9E3F0-9403-4181-981E-1EA6C1889418}"),
                     "CHATMIX_CHAT",
-                    EventAction.ChatMixIncreaseChat,
+                    EventAction.ChatMixChat,
                     Array.Empty<string>(),
                     () => string.Empty,
-                    _ => _chatMixActionHandler.SetChatmix(ActionSource.Service, ChatMixBalanceStep)),
+                    _ => _chatMixActionHandler.SetChatmix(ActionSource.Hardware, ChatMixBalanceStep)),
                 new Models.SubAppActions.Action.ChatMix(
                     new Guid("{8773F4C4-CBC3-4BC0-991B-3CF8317EB669}"),
                     "CHATMIX_GAME",
-                    EventAction.ChatMixIncreaseGame,
+                    EventAction.ChatMixGame,
                     Array.Empty<string>(),
                     () => string.Empty,
-                    _ => _chatMixActionHandler.SetChatmix(ActionSource.Service, -ChatMixBalanceStep))
+                    _ => _chatMixActionHandler.SetChatmix(ActionSource.Hardware, -ChatMixBalanceStep))
             };
 
             return actions;
@@ -67,7 +67,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         private void OnChatMixChangedHandler(object sender, ChatMixBalanceEventArgs e)
         {
             // Equal balances count as a move toward game.
-            var event_action = e.NewBalance > e.OldBalance ? EventAction.ChatMixIncreaseChat : EventAction.ChatMixIncreaseGame;
+            var event_action = e.NewBalance > e.OldBalance ? EventAction.ChatMixChat : EventAction.ChatMixGame;
 
             // Only Toggle actions match; the ChatMix actions created here must report Toggle or no
             // event is sent.

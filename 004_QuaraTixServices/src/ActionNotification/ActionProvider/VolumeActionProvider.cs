@@ -96,7 +96,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         {
             // Only DeviceRole.Mic has a classic mute action, so changes for any other role find
             // nothing and are dropped.
-            IActionBase action = GetClassicVolumeEventAction(ActionType.SetState, e.Role);
+            IActionBase action = GetClassicVolumeEventAction(ActionType.Toggle, e.Role);
             if(action is null)
             {
                 return;
@@ -109,7 +109,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         {
             // MASTER_MUTE is the only SetState action with EventAction.MasterMute, so every
             // classic master mute change maps to it.
-            IActionBase action = GetClassicMasterVolumeEventAction(ActionType.SetState, EventAction.MasterMute);
+            IActionBase action = GetClassicMasterVolumeEventAction(ActionType.Toggle, EventAction.MasterVolumeMute);
             if(action is null)
             {
                 return;
@@ -125,7 +125,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             // selects Up. NewVolume is sent as given, without the ×100 scaling used by the stream
             // volume actions.
             EventAction eventAction = e.PreviousVolume > e.NewVolume ? EventAction.MasterVolumeDown : EventAction.MasterVolumeUp;
-            IActionBase action = GetClassicMasterVolumeEventAction(ActionType.SetVolumeStep, eventAction);
+            IActionBase action = GetClassicMasterVolumeEventAction(ActionType.Trigger, eventAction);
             if(action is null)
             {
                 return;
@@ -138,7 +138,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         {
             // Returns without sending when no action matches the role and stream pair, so changes
             // for combinations not registered in CreateActions are not reported.
-            IActionBase action = GetStreamVolumeEventAction(ActionType.SetState, e.Role, e.StreamId);
+            IActionBase action = GetStreamVolumeEventAction(ActionType.Toggle, e.Role, e.StreamId);
             if(action is null)
             {
                 return;
@@ -156,7 +156,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
 
         private void OnStreamVolumeChangedHandler(object sender, StreamVolumeChangedEventArgs e)
         {
-            IActionBase action = GetStreamVolumeEventAction(ActionType.SetVolume, e.Role, e.StreamId);
+            IActionBase action = GetStreamVolumeEventAction(ActionType.FiniteRange, e.Role, e.StreamId);
             if(action is null)
             {
                 return;
@@ -175,7 +175,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         private void OnStreamMasterVolumeChangedHandler(object sender, StreamMasterVolumeChangedEventArgs e)
         {
             // Stream master actions carry no role, so the lookup is by type and redirection only.
-            IActionBase action = GetStreamMasterVolumeEventAction(ActionType.SetVolume, e.StreamId);
+            IActionBase action = GetStreamMasterVolumeEventAction(ActionType.FiniteRange, e.StreamId);
             if(action is null)
                 return;
             
@@ -188,7 +188,7 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         
         private void OnStreamMasterMuteChangedHandler(object sender, StreamMasterMuteChangedEventArgs e)
         {
-            IActionBase action = GetStreamMasterVolumeEventAction(ActionType.SetState, e.StreamId);
+            IActionBase action = GetStreamMasterVolumeEventAction(ActionType.Toggle, e.StreamId);
             if(action is null)
                 return;
             
@@ -229,12 +229,12 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[0] = new ClassicVolume<bool>(
                 new Guid("{8E480653-C2CE-4A24-89B3-679BDE3879C8}"), 
                 "MIC_MUTE", 
-                ActionType.SetState,
-                DeviceRole.Mic, 
-                EventAction.MuteClassicMicMute, 
+                ActionType.Toggle,
+                DeviceRole.ChatCapture, 
+                EventAction.MicVolumeMute, 
                 new [] { "streamer-mic" }, 
-                () => _sonarDeviceVolumeService.GetClassicMute(DeviceRole.Mic), 
-                value => _volumeActionHandler.SetClassicMute(ActionSource.GoXLR_APP, DeviceRole.Mic, value));
+                () => _sonarDeviceVolumeService.GetClassicMute(DeviceRole.ChatCapture), 
+                value => _volumeActionHandler.SetClassicMute(ActionSource.Hardware, DeviceRole.ChatCapture, value));
             
             //-------------------------------------
             // Stream master range
@@ -242,40 +242,40 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[1] = new StreamMasterVolume<bool>(
                 new Guid("{6DC5D1CC-8D57-4C0C-9D6E-B50A298ABEA7}"),
                 "MONITOR_MASTER_MUTE",
-                ActionType.SetState,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorMasterMute, 
-                () => _sonarDeviceVolumeService.GetStreamerMasterMute(StreamRedirectionId.Monitor), 
-                value => _volumeActionHandler.SetStreamMasterMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, value));
+                ActionType.Toggle,
+                StreamRedirectionId.Monitoring,
+                EventAction.MasterMonitorVolumeMute, 
+                () => _sonarDeviceVolumeService.GetStreamerMasterMute(StreamRedirectionId.Monitoring), 
+                value => _volumeActionHandler.SetStreamMasterMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, value));
             
             // Reports the level through GetVolume, so the value read on a mode change has the same
             // scale as the value sent by OnStreamMasterVolumeChangedHandler.
             actions[2] = new StreamMasterVolume<float>(
                 new Guid("{134D10A9-C5EA-41F0-BA81-19272F1E1804}"),
                 "MONITOR_MASTER_VOLUME",
-                ActionType.SetVolume,
-                StreamRedirectionId.Monitor,
-                EventAction.SetStreamMonitorMasterVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamerMasterVolume(StreamRedirectionId.Monitor)), 
-                value => _volumeActionHandler.SetStreamMasterVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, value));
+                ActionType.FiniteRange,
+                StreamRedirectionId.Monitoring,
+                EventAction.MasterMonitorVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamerMasterVolume(StreamRedirectionId.Monitoring)), 
+                value => _volumeActionHandler.SetStreamMasterVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, value));
 
             actions[3] = new StreamMasterVolume<bool>(
                 new Guid("{6EAC10DB-6BD6-4C81-9395-C159547336BC}"), 
                 "STREAMING_MASTER_MUTE",
-                ActionType.SetState,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingMasterMute, 
-                () => _sonarDeviceVolumeService.GetStreamerMasterMute(StreamRedirectionId.Stream), 
-                value => _volumeActionHandler.SetStreamMasterMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, value));
+                ActionType.Toggle,
+                StreamRedirectionId.Streaming,
+                EventAction.MasterStreamVolumeMute, 
+                () => _sonarDeviceVolumeService.GetStreamerMasterMute(StreamRedirectionId.Streaming), 
+                value => _volumeActionHandler.SetStreamMasterMute(ActionSource.Hardware, StreamRedirectionId.Streaming, value));
 
             actions[4] = new StreamMasterVolume<float>(
                 new Guid("{74B564BC-F6D1-44AE-8D6C-D32ECF343EA0}"), 
                 "STREAMING_MASTER_VOLUME",
-                ActionType.SetVolume,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingMasterVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamerMasterVolume(StreamRedirectionId.Stream)), 
-                value => _volumeActionHandler.SetStreamMasterVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, value));
+                ActionType.FiniteRange,
+                StreamRedirectionId.Streaming,
+                EventAction.MasterStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamerMasterVolume(StreamRedirectionId.Streaming)), 
+                value => _volumeActionHandler.SetStreamMasterVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, value));
 
             //-------------------------------------
             // Monitor game channel range
@@ -283,22 +283,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[5] = new StreamVolume<bool>(
                 new Guid("{B6C39EFC-E44E-4DA7-A6DB-8B05F26B00B5}"),
                 "MONITOR_GAME_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Game,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorGameMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitor, DeviceRole.Game),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Game, value));
+                StreamRedirectionId.Monitoring,
+                EventAction.GameMonitorVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitoring, DeviceRole.Game),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Game, value));
             
             actions[6] = new StreamVolume<float>(
                 new Guid("{5F2F099F-3BCD-442C-9D18-C77FCAF732FE}"), 
                 "MONITOR_GAME_VOLUME",
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Game,
-                StreamRedirectionId.Monitor, 
-                EventAction.SetStreamMonitorGameVolume,
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitor, DeviceRole.Game)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Game, value));
+                StreamRedirectionId.Monitoring, 
+                EventAction.GameMonitorVolumeChanged,
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.Game)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Game, value));
             
             //-------------------------------------
             // Stream streaming game channel range
@@ -306,22 +306,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[7] = new StreamVolume<bool>(
                 new Guid("{ACD048BA-3AB4-4930-B7AC-C6BFA34F31D6}"),
                 "STREAMING_GAME_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Game,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingGameMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Stream, DeviceRole.Game),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Game, value));
+                StreamRedirectionId.Streaming,
+                EventAction.GameStreamVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.Game),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Game, value));
             
             actions[8] = new StreamVolume<float>(
                 new Guid("{A07CD271-F6D3-408B-8993-BDE706B67E6C}"), 
                 "STREAMING_GAME_VOLUME", 
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Game,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingGameVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Stream, DeviceRole.Game)), 
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Game, value));
+                StreamRedirectionId.Streaming,
+                EventAction.GameStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Streaming, DeviceRole.Game)), 
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Game, value));
 
             //-------------------------------------
             // Monitor chat channel range
@@ -329,22 +329,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[9] = new StreamVolume<bool>(
                 new Guid("{5455CEA5-5288-4BCA-9338-D4AA9F1F05C2}"),
                 "MONITOR_CHAT_MUTE",
-                ActionType.SetState,
-                DeviceRole.Chat,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorChatMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitor, DeviceRole.Chat),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Chat, value));
+                ActionType.Toggle,
+                DeviceRole.ChatRender,
+                StreamRedirectionId.Monitoring,
+                EventAction.ChatMonitorVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitoring, DeviceRole.ChatRender),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.ChatRender, value));
             
             actions[10] = new StreamVolume<float>(
                 new Guid("{2C618160-53C7-4947-8FF9-5198B9A62C2B}"), 
                 "MONITOR_CHAT_VOLUME", 
-                ActionType.SetVolume,
-                DeviceRole.Chat,
-                StreamRedirectionId.Monitor,
-                EventAction.SetStreamMonitorChatVolume,
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitor, DeviceRole.Chat)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Chat, value));
+                ActionType.FiniteRange,
+                DeviceRole.ChatRender,
+                StreamRedirectionId.Monitoring,
+                EventAction.ChatMonitorVolumeChanged,
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.ChatRender)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.ChatRender, value));
             
             //-------------------------------------
             // Stream streaming chat channel range
@@ -352,22 +352,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[11] = new StreamVolume<bool>(
                 new Guid("{68CD2570-2420-4EE6-A236-EFB56E453945}"),
                 "STREAMING_CHAT_MUTE",
-                ActionType.SetState,
-                DeviceRole.Chat,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingChatMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Stream, DeviceRole.Chat),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Chat, value));
+                ActionType.Toggle,
+                DeviceRole.ChatRender,
+                StreamRedirectionId.Streaming,
+                EventAction.ChatStreamVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.ChatRender),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.ChatRender, value));
             
             actions[12] = new StreamVolume<float>(
                 new Guid("{99C61E06-B318-49DC-9242-C077530E36C5}"), 
                 "STREAMING_CHAT_VOLUME", 
-                ActionType.SetVolume,
-                DeviceRole.Chat,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingChatVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Stream, DeviceRole.Chat)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Chat, value));
+                ActionType.FiniteRange,
+                DeviceRole.ChatRender,
+                StreamRedirectionId.Streaming,
+                EventAction.ChatStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Streaming, DeviceRole.ChatRender)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.ChatRender, value));
             
             //-------------------------------------
             // Monitor media channel range
@@ -375,22 +375,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[13] = new StreamVolume<bool>(
                 new Guid("{24133743-B64D-4470-9ACC-57BD0FFC3B52}"),
                 "MONITOR_MEDIA_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Media,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorMediaMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitor, DeviceRole.Media),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Media, value));
+                StreamRedirectionId.Monitoring,
+                EventAction.MediaMonitorVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitoring, DeviceRole.Media),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Media, value));
             
             actions[14] = new StreamVolume<float>(
                 new Guid("{DDDF46A5-AEBF-4B6B-97C7-7C2AADFBCFD4}"),
                 "MONITOR_MEDIA_VOLUME",
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Media,
-                StreamRedirectionId.Monitor,
-                EventAction.SetStreamMonitorMediaVolume,
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitor, DeviceRole.Media)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Media, value)); 
+                StreamRedirectionId.Monitoring,
+                EventAction.MediaMonitorVolumeChanged,
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.Media)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Media, value)); 
             
             //-------------------------------------
             // Streaming media channel range
@@ -398,22 +398,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[15] = new StreamVolume<bool>(
                 new Guid("{B56CC766-55C1-42E5-9D74-BE361CC4541C}"), 
                 "STREAMING_MEDIA_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Media,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingMediaMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Stream, DeviceRole.Media),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Media, value));
+                StreamRedirectionId.Streaming,
+                EventAction.MediaStreamVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.Media),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Media, value));
 
             actions[16] = new StreamVolume<float>(
                 new Guid("{A4501205-B236-48FE-88CB-1C9897E57D16}"), 
                 "STREAMING_MEDIA_VOLUME", 
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Media,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingMediaVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Stream, DeviceRole.Media)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Media, value));
+                StreamRedirectionId.Streaming,
+                EventAction.MediaStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Streaming, DeviceRole.Media)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Media, value));
             
             //-------------------------------------
             // Monitor aux channel range
@@ -421,22 +421,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[17] = new StreamVolume<bool>(
                 new Guid("{8C20DB29-D12D-451F-B5AD-E070A262A0B5}"),
                 "MONITOR_AUX_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Aux,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorAuxMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitor, DeviceRole.Aux),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Aux, value));
+                StreamRedirectionId.Monitoring,
+                EventAction.AuxMonitorVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitoring, DeviceRole.Aux),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Aux, value));
             
             actions[18] = new StreamVolume<float>(
                 new Guid("{65270CE8-2DA9-42DC-A895-849165FBCD84}"),
                 "MONITOR_AUX_VOLUME",
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Aux,
-                StreamRedirectionId.Monitor,
-                EventAction.SetStreamMonitorAuxVolume,
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitor, DeviceRole.Aux)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Aux, value)); 
+                StreamRedirectionId.Monitoring,
+                EventAction.AuxMonitorVolumeChanged,
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.Aux)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.Aux, value)); 
             
             //-------------------------------------
             // Streaming aux channel range
@@ -444,22 +444,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[19] = new StreamVolume<bool>(
                 new Guid("{CCCD5A5F-8EB9-4C62-B1D4-C8629C6F8F77}"), 
                 "STREAMING_AUX_MUTE",
-                ActionType.SetState,
+                ActionType.Toggle,
                 DeviceRole.Aux,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingAuxMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Stream, DeviceRole.Aux),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Aux, value));
+                StreamRedirectionId.Streaming,
+                EventAction.AuxStreamVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.Aux),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Aux, value));
 
             actions[20] = new StreamVolume<float>(
                 new Guid("{B9705DB7-EC00-4DE3-8077-7025CF82DC1C}"), 
                 "STREAMING_AUX_VOLUME", 
-                ActionType.SetVolume,
+                ActionType.FiniteRange,
                 DeviceRole.Aux,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingAuxVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Stream, DeviceRole.Aux)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Aux, value));
+                StreamRedirectionId.Streaming,
+                EventAction.AuxStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Streaming, DeviceRole.Aux)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.Aux, value));
             
             //-------------------------------------
             // Monitor mic channel range
@@ -467,22 +467,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[21] = new StreamVolume<bool>(
                 new Guid("{4AFE986C-37A7-4EFC-A3DD-6DF3DEDE05EA}"), 
                 "MONITOR_MIC_MUTE",
-                ActionType.SetState,
-                DeviceRole.Mic,
-                StreamRedirectionId.Monitor,
-                EventAction.MuteStreamMonitorMicMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitor, DeviceRole.Mic),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Mic, value));
+                ActionType.Toggle,
+                DeviceRole.ChatCapture,
+                StreamRedirectionId.Monitoring,
+                EventAction.MicMonitorVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Monitoring, DeviceRole.ChatCapture),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.ChatCapture, value));
             
             actions[22] = new StreamVolume<float>(
                 new Guid("{3394A9F8-1CB0-4BED-85F7-08FD36913C99}"), 
                 "MONITOR_MIC_VOLUME", 
-                ActionType.SetVolume,
-                DeviceRole.Mic,
-                StreamRedirectionId.Monitor,
-                EventAction.SetStreamMonitorMicVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitor, DeviceRole.Mic)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Monitor, DeviceRole.Mic, value));
+                ActionType.FiniteRange,
+                DeviceRole.ChatCapture,
+                StreamRedirectionId.Monitoring,
+                EventAction.MicMonitorVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.ChatCapture)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Monitoring, DeviceRole.ChatCapture, value));
             
             //-------------------------------------
             // Streaming mic channel range
@@ -490,22 +490,22 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[23] = new StreamVolume<bool>(
                 new Guid("{1CDB50A4-9C9A-46EC-A52A-0EB8A3FA6F17}"),
                 "STREAMING_MIC_MUTE",
-                ActionType.SetState,
-                DeviceRole.Mic,
-                StreamRedirectionId.Stream,
-                EventAction.MuteStreamStreamingMicMute,
-                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Stream, DeviceRole.Mic),
-                value => _volumeActionHandler.SetStreamMute(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Mic, value));
+                ActionType.Toggle,
+                DeviceRole.ChatCapture,
+                StreamRedirectionId.Streaming,
+                EventAction.MicStreamVolumeMute,
+                () => _sonarDeviceVolumeService.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.ChatCapture),
+                value => _volumeActionHandler.SetStreamMute(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.ChatCapture, value));
             
             actions[24] = new StreamVolume<float>(
                 new Guid("{52D0136F-A2FE-4FF5-B582-FA91247E9960}"), 
                 "STREAMING_MIC_VOLUME", 
-                ActionType.SetVolume,
-                DeviceRole.Mic,
-                StreamRedirectionId.Stream,
-                EventAction.SetStreamStreamingMicVolume, 
-                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Stream, DeviceRole.Mic)),
-                value => _volumeActionHandler.SetStreamVolume(ActionSource.GoXLR_APP, StreamRedirectionId.Stream, DeviceRole.Mic, value));
+                ActionType.FiniteRange,
+                DeviceRole.ChatCapture,
+                StreamRedirectionId.Streaming,
+                EventAction.MicStreamVolumeChanged, 
+                () => GetVolume(_sonarDeviceVolumeService.GetStreamingVolume(StreamRedirectionId.Streaming, DeviceRole.ChatCapture)),
+                value => _volumeActionHandler.SetStreamVolume(ActionSource.Hardware, StreamRedirectionId.Streaming, DeviceRole.ChatCapture, value));
             
             //-------------------------------------
             // Classic master range
@@ -513,33 +513,33 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
             actions[25] = new ClassicMasterVolume<bool>(
                 new Guid("{F6ECC4A2-C209-47B1-8C71-3F57B32F223B}"), 
                 "MASTER_MUTE", 
-                ActionType.SetState, 
-                EventAction.MasterMute,
+                ActionType.Toggle, 
+                EventAction.MasterVolumeMute,
                 Array.Empty<string>(),
                 () => _sonarDeviceVolumeService.GetClassicMasterMute(), 
-                value => _volumeActionHandler.SetClassicMasterMute(ActionSource.GoXLR_APP));
+                value => _volumeActionHandler.SetClassicMasterMute(ActionSource.Hardware));
             
             // Step actions hold no state, so the getter returns a non-null placeholder and the
             // setter discards its argument.
             actions[26] = new ClassicMasterVolume<object>(
                 new Guid("{DB67F3B9-C6D1-4659-940C-8A12110C5F82}"), 
                 "MASTER_VOLUME_UP", 
-                ActionType.SetVolumeStep,
+                ActionType.Trigger,
                 EventAction.MasterVolumeUp,
                 Array.Empty<string>(),
                 () => string.Empty,
-                value => _volumeActionHandler.SetClassicMasterVolume(ActionSource.GoXLR_APP, VolumeStep));
+                value => _volumeActionHandler.SetClassicMasterVolume(ActionSource.Hardware, VolumeStep));
 
             // Same placeholder getter as MASTER_VOLUME_UP. Only the EventAction and the sign of
             // the step differ.
             actions[27] = new ClassicMasterVolume<object>(
                 new Guid("{029AEB14-1610-4D7E-948E-B2E6767BA9F9}"),
                 "MASTER_VOLUME_DOWN",
-                ActionType.SetVolumeStep,
+                ActionType.Trigger,
                 EventAction.MasterVolumeDown,
                 Array.Empty<string>(),
                 () => string.Empty,
-                value => _volumeActionHandler.SetClassicMasterVolume(ActionSource.GoXLR_APP, -VolumeStep));
+                value => _volumeActionHandler.SetClassicMasterVolume(ActionSource.Hardware, -VolumeStep));
             
             // Every slot from 0 through totalActions - 1 must be assigned above. A slot left null
             // would throw when the mode-change loop calls GetValue on it, and also when the lookup
@@ -588,9 +588,9 @@ namespace QuaraTix.Services.ActionNotification.ActionProvider
         /// </summary>
         private static object GetActionValueFromType(ActionType actionType, VolumeSetting data) => actionType switch
         {
-            ActionType.SetVolume => data.Volume * 100f,
-            ActionType.SetState => data.Muted,
-            ActionType.SetVolumeStep => data.Volume * 100f,
+            ActionType.FiniteRange => data.Volume * 100f,
+            ActionType.Toggle => data.Muted,
+            ActionType.Trigger => data.Volume * 100f,
             _ => throw new NotImplementedException("Unsupported volume setting changed")
         };
     }

@@ -58,19 +58,19 @@ public class AudioDeviceRoutingRepository : IAudioDeviceRoutingRepository
             usage.AppsRoutingCount += count;
                 switch (fromRole)
                 {
-                    case DeviceRole.MultiMedia:
+                    case DeviceRole.Game:
                         usage.FromGameCount += count;
                         break;
-                    case DeviceRole.Chat:
+                    case DeviceRole.ChatRender:
                         usage.FromChatCount += count;
                         break;
-                    case DeviceRole.Music:
+                    case DeviceRole.Media:
                         usage.FromMediaCount += count;
                         break;
-                    case DeviceRole.Movie:
+                    case DeviceRole.Aux:
                         usage.FromAuxCount += count;
                         break;
-                    case DeviceRole.NoVAD:
+                    case DeviceRole.None:
                         usage.FromNoVadCount += count;
                         break;
                 }

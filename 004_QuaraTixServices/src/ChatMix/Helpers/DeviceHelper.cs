@@ -50,7 +50,7 @@ namespace QuaraTix.Services.ChatMix.Helpers
         private void OnClassicRedirectionDeviceChanged(object? sender, ClassicRedirectionDeviceChangedEventArgs e)
         {
             var application = _modeService.ModeId == ModeId.Classic &&
-                e.Id is RedirectionId.Default or RedirectionId.Communications;
+                e.Id is RedirectionId.Game or RedirectionId.Chat;
 
             if (application)
             {
@@ -64,8 +64,8 @@ namespace QuaraTix.Services.ChatMix.Helpers
         /// </summary>
         private void OnStreamRedirectionDeviceChanged(object? sender, StreamRedirectionDeviceChangedEventArgs e)
         {
-            var application = _modeService.ModeId == ModeId.Streaming &&
-                e.StreamRedirectionId is StreamRedirectionId.RedirectStreaming or StreamRedirectionId.RedirectStreamingMonitor;
+            var application = _modeService.ModeId == ModeId.Stream &&
+                e.StreamRedirectionId is StreamRedirectionId.Streaming or StreamRedirectionId.Monitoring;
 
             if (application)
             {
@@ -83,7 +83,7 @@ namespace QuaraTix.Services.ChatMix.Helpers
         public AudioDevice? GetChatAudioDevice()
         {
             AudioDevice? result = null;
-            var chatDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Communications);
+            var chatDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Chat);
 
             // A null or empty id means no chat route, and the result is null, not a lookup.
             if (!string.IsNullOrEmpty(chatDeviceId))
@@ -101,21 +101,21 @@ namespace QuaraTix.Services.ChatMix.Helpers
             if (_modeService.ModeId == ModeId.Classic)
             {
                 return (
-                    GameDeviceId: _classicRedirectionService.GetDeviceId(RedirectionId.Default),
-                    ChatDeviceId: _classicRedirectionService.GetDeviceId(RedirectionId.Communications),
+                    GameDeviceId: _classicRedirectionService.GetDeviceId(RedirectionId.Game),
+                    ChatDeviceId: _classicRedirectionService.GetDeviceId(RedirectionId.Chat),
                     IsFallback: false);
             }
 
             // Streaming mode reports a single device for both roles. It prefers the monitor route
             // and otherwise falls back to the streaming route, flagging the fallback.
-            var gameDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.RedirectStreamingMonitor);
+            var gameDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Monitoring);
             var isGameFallback = false;
 
             if (string.IsNullOrEmpty(gameDeviceId))
             {
                 // Coalescing keeps the id non-null, so that the Length checks in ChatMixService
                 // can be used without null checks.
-                gameDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.RedirectStreaming) ?? string.Empty;
+                gameDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming) ?? string.Empty;
                 isGameFallback = true;
             }
 

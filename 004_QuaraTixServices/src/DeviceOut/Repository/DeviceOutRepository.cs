@@ -114,9 +114,9 @@ namespace QuaraTix.Services.DeviceOut.Repository
         /// </summary>
         private static Feature GetFeatureFromString(string value)
         {
-            if (value.Equals(Feature.Headphone.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (value.Equals(Feature.HeadphoneOut.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
-                return Feature.Headphone;
+                return Feature.HeadphoneOut;
             }
 
             if (value.Equals(Feature.LineOut.ToString(), StringComparison.InvariantCultureIgnoreCase))

@@ -31,7 +31,7 @@ namespace QuaraTix.Services.EventActionHandlers.ChatMix
             try
             {
                 // Steps are ignored unless the chat mix state is Moved.
-                if (_chatMixService.Data.State != ChatMixState.Moved)
+                if (_chatMixService.Data.State != ChatMixState.Enabled)
                 {
                     return;
                 }

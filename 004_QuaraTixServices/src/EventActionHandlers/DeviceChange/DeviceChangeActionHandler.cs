@@ -79,9 +79,9 @@ namespace QuaraTix.Services.EventActionHandlers.DeviceChange
             {
                 validAction = role switch
                 {
-                    DeviceRole.Chatmix or DeviceRole.Streaming => false,
-                    DeviceRole.Multimedia => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Out) && _sonarDeviceService.IsEnabled(role, DeviceDataFlow.In),
-                    _ => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Out),
+                    DeviceRole.None or DeviceRole.Stream => false,
+                    DeviceRole.ChatCapture => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Render) && _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Capture),
+                    _ => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Render),
                 };
             }
 

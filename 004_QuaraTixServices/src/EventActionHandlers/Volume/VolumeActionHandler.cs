@@ -478,8 +478,8 @@ namespace QuaraTix.Services.EventActionHandlers.Volume
         private static OverlayVolumeDirection GetOverlayVolumeDirection(float volumeStep)
         {
             return volumeStep > 0
-               ? OverlayVolumeDirection.Increase
-               : OverlayVolumeDirection.Decrease;
+               ? OverlayVolumeDirection.Up
+               : OverlayVolumeDirection.Down;
         }
 
         /// <summary>
@@ -521,9 +521,9 @@ namespace QuaraTix.Services.EventActionHandlers.Volume
         {
             return role switch
             {
-                DeviceRole.Chatmix or DeviceRole.Streaming => false,
-                DeviceRole.Multimedia => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Out) && _sonarDeviceService.IsEnabled(role, DeviceDataFlow.In),
-                _ => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Out),
+                DeviceRole.None or DeviceRole.Stream => false,
+                DeviceRole.ChatCapture => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Render) && _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Capture),
+                _ => _sonarDeviceService.IsEnabled(role, DeviceDataFlow.Render),
             };
         }
 

@@ -23,11 +23,11 @@ namespace QuaraTix.Services.Fallback.ListManager
         /// </summary>
         private readonly Dictionary<DeviceRole, List<FallbackDeviceData>> _fallbackLists = new Dictionary<DeviceRole, List<FallbackDeviceData>>()
         {
-            {DeviceRole.Communications, new List<FallbackDeviceData>()},
-            {DeviceRole.Gaming, new List<FallbackDeviceData>()},
-            {DeviceRole.Monitoring, new List<FallbackDeviceData>()},
-            {DeviceRole.Chat, new List<FallbackDeviceData>()},
-            {DeviceRole.StreamMusic, new List<FallbackDeviceData>()},
+            {DeviceRole.Game, new List<FallbackDeviceData>()},
+            {DeviceRole.Media, new List<FallbackDeviceData>()},
+            {DeviceRole.ChatCapture, new List<FallbackDeviceData>()},
+            {DeviceRole.ChatRender, new List<FallbackDeviceData>()},
+            {DeviceRole.Aux, new List<FallbackDeviceData>()},
         };
         private readonly object _fallbackListsLock = new object();
 
@@ -215,11 +215,11 @@ namespace QuaraTix.Services.Fallback.ListManager
                 // except Monitoring. Each role gets its own FallbackDeviceData instance.
                 if (audioDevice.DataFlow == DeviceDataFlow.Capture)
                 {
-                    rolesToAdd.Add(DeviceRole.Monitoring);
+                    rolesToAdd.Add(DeviceRole.ChatCapture);
                 }
                 else
                 {
-                    rolesToAdd = _fallbackLists.Keys.Where(r => r != DeviceRole.Monitoring).ToList();
+                    rolesToAdd = _fallbackLists.Keys.Where(r => r != DeviceRole.ChatCapture).ToList();
                 }
 
                 foreach (var role in rolesToAdd)
@@ -367,7 +367,7 @@ namespace QuaraTix.Services.Fallback.ListManager
                 // Every render role except the source gets its own copy of each source entry (a
                 // record `with` copy), so later exclusion or state changes on one role do not
                 // affect the others. Monitoring holds capture devices and is never linked.
-                foreach (var role in _fallbackLists.Keys.Where(r => r != DeviceRole.Monitoring && r != sourceRole))
+                foreach (var role in _fallbackLists.Keys.Where(r => r != DeviceRole.ChatCapture && r != sourceRole))
                 {
                     List<FallbackDeviceData> list = new List<FallbackDeviceData>();
                     foreach (FallbackDeviceData fallbackDeviceData in _fallbackLists[sourceRole])
@@ -390,7 +390,7 @@ namespace QuaraTix.Services.Fallback.ListManager
             {
                 foreach (var role in _fallbackLists.Keys)
                 {
-                    var dataFlow = role == DeviceRole.Monitoring ? DeviceDataFlow.Capture : DeviceDataFlow.Render;
+                    var dataFlow = role == DeviceRole.ChatCapture ? DeviceDataFlow.Capture : DeviceDataFlow.Render;
                     var allSystemDevicesWithData = GetDevices(dataFlow);
 
                     CleanAndUpdateSingleFallbackList(role, allSystemDevicesWithData);
@@ -406,7 +406,7 @@ namespace QuaraTix.Services.Fallback.ListManager
             var devices = new List<FallbackDeviceData>();
             // Includes disabled, not-present and unplugged devices as well as active ones, so a
             // saved position survives a device being unplugged.
-            foreach (var device in _audioDevicesInformationService.GetAudioDevices(dataFlow, State.Active | State.Disabled | State.NotPresent | State.Unplugged, false, true))
+            foreach (var device in _audioDevicesInformationService.GetAudioDevices(dataFlow, State.Active | State.Disabled | State.Notpresent | State.Unplugged, false, true))
             {
                 var engineDeviceData = _engineCommunicationService.GetEngineDeviceData(device.ID);
                 devices.Add(new FallbackDeviceData

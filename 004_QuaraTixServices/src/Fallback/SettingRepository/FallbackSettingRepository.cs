@@ -24,11 +24,11 @@ namespace QuaraTix.Services.Fallback.SettingRepository
         /// </summary>
         private static readonly DeviceRole[] _validRoles =
         {
-            DeviceRole.Headphones,
-            DeviceRole.HeadsetMicrophone,
-            DeviceRole.MicrophonePassthrough,
-            DeviceRole.CommunicationMicrophonePassthrough,
-            DeviceRole.UsbMicrophonePassthrough
+            DeviceRole.Media,
+            DeviceRole.ChatRender,
+            DeviceRole.Game,
+            DeviceRole.ChatCapture,
+            DeviceRole.Aux
         };
 
         private readonly IKeyValueService _keyValueService;

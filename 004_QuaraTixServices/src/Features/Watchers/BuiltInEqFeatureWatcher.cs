@@ -119,7 +119,7 @@ public class BuiltInEqFeatureWatcher : IFeatureWatcher
     {
         // Stream routing only drives this feature in Sonar mode; in other modes the change is
         // ignored.
-        if (_redirectionService.ModeId != EngineMode.Sonar)
+        if (_redirectionService.ModeId != EngineMode.Stream)
         {
             return;
         }

@@ -32,11 +32,11 @@ public class FeatureWatcherCompound : IFeatureWatcherCompound, IFeatureWatcher
         // One instance serves two feature ids, so its events for both ids reach the same handler
         // and each id keeps its own cache.
         SonarCiaranXFeatureWatcher sonarCiaranXWatcher = services.CreateInstance<SonarCiaranXFeatureWatcher>();
-        AddFeature(Feature.SonarCiaranX, sonarCiaranXWatcher);
-        AddFeature(Feature.SonarMix, sonarCiaranXWatcher);
-        AddFeature<MicStreamDeviceBindableFeatureWatcher>(Feature.MicStreamDeviceBindable);
-        AddFeature<MicHeadphoneOutFeatureWatcher>(Feature.MicHeadphoneOutBindable);
-        AddFeature<MicLineOutFeatureWatcher>(Feature.MicLineOutBindable);
+        AddFeature(Feature.SonarCiaran7, sonarCiaranXWatcher);
+        AddFeature(Feature.SonarCiaran9, sonarCiaranXWatcher);
+        AddFeature<MicStreamDeviceBindableFeatureWatcher>(Feature.Bindable);
+        AddFeature<MicHeadphoneOutFeatureWatcher>(Feature.HeadphoneOut);
+        AddFeature<MicLineOutFeatureWatcher>(Feature.LineOut);
         AddFeature<BuiltInEqFeatureWatcher>(Feature.BuiltInEq);
 
         foreach (Feature devFeatureId in _developmentFeatureIds)

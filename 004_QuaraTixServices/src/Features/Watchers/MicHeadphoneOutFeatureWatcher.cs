@@ -41,9 +41,9 @@ public class MicHeadphoneOutFeatureWatcher : IFeatureWatcher
     private void OnEngineMmDevicesMetadataListUpdated(object? sender, EventArgs e)
     {
         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice?>(
-            Feature.MicHeadphoneOutBindable,
-            IsEnabled(Feature.MicHeadphoneOutBindable),
-            GetData(Feature.MicHeadphoneOutBindable) as EngineDevice));
+            Feature.HeadphoneOut,
+            IsEnabled(Feature.HeadphoneOut),
+            GetData(Feature.HeadphoneOut) as EngineDevice));
     }
 
 
@@ -58,9 +58,9 @@ public class MicHeadphoneOutFeatureWatcher : IFeatureWatcher
     {
         bool res = false;
 
-        if (_redirectionService.ModeId == Models.Modes.ModeId.Sonar)
+        if (_redirectionService.ModeId == Models.Modes.ModeId.Stream)
         {
-            string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.HeadphoneOut);
+            string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.Monitoring);
 
             // Both an empty device id and a device that is not active leave the result false.
             if (!string.IsNullOrEmpty(deviceId) && _audioDevicesService.GetActiveAudioDevice(deviceId) != null)
@@ -75,15 +75,15 @@ public class MicHeadphoneOutFeatureWatcher : IFeatureWatcher
     public void SetIsEnabled(Feature featureId, bool isEnabled) => throw new InvalidOperationException();
 
     private void OnDependencyChangedHandler(object? sender, EventArgs e) => FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice?>(
-        Feature.MicHeadphoneOutBindable,
-        IsEnabled(Feature.MicHeadphoneOutBindable),
-        GetData(Feature.MicHeadphoneOutBindable) as EngineDevice));
+        Feature.HeadphoneOut,
+        IsEnabled(Feature.HeadphoneOut),
+        GetData(Feature.HeadphoneOut) as EngineDevice));
 
     private void DeviceStateChangedEventHandler(object? sender, DeviceStateEventArgs e)
     {
         // Only the device currently routed to headphone out counts; events for any other device
         // are ignored.
-        string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.HeadphoneOut);
+        string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.Monitoring);
 
         if (!string.IsNullOrEmpty(deviceId) && e.DeviceID == deviceId)
         {
@@ -92,21 +92,21 @@ public class MicHeadphoneOutFeatureWatcher : IFeatureWatcher
             // mode, and in Classic mode GetData gives null.
             var isEnabled = e.State switch
             {
-                State.Active => _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.MicHeadphoneOutBindable, _redirectionService.ModeId),
-                State.Unplugged or State.NotPresent or State.Disabled => false,
+                State.Active => _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.HeadphoneOut, _redirectionService.ModeId),
+                State.Unplugged or State.Notpresent or State.Disabled => false,
                 _ => false
             };
 
             FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice?>(
-                Feature.MicHeadphoneOutBindable,
+                Feature.HeadphoneOut,
                 isEnabled,
-                GetData(Feature.MicHeadphoneOutBindable) as EngineDevice));
+                GetData(Feature.HeadphoneOut) as EngineDevice));
         }
     }
 
     public FeatureData? GetFeature(Feature featureId)
     {
-        if (featureId != Feature.MicHeadphoneOutBindable)
+        if (featureId != Feature.HeadphoneOut)
         {
             return null;
         }
@@ -122,16 +122,16 @@ public class MicHeadphoneOutFeatureWatcher : IFeatureWatcher
     public object? GetData(Feature featureId)
     {
         // Outside Sonar mode there is no data, in line with IsEnabled.
-        if (featureId != Feature.MicHeadphoneOutBindable || _redirectionService.ModeId != Models.Modes.ModeId.Sonar)
+        if (featureId != Feature.HeadphoneOut || _redirectionService.ModeId != Models.Modes.ModeId.Stream)
         {
             return null;
         }
 
-        string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.HeadphoneOut);
+        string deviceId = _streamRedirectionService.GetDeviceId(Models.Redirection.StreamRedirectionId.Monitoring);
 
         // Unlike IsEnabled, this does not check whether the device is active, so data can be
         // returned while the feature is reported as disabled.
-        if (_engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.MicHeadphoneOutBindable, Models.Modes.ModeId.Sonar))
+        if (_engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.HeadphoneOut, Models.Modes.ModeId.Stream))
         {
             return _engineCommunicationService.GetEngineDevice(deviceId);
         }

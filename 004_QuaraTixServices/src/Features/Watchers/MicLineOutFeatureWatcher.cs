@@ -50,7 +50,7 @@ namespace QuaraTix.Services.Features.Watchers
 
       private void OnEngineMmDevicesMetadataListUpdated(object? sender, EventArgs e)
       {
-         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.ExtendedMic, IsEnabled(Feature.ExtendedMic), GetData(Feature.ExtendedMic) as EngineDevice));
+         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.LineOut, IsEnabled(Feature.LineOut), GetData(Feature.LineOut) as EngineDevice));
       }
 
       public event EventHandler<FeatureChangedEventArgs>? FeatureChanged;
@@ -62,7 +62,7 @@ namespace QuaraTix.Services.Features.Watchers
          // In any mode other than Stream, the feature is reported as disabled, with no exception.
          if (_redirectionService.ModeId == ModeId.Stream)
          {
-            var streamDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
+            var streamDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
             // An empty Mix device id, or one that is not currently active, yields false without
             // asking the engine.
             if (!string.IsNullOrEmpty(streamDeviceId) && _audioDevicesService.GetActiveAudioDevice(streamDeviceId) is not null)
@@ -82,12 +82,12 @@ namespace QuaraTix.Services.Features.Watchers
 
       private void OnDependencyChangedHandler(object? sender, EventArgs e)
       {
-         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.ExtendedMic, IsEnabled(Feature.ExtendedMic), GetData(Feature.ExtendedMic) as EngineDevice));
+         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.LineOut, IsEnabled(Feature.LineOut), GetData(Feature.LineOut) as EngineDevice));
       }
 
       private void DeviceStateChangedEventHandler(object? sender, DeviceStateEventArgs e)
       {
-         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
+         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
          // Events for other devices are ignored. Nothing is raised when no Mix device is chosen.
          if (!string.IsNullOrEmpty(deviceId) && e.DeviceID == deviceId)
          {
@@ -100,22 +100,22 @@ namespace QuaraTix.Services.Features.Watchers
                case State.Active:
                   // The current mode is passed, so outside Stream mode the engine decides the
                   // result.
-                  isEnabled = _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.ExtendedMic, _redirectionService.ModeId);
+                  isEnabled = _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.LineOut, _redirectionService.ModeId);
                   break;
                case State.Disabled:
-               case State.NotPresent:
-               case State.UnPlugged:
+               case State.Notpresent:
+               case State.Unplugged:
                   isEnabled = false;
                   break;
             }
 
-            FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.ExtendedMic, isEnabled, GetData(Feature.ExtendedMic) as EngineDevice));
+            FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.LineOut, isEnabled, GetData(Feature.LineOut) as EngineDevice));
          }
       }
 
       public FeatureData? GetFeature(Feature featureId)
       {
-         if (featureId != Feature.ExtendedMic)
+         if (featureId != Feature.LineOut)
             return null;
 
          return new FeatureData()
@@ -129,13 +129,13 @@ namespace QuaraTix.Services.Features.Watchers
       public object? GetData(Feature featureId)
       {
          // Data is null outside Stream mode or for any other feature, matching IsEnabled.
-         if (featureId != Feature.ExtendedMic || _redirectionService.ModeId != ModeId.Stream)
+         if (featureId != Feature.LineOut || _redirectionService.ModeId != ModeId.Stream)
             return null;
 
          // Unlike IsEnabled, this does not check that the id is non-empty or that the device is
          // active, so Data can be set while IsEnabled is false.
-         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
-         return _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.ExtendedMic, ModeId.Stream) ?
+         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
+         return _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.LineOut, ModeId.Stream) ?
             _engineCommunicationService.GetEngineDevice(deviceId) :
             null;
       }

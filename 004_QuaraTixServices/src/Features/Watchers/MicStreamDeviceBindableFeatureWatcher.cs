@@ -48,7 +48,7 @@ namespace QuaraTix.Services.Features.Watchers
 
       private void OnEngineMmDevicesMetadataListUpdated(object? sender, EventArgs e)
       {
-         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.MicStreamDeviceBindable, IsEnabled(Feature.MicStreamDeviceBindable), GetData(Feature.MicStreamDeviceBindable) as EngineDevice));
+         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.Bindable, IsEnabled(Feature.Bindable), GetData(Feature.Bindable) as EngineDevice));
       }
 
       public event EventHandler<FeatureChangedEventArgs>? FeatureChanged;
@@ -60,7 +60,7 @@ namespace QuaraTix.Services.Features.Watchers
          // Outside Stream mode the feature is always reported as off.
          if (_redirectionService.ModeId == ModeId.Stream)
          {
-            var streamDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
+            var streamDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
             // Before asking the engine, the Mix device must have a non-empty id and be present
             // among the active audio devices.
             if (!string.IsNullOrEmpty(streamDeviceId) && _audioDevicesService.GetActiveAudioDevice(streamDeviceId) is not null)
@@ -79,12 +79,12 @@ namespace QuaraTix.Services.Features.Watchers
 
       private void OnDependencyChangedHandler(object? sender, EventArgs e)
       {
-         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.MicStreamDeviceBindable, IsEnabled(Feature.MicStreamDeviceBindable), GetData(Feature.MicStreamDeviceBindable) as EngineDevice));
+         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.Bindable, IsEnabled(Feature.Bindable), GetData(Feature.Bindable) as EngineDevice));
       }
 
       private void DeviceStateChangedEventHandler(object? sender, DeviceStateEventArgs e)
       {
-         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
+         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
          // Only state changes of the current Mix device matter. An empty id means no device is
          // chosen, so the event is ignored.
          if (!string.IsNullOrEmpty(deviceId) && e.DeviceID == deviceId)
@@ -96,23 +96,23 @@ namespace QuaraTix.Services.Features.Watchers
             switch (e.State)
             {
                case State.Active:
-                  isEnabled = _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.MicStreamDeviceBindable, _redirectionService.ModeId);
+                  isEnabled = _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.Bindable, _redirectionService.ModeId);
                   break;
                case State.Disabled:
-               case State.NotPresent:
-               case State.UnPlugged:
+               case State.Notpresent:
+               case State.Unplugged:
                   isEnabled = false;
                   break;
             }
 
-            FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.MicStreamDeviceBindable, isEnabled, GetData(Feature.MicStreamDeviceBindable) as EngineDevice));
+            FeatureChanged?.Invoke(this, new FeatureChangedEventArgs<EngineDevice>(Feature.Bindable, isEnabled, GetData(Feature.Bindable) as EngineDevice));
          }
       }
 
       public FeatureData? GetFeature(Feature featureId)
       {
          // Requests for any other feature get null rather than a disabled FeatureData.
-         if (featureId != Feature.MicStreamDeviceBindable)
+         if (featureId != Feature.Bindable)
             return null;
 
          return new FeatureData()
@@ -126,12 +126,12 @@ namespace QuaraTix.Services.Features.Watchers
       public object? GetData(Feature featureId)
       {
          // Returns null in non-Stream modes so that consumers see no device data.
-         if (featureId != Feature.MicStreamDeviceBindable || _redirectionService.ModeId != ModeId.Stream)
+         if (featureId != Feature.Bindable || _redirectionService.ModeId != ModeId.Stream)
             return null;
 
-         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mix);
+         var deviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Streaming);
          // The device id is passed as is, even if it is empty or the device is inactive.
-         return _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.MicStreamDeviceBindable, ModeId.Stream) ?
+         return _engineCommunicationService.IsSteelseriesAudioDeviceSupportsFeature(deviceId, Feature.Bindable, ModeId.Stream) ?
             _engineCommunicationService.GetEngineDevice(deviceId) :
             null;
       }

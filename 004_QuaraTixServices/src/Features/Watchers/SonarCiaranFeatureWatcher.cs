@@ -22,7 +22,7 @@ namespace QuaraTix.Services.Features.Watchers
       /// Mix is excluded, so in Stream mode only the remaining stream redirections can enable
       /// Ciaran.
       /// </summary>
-      private static readonly IEnumerable<StreamRedirectionId> _ciaranStreamIds = Enum.GetValues(typeof(StreamRedirectionId)).Cast<StreamRedirectionId>().Where(id => id != StreamRedirectionId.Mix);
+      private static readonly IEnumerable<StreamRedirectionId> _ciaranStreamIds = Enum.GetValues(typeof(StreamRedirectionId)).Cast<StreamRedirectionId>().Where(id => id != StreamRedirectionId.Streaming);
 
       private readonly IClassicRedirectionService _classicRedirectionService;
       private readonly IEngineCommunicationService _engineCommunicationService;
@@ -55,7 +55,7 @@ namespace QuaraTix.Services.Features.Watchers
       {
          // Any feature other than Ciaran is always false. Otherwise the cached value is returned
          // without a recompute.
-         return featureId is Feature.Ciaran && _isEnabled;
+         return featureId is Feature.SonarCiaran && _isEnabled;
       }
 
       public void SetIsEnabled(Feature featureId, bool isEnabled)
@@ -75,7 +75,7 @@ namespace QuaraTix.Services.Features.Watchers
          {
             // Only the newly chosen device is checked, so the result overwrites the cache even if
             // another redirection's device still supports Ciaran.
-            _isEnabled = _engineCommunicationService.GetDeviceFeatures(e.NewDeviceId).Contains(Feature.Ciaran);
+            _isEnabled = _engineCommunicationService.GetDeviceFeatures(e.NewDeviceId).Contains(Feature.SonarCiaran);
             NotifyFeatureChanged(_isEnabled);
          }
       }
@@ -86,7 +86,7 @@ namespace QuaraTix.Services.Features.Watchers
          if (_redirectionService.ModeId == ModeId.Stream)
          {
             // e.DeviceId may be the Mix stream, which the full recompute skips.
-            _isEnabled = _engineCommunicationService.GetDeviceFeatures(e.DeviceId).Contains(Feature.Ciaran);
+            _isEnabled = _engineCommunicationService.GetDeviceFeatures(e.DeviceId).Contains(Feature.SonarCiaran);
             NotifyFeatureChanged(_isEnabled);
          }
       }
@@ -98,7 +98,7 @@ namespace QuaraTix.Services.Features.Watchers
          return _classicRedirectionService.RedirectionIds.Select(redirectionId => new { redirectionId, targetDeviceId = _classicRedirectionService.GetDeviceId(redirectionId) })
              .Where(a => !string.IsNullOrEmpty(a.targetDeviceId))
              .Select(a => new { a, redirectionDeviceFeatures = _engineCommunicationService.GetDeviceFeatures(a.targetDeviceId) })
-             .Where(a => a.redirectionDeviceFeatures.Contains(Feature.Ciaran))
+             .Where(a => a.redirectionDeviceFeatures.Contains(Feature.SonarCiaran))
              .Select(a => a.a.targetDeviceId)
              .Any();
       }
@@ -108,14 +108,14 @@ namespace QuaraTix.Services.Features.Watchers
          return _ciaranStreamIds.Select(streamId => new { streamId, targetDeviceId = _streamRedirectionService.GetDeviceId(streamId) })
                .Where(a => !string.IsNullOrEmpty(a.targetDeviceId))
                .Select(a => new { a, redirectionDeviceFeatures = _engineCommunicationService.GetDeviceFeatures(a.targetDeviceId) })
-               .Where(a => a.redirectionDeviceFeatures.Contains(Feature.Ciaran))
+               .Where(a => a.redirectionDeviceFeatures.Contains(Feature.SonarCiaran))
                .Select(a => a.a.targetDeviceId)
                .Any();
       }
 
       private void NotifyFeatureChanged(bool isEnabled)
       {
-         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs(Feature.Ciaran, isEnabled));
+         FeatureChanged?.Invoke(this, new FeatureChangedEventArgs(Feature.SonarCiaran, isEnabled));
       }
 
       private bool IsEnabled()
@@ -136,7 +136,7 @@ namespace QuaraTix.Services.Features.Watchers
 
       public FeatureData? GetFeature(Feature featureId)
       {
-         if (featureId != Feature.Ciaran)
+         if (featureId != Feature.SonarCiaran)
             return null;
 
          return new FeatureData()

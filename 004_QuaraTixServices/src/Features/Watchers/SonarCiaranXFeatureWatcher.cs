@@ -46,7 +46,7 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
         // redirections are ignored.
         _classicRedirectionService.DeviceChanged += (sender, e) =>
         {
-            if (e.Id == RedirectionId.Communications)
+            if (e.Id == RedirectionId.Chat)
             {
                 OnDependencyChangedHandler(sender, e);
             }
@@ -72,10 +72,10 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
         if (_redirectionService.ModeId == ModeId.Stream)
         {
             // Return true if the game or chatRender devices are configured with a supported ciaran device
-            Feature? gameDeviceFeature = GetStreamModeDeviceFeature(StreamRedirectionId.Game);
+            Feature? gameDeviceFeature = GetStreamModeDeviceFeature(StreamRedirectionId.Streaming);
             bool isGameDeviceSupportedCiaran = gameDeviceFeature != null && featureId == gameDeviceFeature;
             Feature? microphoneDeviceFeature =
-                GetStreamModeDeviceFeature(StreamRedirectionId.ChatRender);
+                GetStreamModeDeviceFeature(StreamRedirectionId.Monitoring);
             bool isMicrophoneDeviceSupportedCiaran = microphoneDeviceFeature != null &&
                                                      featureId == microphoneDeviceFeature;
             return isGameDeviceSupportedCiaran || isMicrophoneDeviceSupportedCiaran;
@@ -98,27 +98,27 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
         {
             // Core stands for "no Ciaran feature", which makes NotifyFeaturesChanged report both
             // Ciaran features as disabled.
-            Feature classicDeviceFeature = GetClassicModeDeviceFeature() ?? Feature.Core;
+            Feature classicDeviceFeature = GetClassicModeDeviceFeature() ?? Feature.Unknown;
 
             NotifyFeaturesChanged(classicDeviceFeature);
         }
         else if (_redirectionService.ModeId == ModeId.Stream)
         {
-            Feature gameDeviceFeature = GetStreamModeDeviceFeature(StreamRedirectionId.Game) ?? Feature.Core;
+            Feature gameDeviceFeature = GetStreamModeDeviceFeature(StreamRedirectionId.Streaming) ?? Feature.Unknown;
             Feature chatRenderDeviceFeature =
-                GetStreamModeDeviceFeature(StreamRedirectionId.ChatRender) ?? Feature.Core;
+                GetStreamModeDeviceFeature(StreamRedirectionId.Monitoring) ?? Feature.Unknown;
             // We cannot enable both Ciaran X at the same time, so we first check if the 7.1 device exist.
-            if (gameDeviceFeature == Feature.CiaranX7P1 || chatRenderDeviceFeature == Feature.CiaranX7P1)
+            if (gameDeviceFeature == Feature.SonarCiaran7 || chatRenderDeviceFeature == Feature.SonarCiaran7)
             {
-                NotifyFeaturesChanged(Feature.CiaranX7P1);
+                NotifyFeaturesChanged(Feature.SonarCiaran7);
             }
-            else if (gameDeviceFeature == Feature.CiaranX2P0 || chatRenderDeviceFeature == Feature.CiaranX2P0)
+            else if (gameDeviceFeature == Feature.SonarCiaran9 || chatRenderDeviceFeature == Feature.SonarCiaran9)
             {
-                NotifyFeaturesChanged(Feature.CiaranX2P0);
+                NotifyFeaturesChanged(Feature.SonarCiaran9);
             }
             else
             {
-                NotifyFeaturesChanged(Feature.Core);
+                NotifyFeaturesChanged(Feature.Unknown);
             }
         }
         else
@@ -133,13 +133,13 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
     /// </summary>
     private void NotifyFeaturesChanged(Feature feature)
     {
-        NotifyFeatureChanged(Feature.CiaranX2P0, feature == Feature.CiaranX2P0);
-        NotifyFeatureChanged(Feature.CiaranX7P1, feature == Feature.CiaranX7P1);
+        NotifyFeatureChanged(Feature.SonarCiaran9, feature == Feature.SonarCiaran9);
+        NotifyFeatureChanged(Feature.SonarCiaran7, feature == Feature.SonarCiaran7);
     }
 
     private Feature? GetClassicModeDeviceFeature()
     {
-        var deviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Communications);
+        var deviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Chat);
         return GetIsCiaranFeature(deviceId);
     }
 
@@ -164,7 +164,7 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
             }
 
             Feature[] features = _engineCommunicationService.GetDeviceFeatures(deviceId);
-            if (features.Contains(Feature.EchoCancellation))
+            if (features.Contains(Feature.SonarCiaran))
             {
                 return GetCiaranDeviceFeature(device);
             }
@@ -185,12 +185,12 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
     {
         if (audioDevice.Channels >= 6)
         {
-            return Feature.CiaranX7P1;
+            return Feature.SonarCiaran7;
         }
 
         if (audioDevice.Channels >= 2)
         {
-            return Feature.CiaranX2P0;
+            return Feature.SonarCiaran9;
         }
 
         return null;
@@ -207,7 +207,7 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
     /// </summary>
     public FeatureData GetFeature(Feature featureId)
     {
-        if (featureId != Feature.CiaranX2P0 && featureId != Feature.CiaranX7P1)
+        if (featureId != Feature.SonarCiaran9 && featureId != Feature.SonarCiaran7)
         {
             return null;
         }

@@ -113,7 +113,7 @@ namespace QuaraTix.Services.Heartbeat.Repository
             var managedChatRenderDevices =
                 _audioDevicesInformationService.GetAudioDevices(null, State.Disabled, true, false);
             var managedChatCaptureDevices =
-                _audioDevicesInformationService.GetAudioDevices(null, State.Activated, true, false);
+                _audioDevicesInformationService.GetAudioDevices(null, State.Active, true, false);
 
             var devicesStatus = new Dictionary<string, string>();
             foreach (var device in managedChatRenderDevices)
@@ -126,7 +126,7 @@ namespace QuaraTix.Services.Heartbeat.Repository
             {
                 var statusAnalyticName = GetDeviceStatusAnalyticName(device);
                 // Any default role marks the device Defaulted; otherwise it is Activated.
-                _ = devicesStatus.TryAdd(statusAnalyticName, device.DefaultRole != DeviceDefaultRoles.None ? Defaulted : Activated);
+                _ = devicesStatus.TryAdd(statusAnalyticName, device.DefaultRole != DeviceDefaultRoles.Console ? Defaulted : Activated);
             }
 
             return devicesStatus;

@@ -162,7 +162,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
 
             // Non-Console devices are refused, which is how the check on the next line keeps
             // chat-role devices out.
-            if (device.Role != DeviceRole.Console)
+            if (device.Role != DeviceRole.None)
             {
                 throw new ArgumentException("Cannot redirect to vad '" + device.FriendlyName + "'", nameof(deviceId));
             }

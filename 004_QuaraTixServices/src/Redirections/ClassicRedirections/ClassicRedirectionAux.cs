@@ -15,7 +15,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
     public class ClassicRedirectionAux : ClassicRedirection
     {
         public override RedirectionId Id => RedirectionId.Aux;
-        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.dRender;
+        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.Render;
         public override string AnalyticId => "apoRedirectAudioDeviceAux";
 
         /// <summary>

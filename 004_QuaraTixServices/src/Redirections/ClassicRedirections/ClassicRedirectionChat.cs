@@ -14,7 +14,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
     public class ClassicRedirectionChat : ClassicRedirection
     {
         public override RedirectionId Id => RedirectionId.Chat;
-        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.dRender;
+        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.Render;
         public override string AnalyticId => "apoRedirectAudioDeviceChatRender";
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
     public class ClassicRedirectionGame : ClassicRedirection
     {
         public override RedirectionId Id => RedirectionId.Game;
-        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.dRender;
+        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.Render;
         public override string AnalyticId => "apoRedirectAudioDeviceGame";
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
     public class ClassicRedirectionMedia : ClassicRedirection
     {
         public override RedirectionId Id => RedirectionId.Media;
-        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.dRender;
+        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.Render;
         public override string AnalyticId => "apoRedirectAudioDeviceMedia";
 
         /// <summary>

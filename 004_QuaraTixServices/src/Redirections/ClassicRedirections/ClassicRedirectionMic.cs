@@ -15,7 +15,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
     public class ClassicRedirectionMic : ClassicRedirection
     {
         public override RedirectionId Id => RedirectionId.Mic;
-        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.dCapture;
+        public override DeviceDataFlow TargetDataFlow => DeviceDataFlow.Capture;
         public override string AnalyticId => "apoRedirectAudioDeviceChatCapture";
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace QuaraTix.Services.Redirections.ClassicRedirections
         protected override void SetTargetDeviceId(string deviceId)
         {
             RedirectionEngine.SetInputDeviceId(RedirectionId.Mic, deviceId);
-            var vadDeviceId = GetVadDeviceId(DeviceRole.Chat, DeviceDataFlow.dCapture);
+            var vadDeviceId = GetVadDeviceId(DeviceRole.ChatCapture, DeviceDataFlow.Capture);
             // The keep-alive target is recomputed on every call, even when the input is being
             // cleared.
             RedirectionEngine.SetKeepAliveDeviceId(RedirectionId.Mic, !string.IsNullOrEmpty(vadDeviceId) && AudioDevicesInformationService.GetActiveAudioDevice(vadDeviceId) != null ? vadDeviceId : string.Empty);

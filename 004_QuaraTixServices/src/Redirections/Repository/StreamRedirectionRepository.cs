@@ -41,7 +41,7 @@ public class StreamRedirectionRepository : IStreamRedirectionRepository
     /// System is left out as well, so only the remaining roles get an enable flag per stream.
     /// </summary>
     private static readonly IEnumerable<DeviceRole> _redirectionRoles =
-        _roles.Where(role => role is not DeviceRole.System);
+        _roles.Where(role => role is not DeviceRole.Stream);
 
     #endregion Private Fields
     #region Public Methods
@@ -54,7 +54,7 @@ public class StreamRedirectionRepository : IStreamRedirectionRepository
         // Every stored setting is read once, here, so a missing or unparsable value fails
         // construction rather than a later call.
         _deviceIds = _streamIds.ToDictionary(id => id, id => GetStoredDeviceId(id));
-        _isEnabled = _streamIds.Where(redirectionId => redirectionId != StreamRedirectionId.Chat).ToDictionary(
+        _isEnabled = _streamIds.Where(redirectionId => redirectionId != StreamRedirectionId.Mic).ToDictionary(
             id => id,
             id => _redirectionRoles.ToDictionary(role => role, role => GetStoredIsEnabled(id, role)));
 
@@ -84,7 +84,7 @@ public class StreamRedirectionRepository : IStreamRedirectionRepository
     {
         // Chat has no enable flags, so it is rejected with a clear error instead of a missing-key
         // exception from the dictionary.
-        if (id == StreamRedirectionId.Chat)
+        if (id == StreamRedirectionId.Mic)
             throw new ArgumentOutOfRangeException(nameof(id), id, $"Invalid redirection id ({id})");
 
         // Passing DeviceRole.None or DeviceRole.System throws KeyNotFoundException, since those
@@ -94,7 +94,7 @@ public class StreamRedirectionRepository : IStreamRedirectionRepository
 
     public void SetIsEnabled(StreamRedirectionId id, DeviceRole role, bool isEnabled)
     {
-        if (id == StreamRedirectionId.Chat)
+        if (id == StreamRedirectionId.Mic)
             throw new ArgumentOutOfRangeException(nameof(id), id, $"Invalid redirection id ({id})");
 
         if (isEnabled != _isEnabled[id][role])

@@ -23,11 +23,11 @@ public abstract class StreamRedirection : IStreamRedirection
 	/// </summary>
 	private static readonly List<DeviceRole> _validRoles =
 	[
-		DeviceRole.Voice,
-		DeviceRole.Multimedia,
-		DeviceRole.Default,
-		DeviceRole.Notifications,
-		DeviceRole.Communications,
+		DeviceRole.ChatCapture,
+		DeviceRole.Media,
+		DeviceRole.Game,
+		DeviceRole.Aux,
+		DeviceRole.ChatRender,
 	];
 
 	private readonly IAnalyticsService _analyticsService;
@@ -157,21 +157,21 @@ public abstract class StreamRedirection : IStreamRedirection
 		var targetDeviceIsValid = !string.IsNullOrEmpty(deviceId) && AudioDevicesInformationService.GetActiveAudioDevice(deviceId) != null;
 		SetTargetDeviceId(targetDeviceIsValid ? deviceId : string.Empty);
 
-		var isStreamingActive = StreamRedirectionRepository.IsEnabled(StreamRedirectionId.Streaming, DeviceRole.Voice);
-		var isMonitoringActive = StreamRedirectionRepository.IsEnabled(StreamRedirectionId.Monitoring, DeviceRole.Voice);
+		var isStreamingActive = StreamRedirectionRepository.IsEnabled(StreamRedirectionId.Streaming, DeviceRole.ChatCapture);
+		var isMonitoringActive = StreamRedirectionRepository.IsEnabled(StreamRedirectionId.Monitoring, DeviceRole.ChatCapture);
 
 		// While streaming or monitoring carries voice, the chat capture keep-alive is cleared.
 		if (isStreamingActive || isMonitoringActive)
 		{
-			RedirectionEngine.SetKeepAliveDeviceId(RedirectionId.ChatCapture, null);
+			RedirectionEngine.SetKeepAliveDeviceId(RedirectionId.Mic, null);
 			return;
 		}
 
 		// Otherwise the first active capture device with voice activity detection for the Voice
 		// role keeps chat capture alive, or an empty id when none is active.
-		var vadDeviceId = GetVadDeviceId(DeviceRole.Voice, DeviceDataFlow.Capture);
+		var vadDeviceId = GetVadDeviceId(DeviceRole.ChatCapture, DeviceDataFlow.Capture);
 		var targetVadDeviceIsValid = !string.IsNullOrEmpty(vadDeviceId) && AudioDevicesInformationService.GetActiveAudioDevice(vadDeviceId) != null;
-		RedirectionEngine.SetKeepAliveDeviceId(RedirectionId.ChatCapture, targetVadDeviceIsValid ? vadDeviceId : string.Empty);
+		RedirectionEngine.SetKeepAliveDeviceId(RedirectionId.Mic, targetVadDeviceIsValid ? vadDeviceId : string.Empty);
 	}
 
 	/// <inheritdoc/>
@@ -183,7 +183,7 @@ public abstract class StreamRedirection : IStreamRedirection
 			throw new ArgumentOutOfRangeException($"Unsupported redirection {Id} to set isEnabled property");
 		}
 
-		if (role == DeviceRole.Console)
+		if (role == DeviceRole.None)
 		{
 			throw new ArgumentOutOfRangeException(nameof(role), role, $"Unsupported role {role} to set isEnabled property");
 		}

@@ -59,7 +59,7 @@ public class StreamRedirectionMic : StreamRedirection
 		}
 
 		StreamRedirectionRepository.SetDeviceId(Id, deviceId);
-		RedirectionEngine.SetEnabled(RedirectionId.ChatCapture, true);
+		RedirectionEngine.SetEnabled(RedirectionId.Mic, true);
 		ApplyStreamModeRedirection();
 
 		return true;
@@ -69,7 +69,7 @@ public class StreamRedirectionMic : StreamRedirection
 	public override void SetTargetDeviceId(string deviceId)
 	{
 		// The mic target is the input of the chat capture redirection, not an output.
-		RedirectionEngine.SetInputDeviceId(RedirectionId.ChatCapture, deviceId);
+		RedirectionEngine.SetInputDeviceId(RedirectionId.Mic, deviceId);
 	}
 
 	/// <inheritdoc />
@@ -106,7 +106,7 @@ public class StreamRedirectionMic : StreamRedirection
 	}
 
 	/// <inheritdoc/>
-	protected override bool IsRunning(string deviceId) => !string.IsNullOrEmpty(deviceId) && RedirectionEngine.IsRunning(RedirectionId.ChatCapture);
+	protected override bool IsRunning(string deviceId) => !string.IsNullOrEmpty(deviceId) && RedirectionEngine.IsRunning(RedirectionId.Mic);
 
 	/// <inheritdoc />
 	protected override IEnumerable<StreamRedirectionStatus> GetStatus()

@@ -48,11 +48,11 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	{
 		// Each role is routed to the device only when enabled for monitoring; a disabled role gets
 		// an empty id so its output is detached.
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.Game, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Default) ? deviceId : string.Empty);
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.Media, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Multimedia) ? deviceId : string.Empty);
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.ChatRender, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Voice) ? deviceId : string.Empty);
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.Notifications, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Notifications) ? deviceId : string.Empty);
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.Comms, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Communications) ? deviceId : string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.Game, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Game) ? deviceId : string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.Media, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Media) ? deviceId : string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.MicCopy, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.ChatCapture) ? deviceId : string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.Aux, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Aux) ? deviceId : string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.Chat, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.ChatRender) ? deviceId : string.Empty);
 		// Echo cancellation is told the monitoring device whatever the role flags say.
 		AudioRepository.SetAECMonitorDeviceId("ChatCapture", deviceId);
 		SetMicPlayerDeviceId(deviceId); // Legacy Mic Monitor with Monitoring redirection
@@ -63,10 +63,10 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
 			// Voice has no redirection of its own, so ChatRender stands in for it.
-			return RedirectionEngine.GetOutputLinearGain(RedirectionId.ChatRender);
+			return RedirectionEngine.GetOutputLinearGain(RedirectionId.MicCopy);
 		}
 
 		return RedirectionEngine.GetOutputLinearGain(role.ToRedirectionId());
@@ -77,9 +77,9 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			RedirectionEngine.SetOutputLinearGain(RedirectionId.ChatRender, volume);
+			RedirectionEngine.SetOutputLinearGain(RedirectionId.MicCopy, volume);
 		}
 		else
 		{
@@ -92,9 +92,9 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			return RedirectionEngine.IsOutputMuted(RedirectionId.ChatRender);
+			return RedirectionEngine.IsOutputMuted(RedirectionId.MicCopy);
 		}
 
 		return RedirectionEngine.IsOutputMuted(role.ToRedirectionId());
@@ -105,9 +105,9 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			RedirectionEngine.SetOutputMute(RedirectionId.ChatRender, mute);
+			RedirectionEngine.SetOutputMute(RedirectionId.MicCopy, mute);
 		}
 		else
 		{
@@ -122,10 +122,10 @@ public class StreamRedirectionMonitoring : StreamRedirection
 	private void SetMicPlayerDeviceId(string? value)
 	{
 		// Legacy Mic Monitor with Monitoring redirection
-		RedirectionEngine.SetOutputDeviceId(RedirectionId.MicMonitor, value ?? string.Empty);
+		RedirectionEngine.SetOutputDeviceId(RedirectionId.MicPlayer, value ?? string.Empty);
 
 		// The warning fires only when mic monitor is enabled but left without a device.
-		if (RedirectionEngine.IsEnabled(RedirectionId.MicMonitor) && string.IsNullOrEmpty(value))
+		if (RedirectionEngine.IsEnabled(RedirectionId.MicPlayer) && string.IsNullOrEmpty(value))
 		{
 			Logger.Warning("Cannot continue mic recorder redirection without device");
 		}

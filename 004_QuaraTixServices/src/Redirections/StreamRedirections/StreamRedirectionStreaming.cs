@@ -48,11 +48,11 @@ public class StreamRedirectionStreaming : StreamRedirection
 	{
 		// Streaming uses the auxiliary outputs, so it runs alongside monitoring on the main
 		// outputs; disabled roles get an empty id.
-		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Game, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Default) ? deviceId : string.Empty);
-		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Media, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Multimedia) ? deviceId : string.Empty);
-		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.ChatRender, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Voice) ? deviceId : string.Empty);
-		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Notifications, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Notifications) ? deviceId : string.Empty);
-		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Comms, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Communications) ? deviceId : string.Empty);
+		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Game, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Game) ? deviceId : string.Empty);
+		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Media, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Media) ? deviceId : string.Empty);
+		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.MicCopy, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.ChatCapture) ? deviceId : string.Empty);
+		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Aux, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.Aux) ? deviceId : string.Empty);
+		RedirectionEngine.SetAuxOutputDeviceId(RedirectionId.Chat, StreamRedirectionRepository.IsEnabled(Id, DeviceRole.ChatRender) ? deviceId : string.Empty);
 		// Echo cancellation is told the streaming device regardless of the role flags.
 		AudioRepository.SetAECStreamingDeviceId("ChatCapture", deviceId);
 	}
@@ -62,11 +62,11 @@ public class StreamRedirectionStreaming : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
 			// Voice is read through the ChatRender auxiliary output, as it has no redirection of
 			// its own.
-			return RedirectionEngine.GetAuxOutputLinearGain(RedirectionId.ChatRender);
+			return RedirectionEngine.GetAuxOutputLinearGain(RedirectionId.MicCopy);
 		}
 
 		return RedirectionEngine.GetAuxOutputLinearGain(role.ToRedirectionId());
@@ -77,9 +77,9 @@ public class StreamRedirectionStreaming : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			RedirectionEngine.SetAuxOutputLinearGain(RedirectionId.ChatRender, volume);
+			RedirectionEngine.SetAuxOutputLinearGain(RedirectionId.MicCopy, volume);
 		}
 		else
 		{
@@ -92,9 +92,9 @@ public class StreamRedirectionStreaming : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			return RedirectionEngine.IsAuxOutputMuted(RedirectionId.ChatRender);
+			return RedirectionEngine.IsAuxOutputMuted(RedirectionId.MicCopy);
 		}
 
 		return RedirectionEngine.IsAuxOutputMuted(role.ToRedirectionId());
@@ -105,9 +105,9 @@ public class StreamRedirectionStreaming : StreamRedirection
 	{
 		// ChatRender.Voice doesn't exist in the native layer. In that case,
 		// we can use any redirection as they all return the same endpoint.
-		if (role == DeviceRole.Voice)
+		if (role == DeviceRole.ChatCapture)
 		{
-			RedirectionEngine.SetAuxOutputMute(RedirectionId.ChatRender, mute);
+			RedirectionEngine.SetAuxOutputMute(RedirectionId.MicCopy, mute);
 		}
 		else
 		{

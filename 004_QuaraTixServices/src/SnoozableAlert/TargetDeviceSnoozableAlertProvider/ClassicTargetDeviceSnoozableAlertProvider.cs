@@ -95,7 +95,7 @@ public class ClassicTargetDeviceSnoozableAlertProvider : ITargetDeviceSnoozableA
     {
         // The chat redirection needs both the render and the capture ChatCapture endpoints
         // enabled. Every other redirection needs only the render endpoint of its mapped role.
-        if (redirectionId == RedirectionId.ChatRedirect)
+        if (redirectionId == RedirectionId.Chat)
         {
             return _sonarDeviceService.IsEnabled(DeviceRole.ChatCapture, DeviceDataFlow.Render) &&
                    _sonarDeviceService.IsEnabled(DeviceRole.ChatCapture, DeviceDataFlow.Capture);

@@ -35,7 +35,7 @@ namespace QuaraTix.Services.SnoozableAlert.TargetDeviceSnoozableAlertProvider
                 return new TargetDeviceSnoozableAlert() { ShouldShow = false };
             }
 
-            var monitorDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Monitor);
+            var monitorDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Monitoring);
             var micDeviceId = _streamRedirectionService.GetDeviceId(StreamRedirectionId.Mic);
 
             // A device carrying both routes counts once, so the count below is of devices, not

@@ -13,7 +13,7 @@ public class ConfigurationValidatorFactory : IConfigurationValidatorFactory
         // Stream, throws, so callers must filter by role first.
         return device.Role switch
         {
-            DeviceRole.Chat => new ChatRenderValidator(device),
+            DeviceRole.ChatRender => new ChatRenderValidator(device),
             DeviceRole.Game => new GameValidator(device),
             DeviceRole.ChatCapture => new ChatCaptureValidator(device),
             _ => throw new ArgumentOutOfRangeException(nameof(device))

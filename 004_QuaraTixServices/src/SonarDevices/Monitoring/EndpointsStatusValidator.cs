@@ -35,7 +35,7 @@ internal static class EndpointsStatusValidator
                 case DeviceRole.Game:
                     actualState.Game.Add(endpoint);
                     break;
-                case DeviceRole.Chat:
+                case DeviceRole.ChatRender:
                     actualState.Chat.Add(endpoint);
                     break;
                 case DeviceRole.Media:

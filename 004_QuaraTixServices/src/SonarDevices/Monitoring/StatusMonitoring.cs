@@ -18,18 +18,18 @@ internal record AllEndpointsStatusValidationSchema
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render },
     };
 
     public EndpointStatusValidationSchema Chat { get; init; } = new()
     {
-        ExpectedRole = DeviceRole.Chat,
+        ExpectedRole = DeviceRole.ChatRender,
         AllowedStates = new[]
         {
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render },
     };
 
     public EndpointStatusValidationSchema Media { get; init; } = new()
@@ -40,7 +40,7 @@ internal record AllEndpointsStatusValidationSchema
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render },
     };
 
     public EndpointStatusValidationSchema Aux { get; init; } = new()
@@ -51,7 +51,7 @@ internal record AllEndpointsStatusValidationSchema
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render },
     };
 
     public EndpointStatusValidationSchema Stream { get; init; } = new()
@@ -62,18 +62,18 @@ internal record AllEndpointsStatusValidationSchema
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out, DeviceDataFlow.In },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render, DeviceDataFlow.Capture },
     };
 
     public EndpointStatusValidationSchema Mic { get; init; } = new()
     {
-        ExpectedRole = DeviceRole.Mic,
+        ExpectedRole = DeviceRole.ChatCapture,
         AllowedStates = new[]
         {
             State.Active,
             State.Unplugged
         },
-        RequiredDataFlows = new[] { DeviceDataFlow.Out, DeviceDataFlow.In },
+        RequiredDataFlows = new[] { DeviceDataFlow.Render, DeviceDataFlow.Capture },
     };
 }
 

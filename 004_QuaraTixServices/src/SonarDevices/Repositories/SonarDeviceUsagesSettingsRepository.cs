@@ -24,13 +24,13 @@ public class SonarDeviceUsagesSettingsRepository : ISonarDeviceUsagesSettingsRep
     /// </summary>
     private readonly List<KeyValuePair<DeviceRole, DeviceDataFlow>> _validKeys =
     [
-        new(DeviceRole.Game, DeviceDataFlow.Out),
-        new(DeviceRole.Chat, DeviceDataFlow.Out),
-        new(DeviceRole.Media, DeviceDataFlow.In),
-        new(DeviceRole.Aux, DeviceDataFlow.Out),
-        new(DeviceRole.Stream, DeviceDataFlow.Out),
-        new(DeviceRole.Stream, DeviceDataFlow.In),
-        new(DeviceRole.Mic, DeviceDataFlow.Out),
+        new(DeviceRole.Game, DeviceDataFlow.Render),
+        new(DeviceRole.ChatRender, DeviceDataFlow.Render),
+        new(DeviceRole.Media, DeviceDataFlow.Capture),
+        new(DeviceRole.Aux, DeviceDataFlow.Render),
+        new(DeviceRole.Stream, DeviceDataFlow.Render),
+        new(DeviceRole.Stream, DeviceDataFlow.Capture),
+        new(DeviceRole.ChatCapture, DeviceDataFlow.Render),
     ];
 
     private Dictionary<string, VadUsage> _usages = [];

@@ -137,7 +137,7 @@ namespace QuaraTix.Services.Volume.Repository
 
         private static void ValidateRole(DeviceRole role)
         {
-            if (role == DeviceRole.Undefined || role == DeviceRole.Microphone)
+            if (role == DeviceRole.None || role == DeviceRole.Stream)
             {
                 throw new ArgumentException($"Volume and mute not handle for device with {role} role");
             }
@@ -145,7 +145,7 @@ namespace QuaraTix.Services.Volume.Repository
 
         private static void ValidateStreamRedirectionId(StreamRedirectionId id)
         {
-            if (id == StreamRedirectionId.Undefined)
+            if (id == StreamRedirectionId.Mic)
             {
                 throw new ArgumentException($"Volume and mute not handle for {id} Stream redirection Id");
             }

@@ -30,7 +30,7 @@ public class PlayerManager : IPlayerManager
   public PlayerManager(IPlayer testGamePlayer, IAudioDevicesInformationService audioDevicesInformationService, IVlcLib libvlc)
   {
     // The test player is registered for Multimedia only.
-    _players.Add(DeviceRole.Multimedia, testGamePlayer);
+    _players.Add(DeviceRole.Game, testGamePlayer);
     _audioDevicesInformationService = audioDevicesInformationService;
     _libvlc = libvlc;
   }

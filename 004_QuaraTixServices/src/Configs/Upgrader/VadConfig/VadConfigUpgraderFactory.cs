@@ -43,11 +43,11 @@ public class VadConfigUpgraderFactory : IVadConfigUpgraderFactory
 
         return config.VirtualAudioDevice switch
         {
-            VirtualAudioDevice.GameDevice => GetGameConfigUpgrader(),
-            VirtualAudioDevice.ChatCaptureDevice => GetChatCaptureConfigUpgrader(),
-            VirtualAudioDevice.ChatRenderDevice => GetChatRenderConfigUpgrader(),
-            VirtualAudioDevice.MediaRenderDevice => GetMediaConfigUpgrader(),
-            VirtualAudioDevice.AuxRenderDevice => GetAuxConfigUpgrader(),
+            VirtualAudioDevice.Game => GetGameConfigUpgrader(),
+            VirtualAudioDevice.ChatCapture => GetChatCaptureConfigUpgrader(),
+            VirtualAudioDevice.ChatRender => GetChatRenderConfigUpgrader(),
+            VirtualAudioDevice.Media => GetMediaConfigUpgrader(),
+            VirtualAudioDevice.Aux => GetAuxConfigUpgrader(),
             _ => throw new ArgumentOutOfRangeException(nameof(config), config.VirtualAudioDevice, "unknown virtual audio device")
         };
     }

@@ -11,7 +11,7 @@ public class ChatCaptureValidator(AudioDevice device) : ISonarDeviceValidator
     {
         // A render-flow endpoint only needs to be enabled with this role. A capture endpoint must
         // also have DefaultRole exactly equal to All.
-        return _device.State == State.Enabled
+        return _device.State == State.Active
                && _device.Role == DeviceRole.ChatCapture
                && (_device.DataFlow != DeviceDataFlow.Capture || _device.DefaultRole == DeviceDefaultRoles.All);
     }

@@ -4,7 +4,7 @@ namespace QuaraTix.Services.SonarDevices.ConfigurationValidator.SonarDeviceValid
 
 public class ChatRenderValidator(AudioDevice device) : ISonarDeviceValidator
 {
-    private const DeviceRole Role = DeviceRole.Chat;
+    private const DeviceRole Role = DeviceRole.ChatRender;
     private const DeviceDefaultRoles DefaultRole = DeviceDefaultRoles.Multimedia;
     private readonly AudioDevice _device = device ?? throw new ArgumentNullException(nameof(device));
 
@@ -12,8 +12,8 @@ public class ChatRenderValidator(AudioDevice device) : ISonarDeviceValidator
     {
         // Multimedia is tested as a flag bit. A device that is also default for other roles still
         // passes, unlike the exact match ChatCaptureValidator uses.
-        return _device.State == State.Enabled
-               && _device.Role == DeviceRole.Chat
+        return _device.State == State.Active
+               && _device.Role == DeviceRole.ChatRender
                && (_device.DefaultRole & DeviceDefaultRoles.Multimedia) != 0;
     }
 }

@@ -12,7 +12,7 @@ public class GameValidator(AudioDevice device) : ISonarDeviceValidator
     {
         // Only the Console bit is required. Other default-role bits may also be set without
         // failing the check.
-        return _device.State == State.Enabled
+        return _device.State == State.Active
                && _device.Role == DeviceRole.Game
                && (_device.DefaultRole & DeviceDefaultRoles.Console) != 0;
     }

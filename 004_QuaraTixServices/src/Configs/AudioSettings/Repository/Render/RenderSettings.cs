@@ -368,20 +368,20 @@ namespace QuaraTix.Services.Configs.AudioSettings.Repository.Render
             // -30 gives Soft.
             if (loudnessLevel <= SoftSmartVolumeLevel)
             {
-                return LoudnessType.LoudnessTypeSoft;
+                return LoudnessType.Soft;
             }
 
             // Reached only for levels above -27, so this band is -27 < level <= -18. For example,
             // -20 gives Balanced.
             if (loudnessLevel <= BalancedSmartVolumeLevel)
             {
-                return LoudnessType.LoudnessTypeBalanced;
+                return LoudnessType.Balanced;
             }
                 
             // Anything above -18 is Extreme, including levels louder than the -9 preset such as
             // -5. Each preset level maps back to its own type, so a set followed by a read is a
             // round trip.
-            return LoudnessType.LoudnessTypeExtreme;
+            return LoudnessType.Extreme;
         }
 
         /// <summary>
@@ -394,11 +394,11 @@ namespace QuaraTix.Services.Configs.AudioSettings.Repository.Render
             // gives -9, Balanced gives -18 and Soft gives -27.
             switch (loudnessType)
             {
-                case LoudnessType.LoudnessTypeExtreme:
+                case LoudnessType.Extreme:
                     return ExtremeSmartVolumeLevel;
-                case LoudnessType.LoudnessTypeBalanced:
+                case LoudnessType.Balanced:
                     return BalancedSmartVolumeLevel;
-                case LoudnessType.LoudnessTypeSoft:
+                case LoudnessType.Soft:
                     return SoftSmartVolumeLevel;
                 default:
                     // This throws instead of picking a default level, so an unmapped LoudnessType

@@ -11,7 +11,7 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.Auxiliary
     public class AuxConfigUpgrader : IVadConfigUpgrader
     {
         private const int LatestSchemaVersion = 5;
-        private const UpgraderVirtualAudioDevice Vad = UpgraderVirtualAudioDevice.Auxiliary;
+        private const UpgraderVirtualAudioDevice Vad = UpgraderVirtualAudioDevice.Aux;
 
         private readonly ILogger _logger;
 

@@ -31,16 +31,16 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.ChatCapture
                 NoiseCancelingState = new StateWithFloatValue(config.NoiseCancelingState),
                 ParametricEQ = new ParametricEQ(
                     config.Equalizer.IsEnabled,
-                    new Filter(true, 0.7071f, 31, config.Equalizer.ThirtyOneHz, Filter.FilterType.HighPass6dB),
-                    new Filter(true, 0.7071f, 62, config.Equalizer.SixtyTwoHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 125, config.Equalizer.OneHundredTwentyFiveHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 250, config.Equalizer.TwoHundredFiftyHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 500, config.Equalizer.FiveHundredHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 1000, config.Equalizer.OnekHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 2000, config.Equalizer.TwokHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 4000, config.Equalizer.FourkHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 8000, config.Equalizer.EightkHz, Filter.FilterType.Peaking),
-                    new Filter(true, 0.7071f, 16000, config.Equalizer.SixteenkHz, Filter.FilterType.LowPass12dB))
+                    new Filter(true, 0.7071f, 31, config.Equalizer.ThirtyOneHz, Filter.FilterType.HighPass),
+                    new Filter(true, 0.7071f, 62, config.Equalizer.SixtyTwoHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 125, config.Equalizer.OneHundredTwentyFiveHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 250, config.Equalizer.TwoHundredFiftyHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 500, config.Equalizer.FiveHundredHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 1000, config.Equalizer.OnekHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 2000, config.Equalizer.TwokHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 4000, config.Equalizer.FourkHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 8000, config.Equalizer.EightkHz, Filter.FilterType.PeakingEQ),
+                    new Filter(true, 0.7071f, 16000, config.Equalizer.SixteenkHz, Filter.FilterType.LowPass))
             };
         }
     }

@@ -18,7 +18,7 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.Game;
 public class GameConfigUpgrader : IVadConfigUpgrader
 {
     private const int LatestSchemaVersion = 5;
-    private const VirtualAudioDevice UpgraderVirtualAudioDevice = VirtualAudioDevice.GameDevice;
+    private const VirtualAudioDevice UpgraderVirtualAudioDevice = VirtualAudioDevice.Game;
     private readonly ILogger _logger;
 
     /// <summary>

@@ -11,7 +11,7 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.Media;
 public class MediaConfigUpgrader : IVadConfigUpgrader
 {
     private const int LatestSchemaVersion = 5;
-    private const VirtualAudioDevice UpgraderVirtualAudioDevice = VirtualAudioDevice.MediaRenderDevice;
+    private const VirtualAudioDevice UpgraderVirtualAudioDevice = VirtualAudioDevice.Media;
     private readonly ILogger _logger;
 
     public int LatestVersion => LatestSchemaVersion;
