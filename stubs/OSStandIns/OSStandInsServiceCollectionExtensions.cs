@@ -13,6 +13,7 @@ using GG.Interop.Services.WindowManagement;
 using GG.Interop.Services.WindowsUtility;
 using GG.Interop.Services.WinIO;
 using GG.Interop.Services.WinVerify;
+using GG.Services.AppWindowParser;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace OSStandIns;
@@ -32,5 +33,6 @@ public static class OSStandInsServiceCollectionExtensions
         .AddSingleton<IVolumeManagementService, VolumeManagementStandIn>()
         .AddSingleton<IWinIOService, WinIOStandIn>()
         .AddSingleton<IWinVerifyService, WinVerifyStandIn>()
-        .AddSingleton<ICryptoService, CryptoStandIn>();
+        .AddSingleton<ICryptoService, CryptoStandIn>()
+        .AddSingleton<IAppxInstallLocationService, AppxInstallLocationStandIn>();
 }

@@ -48,10 +48,10 @@ namespace GG.Services.AppKeyStore
         }
 
         /// <inheritdoc />
-        public (AppKeyStoreData Data, bool IsCreate) CreateOrUpdate(string app, string key, string value)
+        public (AppKeyStoreData appKeyStoreData, bool isNew) CreateOrUpdate(string app, string key, string value)
         {
             // Invalid input is not persisted. The caller gets an unsaved echo, with nulls turned
-            // into empty strings, and IsCreate false.
+            // into empty strings, and isNew false.
             if (string.IsNullOrWhiteSpace(app) || string.IsNullOrWhiteSpace(key) || value is null)
             {
                 return (new AppKeyStoreData

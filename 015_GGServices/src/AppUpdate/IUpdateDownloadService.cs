@@ -9,5 +9,5 @@ public interface IUpdateDownloadService
 {
     void ClearUpdateFolder();
 
-    Task<(string MetadataChecksum, AppUpdateMetadata Metadata)> CheckForUpdates(IProgress<int>? progress = null);
+    Task<(string InstallerPath, AppUpdateMetadata metadata)> CheckForUpdates(IProgress<int>? progress = null);
 }

@@ -45,7 +45,7 @@ public class UpdateDownloadService : IUpdateDownloadService
 
         // The environment is read once, in the constructor, so a later environment change only
         // takes effect in a new instance.
-        _baseUpdateCheckUrl = _applicationConfigurationService.Environment == Models.ApplicationConfiguration.Env.Prod ? s_prodAppUpdateCheckUrl : s_stagingAppUpdateCheckUrl;
+        _baseUpdateCheckUrl = _applicationConfigurationService.Environment == Models.ApplicationConfiguration.Env.Production ? s_prodAppUpdateCheckUrl : s_stagingAppUpdateCheckUrl;
     }
 
     private string archString(System.Runtime.InteropServices.Architecture arch)

@@ -92,7 +92,7 @@ public class AppWindowParserService : IAppWindowParserService
         }
         catch (OperationCanceledException)
         {
-            return BuildResult(WindowInformationStatus.Canceled, new WindowInformation { AppHwnd = hwnd });
+            return BuildResult(WindowInformationStatus.Cancelled, new WindowInformation { AppHwnd = hwnd });
         }
     }
 
@@ -175,7 +175,7 @@ public class AppWindowParserService : IAppWindowParserService
 
         nint foregroundWindow = nint.Zero;
         nint focusedWindow = nint.Zero;
-        if (!_windowManagementService.TryGetGuiThreadInfo(ref foregroundWindow, ref focusedWindow))
+        if (!_windowManagementService.TryGetGuiThreadInfo(out foregroundWindow, out focusedWindow))
         {
             var error = _windowsUtilityService.GetLastWin32Error();
             return (nint.Zero, $"GetGUIThreadInfo failed with error {error}.");

@@ -46,7 +46,7 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
     {
         // A missing environment setting means production, so the non-production overrides below
         // stay off unless configured.
-        this.Environment = appConfig.Environment ?? Env.Prod;
+        this.Environment = appConfig.Environment ?? Env.Production;
         this.EnableDebugLog = appConfig.EnableDebugLog;
         this.UseAppUpdateServiceMigration = appConfig.UseAppUpdateServiceMigration;
         this.DeepLinkUrl = appConfig.DeepLinkUrl;
@@ -54,7 +54,7 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
         // Outside production, an ENABLE_ADMIN_APIS value that parses as a bool wins over the
         // configured flag. A value that fails to parse, such as "yes", falls back to the
         // configured flag.
-        if (this.Environment != Env.Prod)
+        if (this.Environment != Env.Production)
         {
             string? adminApis = System.Environment.GetEnvironmentVariable("ENABLE_ADMIN_APIS");
             if (adminApis != null && bool.TryParse(adminApis, out bool adminApisOverride))
@@ -72,14 +72,14 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
         this.InstallPath = System.AppDomain.CurrentDomain.BaseDirectory;
         this.SharedInstallPath = sharedPath(this.InstallPath);
 
-        this.DataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "SteelSeries\\GG");
-        this.LegacyDataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "SteelSeries\\SteelSeries Engine 3");
+        this.DataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "SteelSeries", "GG");
+        this.LegacyDataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "SteelSeries", "SteelSeries Engine 3");
         this.SharedDataPath = sharedPath(this.DataPath);
         this.LogsPath = Path.Combine(this.DataPath, "Logs");
 
         // Only non-production runs honour configured paths. These folders are created on disk,
         // while production only builds the path strings here.
-        if (this.Environment != Env.Prod)
+        if (this.Environment != Env.Production)
         {
             if (!string.IsNullOrEmpty(appConfig.InstallPath))
                 this.InstallPath = fileSystem.Directory.CreateDirectory(appConfig.InstallPath).FullName;
@@ -117,7 +117,7 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
         // decisions above.
         if (this.AppVersion.IsPrerelease && this.Environment != Env.Local)
         {
-            this.Environment = Env.Stage;
+            this.Environment = Env.Staging;
         }
     }
 
@@ -131,8 +131,8 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
         {
             return this.Environment switch
             {
-                Env.Prod => ProdAnonymousAnalyticsWriteKey,
-                Env.Stage => StageAnonymousAnalyticsWriteKey,
+                Env.Production => ProdAnonymousAnalyticsWriteKey,
+                Env.Staging => StageAnonymousAnalyticsWriteKey,
                 _ => DevAnonymousAnalyticsWriteKey
             };
         }
@@ -146,7 +146,7 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
     {
         get
         {
-            return this.Environment == Env.Prod
+            return this.Environment == Env.Production
                 ? ProductionVoidEndpoint
                 : SegmentEndpoint;
         }
@@ -158,8 +158,8 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
         {
             return this.Environment switch
             {
-                Env.Prod => ProdIdentifiedAnalyticsWriteKey,
-                Env.Stage => StageIdentifiedAnalyticsWriteKey,
+                Env.Production => ProdIdentifiedAnalyticsWriteKey,
+                Env.Staging => StageIdentifiedAnalyticsWriteKey,
                 _ => DevIdentifiedAnalyticsWriteKey
             };
         }

@@ -34,7 +34,7 @@ public static class VersionUtility
                 Dictionary<string, string>? versionData = JsonSerializer.Deserialize<Dictionary<string, string>>(json);
                 if (versionData != null && versionData.TryGetValue("version", out string? versionString))
                 {
-                    return SemVersion.Parse(versionString, SemVersionStyles.AllowSemVer2);
+                    return SemVersion.Parse(versionString, SemVersionStyles.Strict);
                 }
             }
             catch (Exception ex)

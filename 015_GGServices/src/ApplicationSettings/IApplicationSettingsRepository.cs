@@ -3,8 +3,6 @@ using GG.Database.Entities;
 using EntityFramework.DbContextScope.Interfaces;
 using Mapster;
 using System.Collections.Generic;
-using GG.Database.Extensions;
-using System.Data.Entity;
 using GG.Logging;
 
 namespace GG.Services.ApplicationSettings

@@ -4,9 +4,7 @@ using GG.Logging;
 using GG.Database.Entities;
 using Segment;
 using GG.Models.ApplicationSettings;
-using Newtonsoft.Json;
 
-using OperatingSystem = GG.Database.Entities.OperatingSystem;
 
 namespace GG.Services.ApplicationSettings
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Concurrent;
-using GG.Models.Authentication;
 using GG.Models.CoreProps;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.CoreProps;
 using GG.Services.HttpClients;
-using Serialization.NET;
 using static System.String;
 using GG.Logging;
 

@@ -79,7 +79,7 @@ namespace GG.Services.Certificate
                         // Rejecting symlinks means the file checked below is the file that gets
                         // started.
                         var symlinkVerificationResult = _symlinkCheckService.CheckForSymlink(installerPath);
-                        if (symlinkVerificationResult != VerificationStatus.Success)
+                        if (symlinkVerificationResult != VerificationStatus.STATUS_OK)
                         {
                             return symlinkVerificationResult;
                         }
@@ -89,21 +89,21 @@ namespace GG.Services.Certificate
                         _logger.Error($"CertificateVerificationService: Could not check path: {installerPath}: {ex.Message}");
                         // Any failure of the symlink check is treated as a failed certificate
                         // check, not passed over.
-                        return VerificationStatus.FailedCertificateCheck;
+                        return VerificationStatus.STATUS_CERTIFICATE_VALIDATION_FAILED;
                     }
 
                     // Authenticode trust must pass before the publisher is looked at; a valid
                     // signature from anyone else is caught by the name check.
                     var trustResult = _verifySignatureService.VerifyEmbeddedSignature(installerPath);
-                    if (trustResult != WinVerifyTrustResult.ERROR_SUCCESS)
+                    if (trustResult != WinVerifyTrustResult.Success)
                     {
                         _logger.Error($"CertificateVerificationService: Could not verify trust of certificate at path: {installerPath}, WinVerifyTrust result: {trustResult}");
-                        return VerificationStatus.FailedCertificateCheck;
+                        return VerificationStatus.STATUS_CERTIFICATE_VALIDATION_FAILED;
                     }
 
                     // Starts as failed, so an exception while reading the certificate still blocks
                     // the launch.
-                    var returnValue = VerificationStatus.FailedCertificateCheck;
+                    var returnValue = VerificationStatus.STATUS_CERTIFICATE_VALIDATION_FAILED;
                     try
                     {
                         var informationResult = _certificateInfoService.GetCertificateInfo(installerPath);
@@ -111,17 +111,17 @@ namespace GG.Services.Certificate
                         // a readable but foreign publisher.
                         if (informationResult.Name == string.Empty || informationResult.CountryCode == string.Empty)
                         {
-                            returnValue = VerificationStatus.FailedCertificateCheck;
+                            returnValue = VerificationStatus.STATUS_CERTIFICATE_VALIDATION_FAILED;
                         }
                         else if (s_firstPartyCerts.Any(cert => cert.Name.Equals(informationResult.Name) && cert.CountryCode.Equals(informationResult.CountryCode)))
                         {
-                            returnValue = VerificationStatus.Success;
+                            returnValue = VerificationStatus.STATUS_OK;
                         }
                         else
                         {
                             // A correctly signed file from an unlisted publisher gets its own
                             // status.
-                            returnValue = VerificationStatus.FailedCertificateMismatch;
+                            returnValue = VerificationStatus.STATUS_CERTIFICATE_DISALLOWED;
                         }
                     }
                     catch (Exception ex)
@@ -129,7 +129,7 @@ namespace GG.Services.Certificate
                         _logger.Error($"CertificateVerificationService: Exception received during GetCertificateName: {ex.Message}");
                     }
 
-                    if (returnValue == VerificationStatus.Success)
+                    if (returnValue == VerificationStatus.STATUS_OK)
                     {
                         // Started while the file handle is still held, so the verified file is the
                         // one that runs.
@@ -143,12 +143,12 @@ namespace GG.Services.Certificate
             {
                 // A missing installer is reported on its own status instead of as a certificate
                 // failure.
-                return VerificationStatus.FileNotFound;
+                return VerificationStatus.STATUS_NOT_PRESENT;
             }
             catch (Exception ex)
             {
                 _logger.Error($"CertificateVerificationService: Could not lock and execute path: {installerPath}: {ex.Message}");
-                return VerificationStatus.FailedCertificateCheck;
+                return VerificationStatus.STATUS_CERTIFICATE_VALIDATION_FAILED;
             }
         }
 
@@ -161,17 +161,17 @@ namespace GG.Services.Certificate
             try
             {
                 process.Start();
-                return VerificationStatus.Success;
+                return VerificationStatus.STATUS_OK;
             }
             catch (Win32Exception win32Error) when (win32Error.NativeErrorCode == 740)
             {
                 _logger.Error($"CertificateVerificationService: Elevation required to start sub app {installerPath}: {win32Error.Message}");
-                return VerificationStatus.ElevationRequired;
+                return VerificationStatus.STATUS_ELEVATION_REQUIRED;
             }
             catch (Exception ex)
             {
                 _logger.Error($"CertificateVerificationService: Error during starting sub app {installerPath}: {ex.Message}");
-                return VerificationStatus.Failure;
+                return VerificationStatus.STATUS_DID_NOT_START;
             }
         }
 

@@ -1,4 +1,3 @@
-using GG.Services.Logging;
 using GG.Services.Utilities;
 using System.Security.Cryptography.X509Certificates;
 

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GG.Logging;
-using GG.Models.DeviceModuleLoader;
-using GG.Models.DeviceSupport;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.DeviceModuleLoader.ModuleAcquisitionService;
 using GG.Services.DeviceModuleLoader.ModuleInformationService;
@@ -38,7 +36,7 @@ public interface IDeviceModuleLoader
     /// <summary>
     /// Each entry is a module id, whether it is locked, and an optional number.
     /// </summary>
-    IReadOnlyList<(string, bool, int?)> GetLockedModules();
+    IReadOnlyList<(string ModuleId, bool IsModuleLocked, int? EngineId)> GetLockedModules();
 }
 
 /// <summary>
@@ -46,6 +44,6 @@ public interface IDeviceModuleLoader
 /// </summary>
 public interface IDeviceModuleLocksRepository
 {
-    IEnumerable<(string, bool)> GetDeviceModuleLocks();
-    void SetLocked(string moduleID, bool locked);
+    IEnumerable<(string ModuleID, bool Locked)> GetDeviceModuleLocks();
+    void SetLocked(string moduleID, bool isLocked);
 }

@@ -35,7 +35,7 @@ public class DeviceModuleLocksRepository : IDeviceModuleLocksRepository
         // a query over a closed context.
         var returnValue = new List<(string moduleID, bool locked)>();
         
-        returnValue.AddRange(dbContext.DeviceModuleLocks.Select(m => (m.ModuleID, m.Locked)));
+        returnValue.AddRange(dbContext.DeviceModuleLocks.AsEnumerable().Select(m => (m.ModuleID, m.Locked)));
         
         return returnValue;
     }

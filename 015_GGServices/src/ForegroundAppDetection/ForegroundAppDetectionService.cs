@@ -1,6 +1,5 @@
 using GG.Interop.Services.WindowEvents;
 using GG.Interop.Services.WindowManagement;
-using GG.Models.Events;
 using GG.Models.WebSocket.Events;
 using GG.Services.AppWindowParser;
 using GG.Services.Socket.Server;

@@ -1,12 +1,8 @@
-using GG.CachePreserver;
 using GG.Logging;
 using GG.Services.ApplicationConfiguration;
-using GG.Services.Logging;
 using GG.Services.OSInfo;
 using GG.Services.Utilities;
 using Microsoft.Extensions.Caching.Memory;
-using RequestLogger;
-using RequestLogger.Creator;
 using System;
 using System.IO.Abstractions;
 using System.Net.Http;

@@ -1,4 +1,3 @@
-using GG.Interop.Logging;
 using GG.Interop.Services.InputLib;
 using GG.Logging;
 using GG.Models.InputLib;

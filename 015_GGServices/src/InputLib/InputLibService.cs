@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using GG.Interop.Services.InputLib;
 using GG.Models.Exceptions;
+using GG.Models.InputLib;
 using GG.Services.InputLib.EventListener;
 using SteelSeries.GG.Logging;
 
@@ -46,8 +47,8 @@ namespace GG.Services.InputLib
                 _inputLibInteropService.Initialize();
                 // The delegates are passed straight to native code. This service has to stay alive
                 // while they are registered.
-                _inputLibInteropService.SetCallback(InputLibCallbackType.UniversalTrigger, UniversalTriggerCallback);
-                _inputLibInteropService.SetCallback(InputLibCallbackType.UniversalTriggerShortcut, UniversalTriggerShortcutCallback);
+                _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_UNIVTRIGGER, UniversalTriggerCallback);
+                _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_UNIVTRIGGER_SHORTCUT, UniversalTriggerShortcutCallback);
                 _isInitialized = true;
             }
         }
@@ -64,7 +65,7 @@ namespace GG.Services.InputLib
 
         public void StartRecordingHIDEvents(InputLibCallback callback)
         {
-            var result = _inputLibInteropService.SetCallback(InputLibCallbackType.HIDEvent, callback);
+            var result = _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_HIDINPUT, callback);
             if (result != 0)
             {
                 throw new InputLibException("Error starting HID Event callback in InputLib", result);
@@ -74,7 +75,7 @@ namespace GG.Services.InputLib
         public void StopRecordingHIDEvents()
         {
             // Passing null unregisters the HID callback.
-            var result = _inputLibInteropService.SetCallback(InputLibCallbackType.HIDEvent, null);
+            var result = _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_HIDINPUT, null);
             if (result != 0)
             {
                 throw new InputLibException("Error stopping HID Event callback in InputLIb", result);
@@ -105,13 +106,13 @@ namespace GG.Services.InputLib
                 // when both versions are disabled.
                 if (_isPrismSyncV1EventsEnabled || _isPrismSyncV2EventsEnabled)
                 {
-                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.PrismSyncTrigger, PrismSyncTriggerCallback);
-                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.PrismSyncResetIdle, PrismSyncResetIdleTimerCallback);
+                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_PRISMSYNC_TRIGGER, PrismSyncTriggerCallback);
+                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_PRISMSYNC_RESETIDLETIMER, PrismSyncResetIdleTimerCallback);
                 }
                 else
                 {
-                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.PrismSyncTrigger, null);
-                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.PrismSyncResetIdle, null);
+                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_PRISMSYNC_TRIGGER, null);
+                    result |= _inputLibInteropService.SetCallback(InputLibCallbackType.ILCT_PRISMSYNC_RESETIDLETIMER, null);
                 }
                 
                 if (result != 0)
@@ -143,7 +144,7 @@ namespace GG.Services.InputLib
             byte kind = value.kind;
             switch (kind)
             {
-                case (byte)UniversalTriggerKind.UTK_COMMAND:
+                case (byte)UniversalTriggerKind.UT_KIND_SSECMD:
                     _inputLibEventListenerService.OnSSECommandBinding((int)value.target);
                     break;
                 default:
@@ -161,7 +162,7 @@ namespace GG.Services.InputLib
             byte kind = value.kind;
             switch (kind)
             {
-                case (byte)UniversalTriggerKind.UTK_SHORTCUT:
+                case (byte)UniversalTriggerKind.UT_KIND_SHORTCUT:
                     _inputLibEventListenerService.OnKeyboardShortcut((int)value.target);
                     break;
                 default:

@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using GG.Models.InputLib;
-using GG.Services.Common.ErrorHandling;
 using GG.Services.HttpClients;
 using GG.Services.SubApps;
 using SteelSeries.GG.Logging;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO.Abstractions;
 using System.Text.Json;
-using GG.Interop.Win32;
 using GG.Logging;
 using GG.Models.Locales;
 using GG.Services.ApplicationConfiguration;

@@ -1,6 +1,5 @@
 using GG.Interop.Services.Version;
-using GG.Interop.Services.WindowsAPI.Ntdll;
-using SteelSeries.GG.DeviceIO.Extensions;
+using static GG.Interop.Services.WindowsAPI.Ntdll;
 using SteelSeries.GG.Logging;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
@@ -29,7 +28,7 @@ namespace GG.Services.OSInfo
             RtlOsVersionInfo versionInfo = new();
             // A non-zero status is only logged; the version built from the untouched struct is
             // still returned.
-            int result = _windowsVersion.RtlGetVersion(ref versionInfo);
+            int result = _windowsVersion.RtlGetVersion(out versionInfo);
             if (result != 0)
             {
                 _logger.Error($"error getting OS version: 0x{result:X08}");

@@ -5,7 +5,7 @@ using SteelSeries.GG.Logging;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using static GG.Constants;
+using static GG.Services.Constants;
 
 namespace GG.Services.OverlayNotification
 {

@@ -5,7 +5,7 @@ using ILogger = SteelSeries.GG.Logging.ILogger;
 using GG.Interop.Services.WindowManagement;
 using GG.Interop.Services.WindowsUtility;
 using GG.Interop.Services.WindowsAPI;
-using GG.Interop.Services.WindowsAPI.Powerprof;
+using static GG.Interop.Services.WindowsAPI.Powerprof;
 
 namespace GG.Services.PowerEvents;
 
@@ -163,7 +163,7 @@ public class PowerEventsService : IPowerEventsService
         if (powerSettingData.PowerSetting != s_guidLidSwitchStateChange) return false;
 
         // "Lid open"/"Lid closed"
-        var eventType = powerSettingData.Data == 0 ? PowerEventType.LidClosed : PowerEventType.LidOpen;
+        var eventType = powerSettingData.Data == 0 ? PowerEventType.LidClosed : PowerEventType.LidOpened;
         onPowerEvent(eventType);
         return true;
     }
@@ -173,7 +173,7 @@ public class PowerEventsService : IPowerEventsService
         if (powerSettingData.PowerSetting != s_guidSystemAwayMode) return false;
 
         // "On" or "off" (enter away mode or exit away mode)
-        var eventType = powerSettingData.Data == 0 ? PowerEventType.ExitAwayMode : PowerEventType.EnterAwayMode;
+        var eventType = powerSettingData.Data == 0 ? PowerEventType.LeaveAwayMode : PowerEventType.EnterAwayMode;
         onPowerEvent(eventType);
         return true;
     }
@@ -194,11 +194,11 @@ public class PowerEventsService : IPowerEventsService
 
                 break;
 
-            case PowerEventType.LidOpen:
+            case PowerEventType.LidOpened:
                 if (!IsLidOpen)
                 {
                     IsLidOpen = true;
-                    LidOpenedEvent?.Invoke(this, new PowerEventArgs(PowerEventType.LidOpen));
+                    LidOpenedEvent?.Invoke(this, new PowerEventArgs(PowerEventType.LidOpened));
                 }
 
                 break;
@@ -221,11 +221,11 @@ public class PowerEventsService : IPowerEventsService
 
                 break;
 
-            case PowerEventType.ExitAwayMode:
+            case PowerEventType.LeaveAwayMode:
                 if (IsAway)
                 {
                     IsAway = false;
-                    LeaveAwayModeEvent?.Invoke(this, new PowerEventArgs(PowerEventType.ExitAwayMode));
+                    LeaveAwayModeEvent?.Invoke(this, new PowerEventArgs(PowerEventType.LeaveAwayMode));
                 }
 
                 break;
@@ -295,7 +295,7 @@ public class PowerEventsService : IPowerEventsService
         while (true)
         {
             // False on WM_QUIT; an error result is not checked here.
-            if (!_windowManagementService.GetMessage(ref msg, IntPtr.Zero, 0, 0)) break;
+            if (!_windowManagementService.GetMessage(out msg, IntPtr.Zero, 0, 0)) break;
             _windowManagementService.TranslateMessage(ref msg);
             _windowManagementService.DispatchMessageW(ref msg);
         }
@@ -312,7 +312,7 @@ public class PowerEventsService : IPowerEventsService
             Win32PowerConstants.DEVICE_NOTIFY_CALLBACK,
             _deviceNotifyCallbackRoutineDelegate,
             IntPtr.Zero,
-            ref _sleepRegistrationHandle
+            out _sleepRegistrationHandle
         );
         if (result != Win32PowerConstants.ERROR_SUCCESS)
         {
@@ -395,11 +395,11 @@ public class PowerEventsService : IPowerEventsService
         switch (type)
         {
             case PBT_APMSUSPEND:
-                SleepEvent?.Invoke(this, new PowerEventArgs(PowerEventType.Sleep));
+                SleepEvent?.Invoke(this, new PowerEventArgs(PowerEventType.Suspend));
                 break;
 
             case PBT_APMRESUMEAUTOMATIC:
-                WakeEvent?.Invoke(this, new PowerEventArgs(PowerEventType.Wake));
+                WakeEvent?.Invoke(this, new PowerEventArgs(PowerEventType.Resume));
                 break;
             // Resume after user input follows the automatic resume, so raising Wake here too would
             // duplicate it.

@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 using System.IO.Abstractions;
-using System.Data.Entity;
-using GG.Database.Extensions;
 
 namespace GG.Services.SubApps;
 

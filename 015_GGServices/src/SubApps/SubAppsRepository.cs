@@ -6,6 +6,7 @@ using GG.Database.Entities;
 using GG.Models.SubApps;
 using MapsterMapper;
 using System.Data;
+using SubApp = GG.Database.Entities.SubApp;
 
 namespace GG.Services.SubApps;
 

@@ -48,8 +48,8 @@ namespace GG.Services.SubApps
         private static readonly ReadOnlyCollection<ConsoleColors> s_subAppColors
             = new(new ConsoleColors[] {
                 ConsoleColors.Blue,
-                ConsoleColors.DarkCyan,
-                ConsoleColors.DarkYellow,
+                ConsoleColors.Cyan,
+                ConsoleColors.Yellow,
                 ConsoleColors.Magenta,
                 ConsoleColors.White
             });
@@ -411,7 +411,7 @@ namespace GG.Services.SubApps
 
             // The call blocks on the result. A missing client gives a null response, which is
             // silently treated as success.
-            var response = client?.PutAsync(new Uri(Constants.OldGGEndpoints.GetSubAppFeatureUri(featureName)), null).Result;
+            var response = client?.PutAsync(new Uri(Constants.OldGGEndpoints.GetSubAppFeatureUri(featureName), UriKind.Relative), null).Result;
             response?.EnsureSuccessStatusCode();
         }
 
@@ -495,7 +495,7 @@ namespace GG.Services.SubApps
                             _logger.Warning($"Got an exit error from {e.SubAppName}: 0x{e.ExitCode:x8}. Restarting (try #{retryCount})...");
                             _analyticsService.Track(new SubAppErrorEvent(
                                 e.SubAppName,
-                                SubAppErrorType.Error,
+                                SubAppErrorType.ExitError,
                                 $"Process for {e.SubAppName} exited with code: {e.ExitCode}",
                                 e.SubAppName));
                             _processManagerService.HostProcess(subApp, e.AdditionalArgs, retryCount);
@@ -509,7 +509,7 @@ namespace GG.Services.SubApps
 
                         _analyticsService.Track(new SubAppErrorEvent(
                             e.SubAppName,
-                            SubAppErrorType.Error,
+                            SubAppErrorType.ExitError,
                             $"Process for {e.SubAppName} exited with code: {e.ExitCode}",
                             e.SubAppName));
 

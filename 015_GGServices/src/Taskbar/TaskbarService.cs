@@ -563,7 +563,7 @@ public class TaskbarService : ITaskbarService, IDisposable
         User32.Msg msg = default;
         // GetMessage returns false only on WM_QUIT. The window must be created on this thread for
         // its messages to arrive here.
-        while (_windowManagementService.GetMessage(ref msg, nint.Zero, 0, 0))
+        while (_windowManagementService.GetMessage(out msg, nint.Zero, 0, 0))
         {
             _windowManagementService.TranslateMessage(ref msg);
             _windowManagementService.DispatchMessageW(ref msg);
@@ -718,7 +718,7 @@ public class TaskbarService : ITaskbarService, IDisposable
             _windowsTaskbarService.AppendMenu(hMenu, 0, 2, mainMenuExitText);
 
             User32.Point cursor = default;
-            _windowManagementService.GetCursorPos(ref cursor);
+            _windowManagementService.GetCursorPos(out cursor);
 
             // Bringing our window to the foreground first lets the popup close when the user
             // clicks elsewhere.
@@ -795,7 +795,7 @@ public class TaskbarService : ITaskbarService, IDisposable
             
             _windowsTaskbarService.AppendMenu(parent, flags, itemId, node.Text);
 
-            if (node.Style.MenuBitmap != MenuBitmapId.NONE)
+            if (node.Style.MenuBitmap != MenuBitmapId.MenuBitmapNone)
             {
                 _windowsTaskbarService.SetMenuBitmap(parent, itemId, node.Style.MenuBitmap);
             }

@@ -445,10 +445,10 @@ public class PerformanceCoachService : IPerformanceCoachService
                     new Overlay
                     {
                         Name = OverlayNotificationEnabledName,
-                        Type = OverlayType.TOAST,
+                        Type = OverlayType.Notification,
                         DefaultEnabledValue = true,
                         Duration = 5,
-                        DefaultPosition = OverlayPosition.BOTTOMRIGHT
+                        DefaultPosition = OverlayPosition.BottomRight
                     }
                 ]
             });
@@ -477,9 +477,9 @@ public class PerformanceCoachService : IPerformanceCoachService
             _overlayNotificationService.ShowOverlayByName(Constants.SubApps.PERFORMANCE_COACH, OverlayNotificationEnabledName, new ShowOverlayPayload()
             {
                 Title = OverlayNotificationEnabledTitle,
-                Icon = OverlayIcon.COACH,
-                Color = OverlayColor.BLUE,
-                Priority = OverlayPriority.NORMAL,
+                Icon = OverlayIcon.Coach,
+                Color = OverlayColor.Blue,
+                Priority = OverlayPriority.Normal,
             });
         }
         catch (Exception e) when (e is InvalidOperationException or HttpRequestException)

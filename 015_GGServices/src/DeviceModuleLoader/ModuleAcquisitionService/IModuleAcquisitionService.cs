@@ -1,6 +1,4 @@
-using GG.Database.Entities.Canary;
 using GG.Logging;
-using GG.Models.DeviceModuleLoader;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.Locales;
 using Microsoft.Win32;

@@ -1,8 +1,4 @@
-using GG.Database.Entities.Canary;
-using GG.Models.Configuration;
 using GG.Logging;
-using GG.Models.DeviceModuleLoader;
-using GG.Models.DeviceSupport;
 using GG.Services.OSInfo;
 using GG.Services.Locales;
 using Microsoft.Win32;

@@ -54,7 +54,7 @@ namespace GG.Services.InputLib.Deployment
             IList<SerializableUniversalTrigger> serializedTriggers = [];
             foreach (var universalTrigger in universalTriggers)
             {
-                serializedTriggers.Add(universalTrigger.Serialize(UniversalTriggerTypeId.UNIVERSAL_TRIGGER_TYPE));
+                serializedTriggers.Add(universalTrigger.Serialize(UniversalTriggerTypeId.ILUTTID_CONFIG_ADD));
             }
             var payload = SerializeUniversalTrigger(serializedTriggers);
 
@@ -86,7 +86,7 @@ namespace GG.Services.InputLib.Deployment
             {
                 // Removal serializes with the keyboard shortcut type id, while adding uses the
                 // universal trigger type id.
-                serializedTriggers.Add(universalTrigger.Serialize(UniversalTriggerTypeId.KEYBOARD_SHORTCUT_TYPE));
+                serializedTriggers.Add(universalTrigger.Serialize(UniversalTriggerTypeId.ILUTTID_CONFIG_REMOVE));
             }
             var payload = SerializeUniversalTrigger(serializedTriggers);
 
@@ -240,7 +240,7 @@ namespace GG.Services.InputLib.Deployment
             // A clear command is a header with a description size of zero and no description
             // bytes.
             var clearCommand = new byte[8];
-            AddUint32ToByteArray((uint)UniversalTriggerCommand.CLEAR, 0, clearCommand);
+            AddUint32ToByteArray((uint)UniversalTriggerTypeId.ILUTTID_CONFIG_CLEAR, 0, clearCommand);
             AddUint32ToByteArray(0x00, 4, clearCommand);
             return clearCommand;
         }

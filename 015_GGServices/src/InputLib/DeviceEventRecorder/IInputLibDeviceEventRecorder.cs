@@ -1,7 +1,7 @@
 using GG.Logging;
 using GG.Models.InputLib;
 using GG.Interop.Services.InputLib;
-using Newtonsoft.Json;
+using DeviceEvent = GG.Models.InputLib.DeviceEvent;
 
 namespace GG.Services.InputLib.DeviceEventRecorder;
 

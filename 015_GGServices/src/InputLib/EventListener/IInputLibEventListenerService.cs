@@ -1,11 +1,9 @@
-using GG.Interop.Logging;
 using GG.Interop.Services.InputLib;
 using GG.Logging;
 using GG.Services.KeyboardShortcuts;
 using GG.Services.Shutdown;
 using GG.Services.SubApps;
 using Mapster;
-using SteelSeries.GG.InputLib;
 using System.Collections.Concurrent;
 
 namespace GG.Services.InputLib.EventListener;

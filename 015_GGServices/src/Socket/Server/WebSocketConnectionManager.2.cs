@@ -7,13 +7,20 @@ using System.Runtime.InteropServices;
 namespace GG.Services.Socket.Server;
 
 /// <summary>
-/// All sends to both the Service and the Frontend groups.
+/// All sends to both the Service and the Frontend groups. The endpoints name the group they add
+/// connections to: Sock (/sock) is a Frontend connection; Eventing (/eventing) and External
+/// (/externalSock) are Service connections, and DEFAULT_GG, under which events from the external
+/// socket are forwarded, is the Service group too.
 /// </summary>
 public enum ConnectionGroup
 {
     Service,
     Frontend,
     All,
+    Sock,
+    Eventing,
+    External,
+    DEFAULT_GG,
 }
 
 /// <summary>

@@ -38,11 +38,15 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
         switch (connectionGroup)
         {
             case ConnectionGroup.Service:
+            case ConnectionGroup.Eventing:
+            case ConnectionGroup.External:
+            case ConnectionGroup.DEFAULT_GG:
                 // TryAdd keeps the first connection for a duplicate id, but the receive handler
                 // below is still attached to the new connection.
                 _serviceConnections.TryAdd(id, connection);
                 break;
             case ConnectionGroup.Frontend:
+            case ConnectionGroup.Sock:
                 _frontendConnections.TryAdd(id, connection);
                 break;
             default:
@@ -81,7 +85,7 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
             // Serialized once and the same buffer is sent to every recipient.
             var buffer = Encoding.UTF8.GetBytes(serializedMessage);
 
-            if (connectionGroup == ConnectionGroup.Service || connectionGroup == ConnectionGroup.All)
+            if (connectionGroup is ConnectionGroup.Service or ConnectionGroup.All or ConnectionGroup.Eventing or ConnectionGroup.External or ConnectionGroup.DEFAULT_GG)
             {
                 foreach (var connection in _serviceConnections)
                 {
@@ -96,7 +100,7 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
                 }
             }
 
-            if (connectionGroup == ConnectionGroup.Frontend || connectionGroup == ConnectionGroup.All)
+            if (connectionGroup is ConnectionGroup.Frontend or ConnectionGroup.All or ConnectionGroup.Sock)
             {
                 foreach (var connection in _frontendConnections)
                 {
@@ -147,8 +151,8 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
     {
         var receiveDelegates = connectionGroup switch
         {
-            ConnectionGroup.Service => _serviceReceiveDelegates,
-            ConnectionGroup.Frontend => _frontendReceiveDelegates,
+            ConnectionGroup.Service or ConnectionGroup.Eventing or ConnectionGroup.External or ConnectionGroup.DEFAULT_GG => _serviceReceiveDelegates,
+            ConnectionGroup.Frontend or ConnectionGroup.Sock => _frontendReceiveDelegates,
             _ => throw new ArgumentException("connection group cannot be `All`"),
         };
         var eventName = eventMessage.Event;
@@ -179,8 +183,8 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
     {
         var receiveDelegates = connectionGroup switch
         {
-            ConnectionGroup.Service => _serviceReceiveDelegates,
-            ConnectionGroup.Frontend => _frontendReceiveDelegates,
+            ConnectionGroup.Service or ConnectionGroup.Eventing or ConnectionGroup.External or ConnectionGroup.DEFAULT_GG => _serviceReceiveDelegates,
+            ConnectionGroup.Frontend or ConnectionGroup.Sock => _frontendReceiveDelegates,
             _ => throw new ArgumentException("connection group cannot be `All`"),
         };
 

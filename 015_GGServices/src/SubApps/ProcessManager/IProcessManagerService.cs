@@ -16,7 +16,6 @@ using GG.Models.WebSocket;
 using GG.Services.OverlayNotification;
 using GG.Services.Socket.Server;
 using Semver;
-using SubAppState = GG.Models.Eventing.SubAppState;
 
 namespace GG.Services.SubApps.ProcessManager
 {
