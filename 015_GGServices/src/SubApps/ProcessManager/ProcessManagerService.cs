@@ -219,14 +219,10 @@ namespace GG.Services.SubApps.ProcessManager
         {
             while (!hosted.Exited.IsCompleted)
             {
-                if (_fileSystem.File.Exists(OldGGInfoPath))
+                if (TryReadOldGGInfo(out var address, out var certPem))
                 {
                     try
                     {
-                        using var info = JsonDocument.Parse(_fileSystem.File.ReadAllText(OldGGInfoPath));
-                        var address = info.RootElement.GetProperty("address").GetString();
-                        var certPem = info.RootElement.GetProperty("certPem").GetString();
-
                         var subAppsService = _services.GetRequiredService<ISubAppsService>();
                         subAppsService.RegisterSubApp(Constants.SubApps.OLD_GG,
                             new SubAppMetadata { EncryptedWebServerAddress = address },
@@ -242,6 +238,25 @@ namespace GG.Services.SubApps.ProcessManager
                 }
 
                 await Task.WhenAny(hosted.Exited, Task.Delay(s_oldGGInfoPollInterval)).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// False while the file is missing or not yet whole.
+        /// </summary>
+        private bool TryReadOldGGInfo(out string address, out string certPem)
+        {
+            address = certPem = null;
+            try
+            {
+                using var info = JsonDocument.Parse(_fileSystem.File.ReadAllText(OldGGInfoPath));
+                address = info.RootElement.GetProperty("address").GetString();
+                certPem = info.RootElement.GetProperty("certPem").GetString();
+                return true;
+            }
+            catch (Exception e) when (e is IOException or JsonException or KeyNotFoundException or InvalidOperationException)
+            {
+                return false;
             }
         }
 
