@@ -14,9 +14,9 @@ public static class AudioSessionStateExtensions
     public static AudioSessionStateModels ToModel(this AudioSessionState audioSessionState) =>
         audioSessionState switch
         {
-            AudioSessionState.AudioSessionStateInactive => AudioSessionStateModels.AudioSessionStateInactive,
-            AudioSessionState.AudioSessionStateActive => AudioSessionStateModels.AudioSessionStateActive,
-            AudioSessionState.AudioSessionStateExpired => AudioSessionStateModels.AudioSessionStateExpired,
+            AudioSessionState.AudioSessionStateInactive => AudioSessionStateModels.Inactive,
+            AudioSessionState.AudioSessionStateActive => AudioSessionStateModels.Active,
+            AudioSessionState.AudioSessionStateExpired => AudioSessionStateModels.Expired,
             _ => throw new ArgumentException(
                 string.Format(CultureInfo.InvariantCulture, $"Unknown audio session state {audioSessionState}")
             ),

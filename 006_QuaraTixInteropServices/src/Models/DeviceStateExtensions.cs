@@ -14,8 +14,8 @@ public static class DeviceStateExtensions
     public static DeviceState ToDeviceState(this State state) =>
         state switch
         {
-            State.Active or State.Disabled or State.NotPresent or State.UnPlugged or State.All => (DeviceState)state,
-            State.DisabledOrUnPlugged => DeviceState.Active | DeviceState.Disabled,
+            State.Active or State.Disabled or State.Notpresent or State.Unplugged or State.All => (DeviceState)state,
+            State.ActiveOrDisabled => DeviceState.Active | DeviceState.Disabled,
             _ => throw new InvalidOperationException(
                 string.Format(CultureInfo.InvariantCulture, $"Unknown device state {state}")
             ),

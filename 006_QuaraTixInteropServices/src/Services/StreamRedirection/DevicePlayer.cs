@@ -44,7 +44,7 @@ public class DevicePlayer : Interfaces.StreamRedirection.IDevicePlayer
         // 384000 bytes per second, giving 192000 bytes.
         _circularBuffer = new CircularByteBuffer((int)_waveFormat.FormatEx.NAvgBytesPerSec / 2);
 
-        var flagsRaw = (uint)(unchecked((int)0x88040000) | (int)AudioClientSessionFlags.DisplayHide);
+        var flagsRaw = unchecked((uint)((int)0x88040000 | (int)AudioClientSessionFlags.DisplayHide));
         // WASAPI only accepts client properties before Initialize.
         _audioClient.SetClientProperties(
             AudioStreamCategory.Media,

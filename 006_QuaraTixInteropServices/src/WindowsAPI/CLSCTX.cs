@@ -1,0 +1,6 @@
+namespace QuaraTix.Interop.Services.WindowsAPI;
+
+public enum CLSCTX : uint
+{
+    CLSCTX_INPROC_SERVER = 0x1,
+}
