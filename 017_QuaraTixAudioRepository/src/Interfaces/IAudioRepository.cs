@@ -1,4 +1,5 @@
 using QuaraTix.Models;
+using AudioSettings = QuaraTix.Models.AudioSettings;
 using QuaraTix.Interop.Services.Models;
 
 namespace QuaraTix.AudioRepository.Interfaces

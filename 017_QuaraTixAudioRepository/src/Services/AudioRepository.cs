@@ -3,7 +3,7 @@ using QuaraTix.AudioRepository.Interfaces;
 using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Interop.Services.Models;
 using QuaraTix.Models.AudioSettings;
-using QuaraTix.Models.AudioSettings.Filter;
+using static QuaraTix.Models.AudioSettings.Filter;
 using FormFactor = QuaraTix.Models.AudioSettings.FormFactor;
 using InteropFormFactor = QuaraTix.Interop.Services.Models.FormFactor;
 
