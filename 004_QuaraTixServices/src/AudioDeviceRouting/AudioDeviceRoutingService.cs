@@ -63,8 +63,8 @@ public class AudioDeviceRoutingService : IAudioDeviceRoutingService
 
     public IEnumerable<DeviceAudioSessions> GetDevicesApplications()
     {
-        // Loopback devices and sessions with zero peak are left out of the listing.
-        var deviceAudioSessions = _audioSessionService.GetDevicesAudioSessions(includeLoopbackDevice: false, includeZeroPeakSessions: false);
+        // Every device is listed, virtual or not.
+        var deviceAudioSessions = _audioSessionService.GetDevicesAudioSessions(onlySteelSeriesVAD: false, removeSteelSeriesVAD: false);
         var devicesAudioSessionList = new List<DeviceAudioSessions>();
         foreach(KeyValuePair<AudioDevice, IEnumerable<AudioSession>> deviceAudioSession in deviceAudioSessions)
         {

@@ -86,7 +86,7 @@ namespace QuaraTix.Services.AudioSessions
             }
 
             var devicesSessions = new Dictionary<AudioDevice, IEnumerable<AudioSession>>();
-            var devices = _audioDevicesInformationService.GetAudioDevices(onlySteelSeriesVAD: onlySteelSeriesVAD, removeSteelSeriesVAD: removeSteelSeriesVAD);
+            var devices = _audioDevicesInformationService.GetAudioDevices(onlySteelSeriesVad: onlySteelSeriesVAD, removeSteelSeriesVad: removeSteelSeriesVAD);
             if (devices is not null)
             {
                 foreach (var device in devices)

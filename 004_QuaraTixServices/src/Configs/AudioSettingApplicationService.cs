@@ -7,7 +7,6 @@ using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Configs;
 using QuaraTix.Models.Configs.Types;
 using QuaraTix.Services.Configs.AudioSettings;
-using QuaraTix.Services.Configs.GenericConfigDataConverter;
 using QuaraTix.Services.Configs.Repository;
 using QuaraTix.Services.Features;
 using QuaraTix.Services.Features.Events;

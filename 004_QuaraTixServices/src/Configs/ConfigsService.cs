@@ -211,7 +211,7 @@ public class ConfigsService : IConfigsService
                 // favourites.
                 Notify(config.VirtualAudioDevice);
                 ConfigDeleted?.Invoke(this,
-                    new ConfigEventArgs(config.Id, config.VirtualAudioDevice, needNotification: true));
+                    new ConfigEventArgs(config.Id, config.VirtualAudioDevice, shouldNotifyQuickset: true));
 
                 var analyticsEvent = AnalyticsEvent.CreateConfigurationDeleteEvent(config);
 

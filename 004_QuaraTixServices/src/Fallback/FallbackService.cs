@@ -417,7 +417,7 @@ namespace QuaraTix.Services.Fallback
 
         private void StartMonitoring()
         {
-            using (_logger.TimeAnalysis(context: nameof(this.StartMonitoring)))
+            using (_logger.TimeAnalysis(null, nameof(this.StartMonitoring)))
             {
                 _fallbackDeviceHelper.DeviceAddedEvent += OnDeviceAddedEvent;
                 _fallbackDeviceHelper.DeviceStateEvent += OnDeviceStateEvent;
@@ -430,7 +430,7 @@ namespace QuaraTix.Services.Fallback
 
         private void StopMonitoring()
         {
-            using (_logger.TimeAnalysis(context: nameof(this.StopMonitoring)))
+            using (_logger.TimeAnalysis(null, nameof(this.StopMonitoring)))
             {
                 _fallbackDeviceHelper.DeviceAddedEvent -= OnDeviceAddedEvent;
                 _fallbackDeviceHelper.DeviceStateEvent -= OnDeviceStateEvent;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuaraTix.Logging;
-using QuaraTix.Models.Enums;
 using QuaraTix.Models.Events.Authentication;
 using QuaraTix.Models.Exceptions;
 using QuaraTix.Models.Socket;
@@ -626,7 +625,7 @@ namespace QuaraTix.Services.GGWebSocket
                 // Null data is passed straight to the callback without conversion.
                 if (data == null)
                 {
-                    onDataReceived.Invoke(data);
+                    onDataReceived.Invoke(default);
                     return;
                 }
 

@@ -1,4 +1,5 @@
 using QuaraTix.Models.KeysValues;
+using KeyValuePair = QuaraTix.Models.KeysValues.KeyValuePair;
 
 namespace QuaraTix.Services.KeyValues;
 

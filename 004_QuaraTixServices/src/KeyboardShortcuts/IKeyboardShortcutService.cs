@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.KeyboardShortcuts;
+using Type = QuaraTix.Models.KeyboardShortcuts.Type;
 
 namespace QuaraTix.Services.KeyboardShortcuts;
 

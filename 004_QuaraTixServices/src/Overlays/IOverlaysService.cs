@@ -18,7 +18,7 @@ public interface IOverlaysService
     /// <summary>
     /// Returns null when the call fails.
     /// </summary>
-    Task<OverlayPosition?> SetAllOverlaysPosition(OverlayPosition position);
+    Task<OverlayPosition> SetAllOverlaysPosition(OverlayPosition position);
     /// <summary>
     /// Also returns null when the call fails.
     /// </summary>

@@ -6,6 +6,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Newtonsoft.Json;
 using QuaraTix.Logging;
 using QuaraTix.Models.Analytics;

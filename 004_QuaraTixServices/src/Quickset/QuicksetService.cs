@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Models.Configs;
-using Models.Enums.Quickset.GG.Shared;
 using Models.Events.Configs;
 using Models.Events.Quickset;
 using Models.Quickset;
@@ -221,13 +220,13 @@ public class QuicksetService : IQuicksetService
         var configId = quicksetProfile.Configs.FirstOrDefault(c => c.Type == Quickset.SonarConfigType)?.Id;
 
         return new Profile(
-            id: quicksetProfile.Id,
-            name: quicksetProfile.Name,
-            isGame: isGame,
-            image: gameName,
-            isCustomProfile: isCustomProfile,
-            bindingId: customBinding,
-            selectedConfigId: configId);
+            Id: quicksetProfile.Id,
+            Name: quicksetProfile.Name,
+            IsGame: isGame,
+            GameImagePath: gameName,
+            IsCustom: isCustomProfile,
+            CustomId: customBinding,
+            SonarConfigId: configId);
     }
 
     private Profile GetSelectedLoadout()
@@ -411,7 +410,7 @@ public class QuicksetService : IQuicksetService
     #endregion
 
     #region Socket Methods
-    private void SendWebSocketSelectedConfigUpdatedEvent(Config newSelectedConfig)
+    private void SendWebSocketSelectedConfigUpdatedEvent(Models.Configs.Config newSelectedConfig)
     {
         SendWebSocketEvent(SonarEventSelectedConfigUpdated, newSelectedConfig);
     }

@@ -61,7 +61,7 @@ public class ClassicRedirectionErrorService : IClassicRedirectionErrorService
 		}
 
 		// Only device invalidation triggers a restart; every other error code is just logged.
-		if (e.RoutingError == RedirectionErrorCode.DeviceInvalidated)
+		if (e.RoutingError == RoutingError.AUDCLNT_E_DEVICE_INVALIDATED)
 		{
 			OnDeviceInvalidated(e.Redirection);
 			return;

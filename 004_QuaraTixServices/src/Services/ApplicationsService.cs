@@ -16,7 +16,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services
 {
     /// <inheritdoc />
     public class ApplicationsService : IApplicationsService

@@ -6,12 +6,13 @@ using System.Linq;
 using System.Reflection;
 using QuaraTix.Logging;
 using QuaraTix.Models.Features;
-using QuaraTix.Services.Interfaces;
-using QuaraTix.Services.Interfaces.Features;
-using QuaraTix.Services.Sockets.Models;
-using QuaraTix.Services.Sockets.Server;
+using QuaraTix.Services.ApplicationConfiguration;
+using QuaraTix.Services.Features.Events;
+using QuaraTix.Services.Features.Watchers;
+using QuaraTix.Services.GGWebSocket.Sockets.Models;
+using QuaraTix.Services.GGWebSocket.Sockets.Server;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services.Features
 {
     /// <inheritdoc />
     public class FeatureService : IFeatureService

@@ -4,29 +4,28 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuaraTix.Logging;
+using QuaraTix.Models.DeviceSettings;
 using QuaraTix.Models.Events.ChatMix;
+using QuaraTix.Models.Events.DeviceConnection;
 using QuaraTix.Models.Events.Metadata;
 using QuaraTix.Models.Events.WirelessDeviceConnection;
-using QuaraTix.Models.Socket;
-using QuaraTix.Services.Interfaces;
+using QuaraTix.Services.GGWebSocket;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services.GGDeviceEvent
 {
     /// <inheritdoc />
     public class GGDeviceEventService : IGGDeviceEventService, IDisposable
     {
-        private const string EventDeviceChatmixRegistrationId = "QuaraTix.DeviceService.Chatmix";
-        private const string EventDeviceMetadataRegistrationId = "QuaraTix.DeviceService.Metadata";
-        private const string EventWirelessDeviceConnectionStatusId = "Quaratix.DeviceService.WirelessDeviceConnection";
-
         private const string EventMmDeviceMetadata = "EVENT_MM_DEVICE_METADATA";
         private const string EventWirelessDeviceConnectionStatus = "EVENT_WIRELESS_DEVICE_CONNECTION_STATUS";
+        private const string EventGlobalDeviceSettingsChanged = "EVENT_GLOBAL_DEVICE_SETTINGS_CHANGED";
+        private const string EventDeviceConnection = "EVENT_DEVICE_CONNECTION";
 
         /// <summary>
-        /// The same list is handed to RegisterEvents and UnregisterEvents, so disposal removes
-        /// exactly the registrations made in the constructor.
+        /// The same names are unregistered on Dispose, so disposal removes exactly the
+        /// registrations made in the constructor.
         /// </summary>
-        private readonly List<GGWebSocketEvent> _ggEvents = new List<GGWebSocketEvent>();
+        private readonly List<string> _ggEvents = new List<string>();
 
         private readonly IGGWebSocketService _ggWebSocketService;
 
@@ -44,6 +43,12 @@ namespace QuaraTix.Services.Services
         public event EventHandler<WirelessDeviceConnectionEventArgs> WirelessDeviceConnectionStatusChanged;
 
         /// <inheritdoc />
+        public event EventHandler<DeviceSettingEventArgs> GlobalDeviceSettingsChanged;
+
+        /// <inheritdoc />
+        public event EventHandler<DeviceConnectionEventArgs> DeviceConnection;
+
+        /// <inheritdoc />
         public GGDeviceEventService(IGGWebSocketService ggWebSocketService, ILogger logger)
         {
             _ggWebSocketService = ggWebSocketService ?? throw new ArgumentNullException(nameof(ggWebSocketService), "Can't be null");
@@ -51,13 +56,70 @@ namespace QuaraTix.Services.Services
             _logger = logger ?? throw new ArgumentNullException(nameof(logger), "Can't be null");
 
             // Web socket events
-            _ggEvents.Add(new GGWebSocketEvent(Constants.GGEvents.EventDeviceChatmix, EventDeviceChatmixRegistrationId, OnGgWebSocketChatmixEventHandler));
-            _ggEvents.Add(new GGWebSocketEvent(EventMmDeviceMetadata, EventDeviceMetadataRegistrationId, OnGgWebSocketDeviceMetadataEventHandler));
-            _ggEvents.Add(new GGWebSocketEvent(EventWirelessDeviceConnectionStatus, EventWirelessDeviceConnectionStatusId, OnWirelessDeviceConnectionStatusEventHandler));
-
             // Registration happens in the constructor, so events can arrive as soon as
             // construction ends; it is undone only by Dispose.
-            _ggWebSocketService.RegisterEvents(_ggEvents);
+            RegisterEvent(Constants.GGEvents.EventDeviceChatmix, OnGgWebSocketChatmixEventHandler);
+            RegisterEvent(EventMmDeviceMetadata, OnGgWebSocketDeviceMetadataEventHandler);
+            RegisterEvent(EventWirelessDeviceConnectionStatus, OnWirelessDeviceConnectionStatusEventHandler);
+            RegisterEvent(EventGlobalDeviceSettingsChanged, OnGlobalDeviceSettingsChangedEventHandler);
+            RegisterEvent(EventDeviceConnection, OnDeviceConnectionEventHandler);
+        }
+
+        private void RegisterEvent(string eventName, Action<object> handler)
+        {
+            _ggWebSocketService.RegisterEvent<JToken>(eventName, data => handler(data));
+            _ggEvents.Add(eventName);
+        }
+
+        private void OnGlobalDeviceSettingsChangedEventHandler(object data)
+        {
+            if (data is JObject jData)
+            {
+                DeviceSettingSocketEvent settingsEvent;
+                try
+                {
+                    settingsEvent = jData.ToObject<DeviceSettingSocketEvent>();
+                }
+                catch (JsonSerializationException ex)
+                {
+                    _logger.Error(ex, $"Unexpected event data format: {data}");
+                    return;
+                }
+
+                // One event per changed setting, carrying its new global value.
+                foreach (var changedSetting in settingsEvent.ChangedSettings)
+                {
+                    if (settingsEvent.NewGlobalSettings.TryGetValue(changedSetting, out var setting))
+                    {
+                        GlobalDeviceSettingsChanged?.Invoke(this, new DeviceSettingEventArgs(settingsEvent.Device, setting));
+                    }
+                }
+                return;
+            }
+
+            _logger.Error($"Unexpected event data: {data}");
+        }
+
+        private void OnDeviceConnectionEventHandler(object data)
+        {
+            if (data is JObject jData)
+            {
+                DeviceConnectionData connectionData;
+                try
+                {
+                    connectionData = jData.ToObject<DeviceConnectionData>();
+                }
+                catch (JsonSerializationException ex)
+                {
+                    _logger.Error(ex, $"Unexpected event data format: {data}");
+                    return;
+                }
+
+                DeviceConnection?.Invoke(this, new DeviceConnectionEventArgs(connectionData));
+                return;
+            }
+
+            _logger.Error($"Unexpected event data: {data}");
         }
 
         private void OnGgWebSocketChatmixEventHandler(object data)
@@ -150,7 +212,7 @@ namespace QuaraTix.Services.Services
                 // Dispose and never on a finalizer path.
                 if (disposing)
                 {
-                    _ggWebSocketService.UnregisterEvents(_ggEvents);
+                    _ggEvents.ForEach(_ggWebSocketService.UnregisterEvent);
                 }
                 _disposedValue = true;
             }

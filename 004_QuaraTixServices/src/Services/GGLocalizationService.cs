@@ -8,10 +8,11 @@ using QuaraTix.Models.Events.GgLocalization;
 using QuaraTix.Models.Localization;
 using QuaraTix.Models.Socket;
 using QuaraTix.Services.Constants;
-using QuaraTix.Services.Interfaces;
+using QuaraTix.Services.GGWebSocket;
+using QuaraTix.Services.HttpClients.Repository;
 using QuaraTix.Models.Localization.QuaraTix;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services.GGLocalization
 {
     /// <inheritdoc />
     public class GGLocalizationService : IGGLocalizationService
@@ -19,15 +20,8 @@ namespace QuaraTix.Services.Services
         private const string GgLocaleUri = "/locale";
 
         private const string EventAppSettingChanged = "EVENT_APP_SETTING_CHANGED";
-        private const string EventAppSettingChangedId = "QuaraTix.GGLocalizationService.AppSettingChangedEvent";
 
         private readonly ILogger _logger;
-
-        /// <summary>
-        /// Event handlers are only built here; they take effect when Register is called, not on
-        /// construction.
-        /// </summary>
-        private readonly List<GGWebSocketEvent> _ggEvents = new();
 
         private readonly IGGWebSocketService _ggWebSocketService;
 
@@ -44,7 +38,6 @@ namespace QuaraTix.Services.Services
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _ggWebSocketService = ggWebSocketService ?? throw new ArgumentNullException(nameof(ggWebSocketService));
             _httpClientRepository = httpClientRepository ?? throw new ArgumentNullException(nameof(httpClientRepository));
-            _ggEvents.Add(new GGWebSocketEvent(EventAppSettingChanged, EventAppSettingChangedId, OnGgWebSocketAppSettingChangedEventHandler));
 
             // Texts are fetched synchronously while the service is constructed, so construction
             // blocks on the HTTP call. On any failure an empty LocalizationKeys is kept and the
@@ -57,7 +50,8 @@ namespace QuaraTix.Services.Services
         {
             using (_logger.TimeAnalysis())
             {
-                _ggWebSocketService.RegisterEvents(_ggEvents);
+                // The handler takes effect here, not on construction.
+                _ggWebSocketService.RegisterEvent<JObject>(EventAppSettingChanged, OnGgWebSocketAppSettingChangedEventHandler);
             }
         }
 
@@ -66,7 +60,7 @@ namespace QuaraTix.Services.Services
         {
             using (_logger.TimeAnalysis())
             {
-                _ggWebSocketService.UnregisterEvents(_ggEvents);
+                _ggWebSocketService.UnregisterEvent(EventAppSettingChanged);
             }
         }
 

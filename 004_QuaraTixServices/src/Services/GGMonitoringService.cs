@@ -6,9 +6,10 @@ using QuaraTix.Logging;
 using QuaraTix.Models.Health;
 using QuaraTix.Models.Shutdown;
 using QuaraTix.Services.Constants;
-using QuaraTix.Services.Interfaces;
+using QuaraTix.Services.HttpClients.Repository;
+using QuaraTix.Services.ShutdownStack;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services.GGMonitoring
 {
     /// <inheritdoc />
     public class GGMonitoringService : IGGMonitoringService
@@ -125,7 +126,7 @@ namespace QuaraTix.Services.Services
 
         #region Private methods
 
-        private static bool IsGGHealthy(HttpClients.IHttpClient client)
+        private static bool IsGGHealthy(HttpClients.Client.IHttpClient client)
         {
             // Polls without retries so that each attempt counts once against this service's own
             // retry budget.

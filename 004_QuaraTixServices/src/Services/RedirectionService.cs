@@ -24,12 +24,14 @@ using QuaraTix.Services.Redirections.StreamRedirections;
 using IClassicRedirectionService = QuaraTix.Services.Redirections.IClassicRedirectionService;
 using IRedirectionService = QuaraTix.Services.Redirections.IRedirectionService;
 using IStreamRedirectionService = QuaraTix.Services.Redirections.IStreamRedirectionService;
+using ClassicRedirection = QuaraTix.Models.Redirection.ClassicRedirection;
+using StreamRedirection = QuaraTix.Models.Redirection.StreamRedirection;
 using QuaraTix.Services.Constants;
 using QuaraTix.Models.Analytics;
 using QuaraTix.Services.Analytics;
 using Newtonsoft.Json;
 
-namespace QuaraTix.Services.Services;
+namespace QuaraTix.Services.Redirections;
 
 public partial class RedirectionService : IClassicRedirectionService, IRedirectionService, IStreamRedirectionService
 {

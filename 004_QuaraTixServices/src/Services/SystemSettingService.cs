@@ -2,9 +2,8 @@ using System;
 
 using QuaraTix.Models.SystemSettings;
 using QuaraTix.Services.Interfaces;
-using QuaraTix.Services.OperatingSystem;
 
-namespace QuaraTix.Services.Services
+namespace QuaraTix.Services.OperatingSystem
 {
     /// <summary>
     /// Opens system settings pages through the shell, picking a page the running OS version
@@ -30,7 +29,7 @@ namespace QuaraTix.Services.Services
         {
             try
             {
-                // AudioApplicationsVolume is the only id handled; any other id is rejected.
+                // AudioApplicationVolume is the only id handled; any other id is rejected.
                 if (id is SystemSettingId.AudioApplicationVolume)
                 {
                     // Both the major version and the build must meet the threshold; an older build

@@ -10,10 +10,8 @@ using QuaraTix.Models.Events.Mode;
 using QuaraTix.Models.Modes;
 using QuaraTix.Services.AudioDevicesInformation;
 using QuaraTix.Services.Mode;
-using QuaraTix.Services.Rpc;
 using QuaraTix.Services.SonarDevices.ConfigurationValidator;
 using QuaraTix.Services.SonarDevices.Repositories;
-using QuaraTix.Services.Wdm;
 
 namespace QuaraTix.Services.SonarDevices
 {
@@ -168,7 +166,7 @@ namespace QuaraTix.Services.SonarDevices
             }
 
             var devices = _audioDevicesInformationService
-                .GetAudioDevices(dataFlow: dataFlow, state: State.Active);
+                .GetAudioDevices(deviceDataFlow: dataFlow, state: State.Active);
             if (devices == null || devices.Count == 0)
             {
                 return false;

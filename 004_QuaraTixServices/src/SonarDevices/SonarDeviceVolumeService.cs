@@ -328,7 +328,7 @@ namespace QuaraTix.Services.SonarDevices
                         // 0.8, role 0.4 and new master 0.5 give a multiplier of 0.5, so the role
                         // becomes 0.25. When the old master is zero there is no ratio to keep, so
                         // the multiplier is 1 and every role takes the new master value.
-                        float roleMultiplier = !previousValue.AlmostEqual(0.0f, float.Epsilon) ? roleVolume / previousValue : 1.0f;
+                        float roleMultiplier = !Utils.Math.AlmostEqual(previousValue, 0.0f, float.Epsilon) ? roleVolume / previousValue : 1.0f;
                         float newRoleVolume  = clampedVolume * roleMultiplier;
 
                         _streamRedirectionService.SetVolume(id, role, newRoleVolume);
@@ -495,7 +495,7 @@ namespace QuaraTix.Services.SonarDevices
                             // For example, old master 0.5, device 0.25 and new master 0.8 give 0.8
                             // × 0.5 = 0.4. When the old master is zero the multiplier is 1, so
                             // each device is set to the requested master, clamped.
-                            float multiplier     = !previousMaster.AlmostEqual(0.0f, float.Epsilon) ? previousVolume / previousMaster : 1.0f;
+                            float multiplier     = !Utils.Math.AlmostEqual(previousMaster, 0.0f, float.Epsilon) ? previousVolume / previousMaster : 1.0f;
                             float newVolume      = Clamp(volume * multiplier);
 
                             _audioDevicesInteropService.SetDeviceVolume(vad, newVolume);

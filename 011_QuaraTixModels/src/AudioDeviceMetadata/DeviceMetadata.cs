@@ -11,4 +11,11 @@ public record DeviceMetadata(
     IEnumerable<Feature> SupportedFeatures,
     string Name,
     bool IsConnected,
-    bool IsWirelessSupported);
+    bool IsWirelessSupported)
+{
+    // The engine service updates these on the stored entry as engine events arrive.
+    public int EngineDeviceId { get; set; } = EngineDeviceId;
+    public IEnumerable<Feature> SupportedFeatures { get; set; } = SupportedFeatures;
+    public bool IsConnected { get; set; } = IsConnected;
+    public bool IsWirelessSupported { get; set; } = IsWirelessSupported;
+}

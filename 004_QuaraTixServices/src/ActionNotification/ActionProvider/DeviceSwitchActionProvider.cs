@@ -1,6 +1,5 @@
 using QuaraTix.Models.EventsActions;
 using QuaraTix.Models.SubAppActions.Action;
-using QuaraTix.Models.SubAppActions.Dial;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Services.EventActionHandlers.DeviceChange;
 using QuaraTix.Services.GGWebSocket;
@@ -47,31 +46,31 @@ public class DeviceSwitchActionProvider: ActionProvider
         {
             new DeviceSwitchCycling(
                 new Guid("{E5DE1881-86A8-4DE3-A63D-611F35609962}"),
-                Constants.GAME_DEVICE_SWITCH_CYCLING,
+                Constants.Actions.GameDeviceSwitchCycling,
                 DeviceRole.Game,
                 EventAction.GameNextDevice,
                 value => _deviceChangeActionHandler.SetNextDevice(DeviceRole.Game, ActionSource.Hardware)),
             new DeviceSwitchCycling(
                 new Guid("{D8A2D588-D64C-4D89-B6D8-3BE2E47FDBE2}"),
-                Constants.CHAT_DEVICE_SWITCH_CYCLING,
+                Constants.Actions.ChatDeviceSwitchCycling,
                 DeviceRole.ChatRender,
                 EventAction.ChatNextDevice,
                 value => _deviceChangeActionHandler.SetNextDevice(DeviceRole.ChatRender, ActionSource.Hardware)),
             new DeviceSwitchCycling(
                 new Guid("{949E1696-F913-46E1-BA96-E21B4D8EB3B2}"),
-                Constants.MEDIA_DEVICE_SWITCH_CYCLING,
+                Constants.Actions.MediaDeviceSwitchCycling,
                 DeviceRole.Media,
                 EventAction.MediaNextDevice,
                 value => _deviceChangeActionHandler.SetNextDevice(DeviceRole.Media, ActionSource.Hardware)),
             new DeviceSwitchCycling(
                 new Guid("{7EF207ED-14E4-4379-A726-426B15990F63}"),
-                Constants.AUX_DEVICE_SWITCH_CYCLING,
+                Constants.Actions.AuxDeviceSwitchCycling,
                 DeviceRole.Aux,
                 EventAction.AuxNextDevice,
                 value => _deviceChangeActionHandler.SetNextDevice(DeviceRole.Aux, ActionSource.Hardware)),
             new DeviceSwitchCycling(
                 new Guid("{950C1012-552B-45FC-ACD9-0290A1D88659}"),
-                Constants.MIC_DEVICE_SWITCH_CYCLING,
+                Constants.Actions.MicDeviceSwitchCycling,
                 DeviceRole.ChatCapture,
                 EventAction.MicNextDevice,
                 value => _deviceChangeActionHandler.SetNextDevice(DeviceRole.ChatCapture, ActionSource.Hardware)),

@@ -81,7 +81,7 @@ namespace QuaraTix.Services.AudioSamples.Recorders
                 {
                     // Takes the first active capture device flagged as VAD. If none is found, a
                     // null device is passed on.
-                    var inputDevice = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Capture, state: State.Active, onlySteelSeriesVAD: true).Find(x => x.Role == DeviceRole.ChatCapture);
+                    var inputDevice = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Capture, state: State.Active, onlySteelSeriesVad: true).Find(x => x.Role == DeviceRole.ChatCapture);
                     _recorder!.SetInputDevice(inputDevice!);
                     _recorder.Start();
                     _timer.Enabled = true;

@@ -20,7 +20,7 @@ public interface IDeviceHelper
     /// </summary>
     AudioDevice GetChatAudioDevice();
     
-    (string, string, bool) GetAudioDeviceIds();
+    (string GameDeviceId, string ChatDeviceId, bool IsFallback) GetAudioDeviceIds();
     
     /// <summary>
     /// Features are looked up by a device id string.

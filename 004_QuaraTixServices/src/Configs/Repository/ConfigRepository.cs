@@ -1,7 +1,6 @@
 using EntityFramework.DbContextScope.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using QuaraTix.Database;
-using QuaraTix.Models.Audio;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Configs;
 using QuaraTix.Models.Configs.Types.V4;

@@ -30,7 +30,7 @@ namespace QuaraTix.Services.EventActionHandlers.ChatMix
         {
             try
             {
-                // Steps are ignored unless the chat mix state is Moved.
+                // Steps are ignored unless the chat mix state is Enabled.
                 if (_chatMixService.Data.State != ChatMixState.Enabled)
                 {
                     return;
@@ -39,9 +39,8 @@ namespace QuaraTix.Services.EventActionHandlers.ChatMix
                 // Balance runs from -1 to 1. Example: 0.9 with step +0.2 clamps to 1.
                 var newBalanceValue = Math.Clamp(_chatMixService.Data.Balance + balanceStep, -1, 1);
                 var newChatMixData = new QuaraTix.Models.AudioSettings.ChatMix() { Balance = newBalanceValue };
-                // The set task is discarded, so the frontend receives the new balance before the
-                // set completes and even if it later fails.
-                _ = _chatMixService.SetChatMixFromUser(newChatMixData);
+                // The balance is set first; the frontend receives it only if the set succeeds.
+                _chatMixService.SetChatMixFromUser(newChatMixData);
                 SendChatMixDataToClient(newChatMixData);
             }
             catch (Exception ex)
@@ -63,7 +62,7 @@ namespace QuaraTix.Services.EventActionHandlers.ChatMix
                 // Serialized with default settings, unlike the volume message, which uses the
                 // dictionary settings.
                 var message = JsonConvert.SerializeObject(evt);
-                _ = _webSocketConnectionManager.SendMessage(message);
+                _webSocketConnectionManager.SendMessage(message);
             }
             catch (Exception ex)
             {

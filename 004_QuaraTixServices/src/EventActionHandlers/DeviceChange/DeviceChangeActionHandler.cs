@@ -2,6 +2,7 @@ using QuaraTix.Models.Analytics;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Modes;
 using QuaraTix.Models.Overlays;
+using OverlayEvent = QuaraTix.Models.Overlays.OverlayEvent;
 using QuaraTix.Models.SubAppActions;
 using QuaraTix.Services.Analytics;
 using QuaraTix.Services.Fallback;

@@ -4,6 +4,7 @@ using QuaraTix.Models.Analytics;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Modes;
 using QuaraTix.Models.Overlays;
+using OverlayEvent = QuaraTix.Models.Overlays.OverlayEvent;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Models.SubAppActions;
 using QuaraTix.Models.Volumes;
@@ -142,7 +143,7 @@ namespace QuaraTix.Services.EventActionHandlers.Volume
 
                     var oldValue = _volumeService.GetStreamingVolume(redirectionId, role);
                     var newValue = Math.Clamp(oldValue + volumeStep, 0, 1);
-                    var data = _volumeService.SetStreamingVolume(redirectionId, role, newValue, apiNotification: true);
+                    var data = _volumeService.SetStreamingVolume(redirectionId, role, newValue, needNotify: true);
                     SendVolumeDataToClient(data);
 
                     var direction = GetOverlayVolumeDirection(volumeStep);
@@ -230,7 +231,7 @@ namespace QuaraTix.Services.EventActionHandlers.Volume
                 {
                     var oldValue = _volumeService.GetStreamerMasterVolume(redirectionId);
                     var newValue = Math.Clamp(oldValue + volumeStep, 0, 1);
-                    var data = _volumeService.SetStreamerMasterVolume(redirectionId, newValue, apiNotification: true);
+                    var data = _volumeService.SetStreamerMasterVolume(redirectionId, newValue, needNotify: true);
                     SendVolumeDataToClient(data);
 
                     var direction = GetOverlayVolumeDirection(volumeStep);
@@ -462,9 +463,7 @@ namespace QuaraTix.Services.EventActionHandlers.Volume
             try
             {
                 var message = JsonConvert.SerializeObject(evt, SerializationSettings.DictionarySerializerSettings);
-                // The returned task is discarded, so asynchronous send failures are not observed
-                // by this catch.
-                _ = _webSocketConnectionManager.SendMessage(message);
+                _webSocketConnectionManager.SendMessage(message);
             }
             catch (Exception ex)
             {

@@ -112,7 +112,7 @@ namespace QuaraTix.Services.Fallback.DeviceHelper
             List<ExtendedFallbackDeviceData> result =
                 _fallbackListManager.
                     GetFallbackDevices(role).
-                    Select(fallbackDevice => new ExtendedFallbackDeviceData(fallbackDevice)).
+                    Select(fallbackDevice => new ExtendedFallbackDeviceData(fallbackDevice, false, false)).
                     ToList();
 
             // Previous is the last entry of the rotated list, which is the device just before the

@@ -163,7 +163,7 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
                 return null;
             }
 
-            Feature[] features = _engineCommunicationService.GetDeviceFeatures(deviceId);
+            IEnumerable<Feature> features = _engineCommunicationService.GetDeviceFeatures(deviceId);
             if (features.Contains(Feature.SonarCiaran))
             {
                 return GetCiaranDeviceFeature(device);

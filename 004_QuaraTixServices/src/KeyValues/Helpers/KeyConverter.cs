@@ -11,7 +11,7 @@ namespace QuaraTix.Services.KeyValues.Helpers
     {
         public static string ToUpperSnakeCase(Feature feature) => ToUpperSnakeCase(feature.ToString());
         
-        public static string ToUpperSnakeCase(DeviceRole role) => ToUpperSnakeCase(role.ToString());
+        public static string ToUpperSnakeCase(this DeviceRole role) => ToUpperSnakeCase(role.ToString());
         
         public static string ToUpperSnakeCase(StreamRedirectionId id) => ToUpperSnakeCase(id.ToString());
         

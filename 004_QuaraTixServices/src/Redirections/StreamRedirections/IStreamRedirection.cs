@@ -18,7 +18,7 @@ public interface IStreamRedirection
     /// </summary>
     bool TrySetDeviceId(string deviceId);
     string GetDeviceId();
-    StreamRedirection GetStreamRedirectionModel();
+    QuaraTix.Models.Redirection.StreamRedirection GetStreamRedirectionModel();
     void ApplyStreamModeRedirection();
     /// <summary>
     /// Sets the target device that the redirection outputs to.

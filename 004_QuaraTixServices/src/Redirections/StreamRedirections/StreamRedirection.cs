@@ -276,7 +276,7 @@ public abstract class StreamRedirection : IStreamRedirection
 
 	private string GetVadDeviceId(DeviceRole role, DeviceDataFlow dataFlow)
 	{
-		var list = AudioDevicesInformationService.GetAudioDevices(dataFlow, State.Active, withVad: true).FindAll(vad => vad.Role == role);
+		var list = AudioDevicesInformationService.GetAudioDevices(dataFlow, State.Active, onlySteelSeriesVad: true).FindAll(vad => vad.Role == role);
 		// When several devices match, the first one listed wins.
 		return list.Count > 0 ? list[0].ID : string.Empty;
 	}

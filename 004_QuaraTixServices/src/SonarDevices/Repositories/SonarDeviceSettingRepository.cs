@@ -4,7 +4,6 @@ using System;
 using System.Globalization;
 using Logging;
 using Models.AudioSettings;
-using QuaraTix.Services.Interfaces.Repositories;
 using QuaraTix.Services.KeyValues;
 using QuaraTix.Services.KeyValues.Helpers;
 

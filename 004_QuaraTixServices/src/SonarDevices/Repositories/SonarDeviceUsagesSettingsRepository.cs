@@ -7,7 +7,6 @@ using Logging;
 using Models.AudioSettings;
 using Models.VadUsages;
 using Newtonsoft.Json;
-using QuaraTix.Services.Interfaces.Repositories;
 using QuaraTix.Services.KeyValues;
 
 /// <summary>

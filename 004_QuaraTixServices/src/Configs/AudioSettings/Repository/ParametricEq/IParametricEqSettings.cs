@@ -1,5 +1,5 @@
 using QuaraTix.Models.AudioSettings;
-using QuaraTix.Models.AudioSettings.Filter;
+using static QuaraTix.Models.AudioSettings.Filter;
 
 namespace QuaraTix.Services.Configs.AudioSettings.Repository.ParametricEq;
 

@@ -3,7 +3,7 @@ namespace QuaraTix.Services.Configs.AudioSettings.Repository.ParametricEq
     using System.Globalization;
     using AudioRepository.Interfaces;
     using Models.AudioSettings;
-    using Models.AudioSettings.Filter;
+    using static Models.AudioSettings.Filter;
     using QuaraTix.Services.Analytics;
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace QuaraTix.Services.Configs.AudioSettings.Repository.Render
     using System.Globalization;
     using AudioRepository.Interfaces;
     using Models.AudioSettings;
-    using Models.AudioSettings.SmartVolume;
+    using static Models.AudioSettings.SmartVolume;
     using QuaraTix.Services.Analytics;
 
     /// <summary>

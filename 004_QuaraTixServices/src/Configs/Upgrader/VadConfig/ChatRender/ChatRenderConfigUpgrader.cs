@@ -8,13 +8,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using AudioSettings = QuaraTix.Models.AudioSettings;
 using V1 = QuaraTix.Models.Configs.Types.V1;
 using V2 = QuaraTix.Models.Configs.Types.V2;
 using V3 = QuaraTix.Models.Configs.Types.V3;
 using V4 = QuaraTix.Models.Configs.Types.V4;
 
 namespace QuaraTix.Services.Configs.Upgrader.VadConfig.ChatRender;
+
+// Inside the namespace, so that it wins over the namespace QuaraTix.Services.Configs.AudioSettings.
+using AudioSettings = QuaraTix.Models.AudioSettings;
 
 public class ChatRenderConfigUpgrader : IVadConfigUpgrader
 {
