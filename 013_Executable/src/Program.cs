@@ -23,12 +23,10 @@ using GG.Services.Analytics;
 using GG.Services.AppID;
 using GG.Services.ApplicationConfiguration;
 using GG.Services.Authentication;
-using GG.Services.Constants;
 using GG.Services.CoreProps;
 using GG.Services.DeviceModuleLoader;
 using GG.Services.ForegroundAppDetection;
 using GG.Services.GGProxy;
-using GG.Services.HTTP;
 using GG.Services.HttpClients;
 using GG.Services.InputLib;
 using GG.Services.PowerEvents;
@@ -38,6 +36,7 @@ using GG.Services.SubApps;
 using GG.Services.SubApps.ProcessManager;
 using GG.Services.Taskbar;
 using Mapster;
+using OSStandIns;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Hosting;
@@ -52,6 +51,7 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
+using static GG.Services.Constants;
 
 internal class Program
 {
@@ -85,7 +85,7 @@ internal class Program
         {
             try
             {
-                global::GG.Services.ApplicationConfiguration.VersionUtility.ParseVersionFromVersionJson(fs, applicationConfigurationService.InstallPath);
+                applicationConfigurationService.AppVersion = global::GG.Services.ApplicationConfiguration.VersionUtility.ParseVersionFromVersionJson(fs, applicationConfigurationService.InstallPath);
             }
             catch (Exception ex)
             {
@@ -146,7 +146,7 @@ internal class Program
         builder.Services.AddIOLib();
 
         var corePropsService = new CorePropsService(applicationConfigurationService, logger, fs);
-        builder.Services.AddSingleton(corePropsService);
+        builder.Services.AddSingleton<ICorePropsService>(corePropsService);
 
         using var uniqueMutex = CreateUniqueMutex(corePropsService, applicationConfigurationService);
         if (uniqueMutex == null)
@@ -190,6 +190,10 @@ internal class Program
                 provider,
                 Path.Combine(applicationConfigurationService.DatabasePath, "ggez.db")
             ));
+        if (!OperatingSystem.IsWindows())
+        {
+            builder.Services.AddOperatingSystemStandIns();
+        }
         builder.Services.AddGGByConventions();
         builder.Services.AddEntityFrameworkSqlite();
 
@@ -288,7 +292,7 @@ internal class Program
         });
 
         // Configure the HTTP request pipeline.
-        if (applicationConfigurationService.Environment == Env.DEVELOPMENT)
+        if (applicationConfigurationService.Environment == Env.Development)
         {
             app.UseHttpRequestLogging();
 
@@ -373,7 +377,8 @@ internal class Program
 
             var deviceModuleLoader = services.GetRequiredService<IDeviceModuleLoader>();
 
-            await deviceModuleLoader.Initialize();
+            // Waited here, not awaited: the rest of Main must stay on the thread that owns the mutex.
+            deviceModuleLoader.Initialize().GetAwaiter().GetResult();
         }
 
         app.MapControllers();

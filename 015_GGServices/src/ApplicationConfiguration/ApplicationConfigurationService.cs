@@ -33,7 +33,7 @@ public class ApplicationConfigurationService : IApplicationConfigurationService
     public string SharedInstallPath { get; }
     public string LogsPath { get; }
 
-    public SemVersion AppVersion { get; }
+    public SemVersion AppVersion { get; set; }
     public string AssemblyVersion { get; }
     public bool AdminAPIEnabled { get; }
     public string DatabasePath => Path.Combine(DataPath, "db");

@@ -43,7 +43,7 @@ internal static class CommandLineUtility
         {
             if (dev)
             {
-                appConfig.Environment = Env.dev;
+                appConfig.Environment = Env.Development;
             }
 
             if (!string.IsNullOrEmpty(installPath))
