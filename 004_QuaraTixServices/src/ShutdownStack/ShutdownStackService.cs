@@ -77,15 +77,12 @@ namespace QuaraTix.Services.ShutdownStack
         private void ShutdownAndLog(ShutdownReason reason, string shutdownDetails,
             bool shouldIgnoreInDebug = false)
         {
-            // The reason is recorded before the re-entry check, so a later shutdown request still
-            // overwrites Reason even though it runs no handlers.
-            _reason = reason;
-
             // Only the first call runs the handlers; the flag is a plain field with no lock, so
             // two concurrent first calls could both pass.
             if (_isShuttingDown)
                 return;
 
+            _reason = reason;
             _isShuttingDown = true;
             LogShutdownMessage(shutdownDetails);
 
