@@ -1,9 +1,12 @@
+using System.Net;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json.Nodes;
 using EntityFramework.DbContextScope;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
 using EntityFramework.DbContextScope.Interfaces;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
@@ -218,10 +221,13 @@ internal sealed class LoopbackServer : IDisposable
 {
     private readonly WebApplication _app;
 
-    public LoopbackServer(Action<WebApplication> map)
+    public LoopbackServer(Action<WebApplication> map, X509Certificate2? certificate = null)
     {
         var builder = WebApplication.CreateEmptyBuilder(new());
-        builder.WebHost.UseKestrelCore().UseUrls("http://127.0.0.1:0");
+        builder.WebHost.UseKestrelCore().ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0, listen =>
+        {
+            if (certificate != null) listen.UseHttps(certificate);
+        }));
         builder.Services.AddRouting();
         _app = builder.Build();
         _app.UseWebSockets();
@@ -231,6 +237,24 @@ internal sealed class LoopbackServer : IDisposable
     }
 
     public Uri Address { get; }
+
+    /// <summary>
+    /// A self-signed server certificate for 127.0.0.1, issued by the given authority if any.
+    /// </summary>
+    public static X509Certificate2 Certificate(string name, X509Certificate2? issuer = null)
+    {
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest($"CN={name}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddIpAddress(IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        request.CertificateExtensions.Add(new X509BasicConstraintsExtension(issuer == null, false, 0, true));
+        var (from, to) = (DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
+        using var made = issuer == null
+            ? request.CreateSelfSigned(from, to)
+            : request.Create(issuer, from, to, Guid.NewGuid().ToByteArray()).CopyWithPrivateKey(key);
+        return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pkcs12), null);
+    }
 
     public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
 }

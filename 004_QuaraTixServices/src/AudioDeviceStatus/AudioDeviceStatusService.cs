@@ -38,6 +38,7 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
             {
                 DeviceDataFlow.Render, new Dictionary<DeviceDefaultRoles, DeviceRole>
                 {
+                    { DeviceDefaultRoles.None, DeviceRole.None },
                     { DeviceDefaultRoles.Console, DeviceRole.None },
                     { DeviceDefaultRoles.Communications, DeviceRole.None },
                     { DeviceDefaultRoles.Multimedia, DeviceRole.None },
@@ -47,6 +48,7 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
             {
                 DeviceDataFlow.Capture, new Dictionary<DeviceDefaultRoles, DeviceRole>
                 {
+                    { DeviceDefaultRoles.None, DeviceRole.None },
                     { DeviceDefaultRoles.Console, DeviceRole.None },
                     { DeviceDefaultRoles.Communications, DeviceRole.None },
                     { DeviceDefaultRoles.Multimedia, DeviceRole.None },
@@ -181,7 +183,7 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
         // A non-None role is stored for its flow and default-role pair, then reported.
         if (device.Role != DeviceRole.None)
         {
-            // The map holds only the four default roles for each flow. Any other key throws, and
+            // The map holds only the single default roles, None and All for each flow. Any other key throws, and
             // the caller logs that at debug level.
             _lastUpdatedRoles[device.DataFlow][device.DefaultRole] = device.Role;
             return AnalyticsEvent.CreateVadDefaultedEvent(device.Role, device.DataFlow, device.DefaultRole);
@@ -194,7 +196,7 @@ public class AudioDeviceStatusService : IAudioDeviceStatusService
             var lastUpdatedRole = _lastUpdatedRoles[device.DataFlow][device.DefaultRole];
             // device.Role is None here, so this clears the slot.
             _lastUpdatedRoles[device.DataFlow][device.DefaultRole] = device.Role;
-            return AnalyticsEvent.CreateVadDefaultedEvent(lastUpdatedRole, device.DataFlow, DeviceDefaultRoles.Console, device.DefaultRole);
+            return AnalyticsEvent.CreateVadDefaultedEvent(lastUpdatedRole, device.DataFlow, DeviceDefaultRoles.None, device.DefaultRole);
         }
 
         return null;

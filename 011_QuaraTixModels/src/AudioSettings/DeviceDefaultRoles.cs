@@ -16,8 +16,8 @@ namespace QuaraTix.Models.AudioSettings
 
 {
     /// <summary>
-    /// Flags, but Console is 0, so HasFlag(Console) is always true. All equals Multimedia |
-    /// Communications.
+    /// Flags: a device can be the default of several roles. None is a device that is the default
+    /// of no role.
     /// </summary>
     [JsonConverter(typeof(StringEnumConverter), typeof(CamelCaseNamingStrategy))]
 
@@ -27,19 +27,23 @@ namespace QuaraTix.Models.AudioSettings
 
     {
 
-        Console = 0,
+        None = 0,
 
 
 
-        Multimedia = 1,
+        Console = 1,
 
 
 
-        Communications = 2,
+        Multimedia = 2,
 
 
 
-        All = 3,
+        Communications = 4,
+
+
+
+        All = Console | Multimedia | Communications,
 
     }
 

@@ -126,7 +126,7 @@ namespace QuaraTix.Services.Heartbeat.Repository
             {
                 var statusAnalyticName = GetDeviceStatusAnalyticName(device);
                 // Any default role marks the device Defaulted; otherwise it is Activated.
-                _ = devicesStatus.TryAdd(statusAnalyticName, device.DefaultRole != DeviceDefaultRoles.Console ? Defaulted : Activated);
+                _ = devicesStatus.TryAdd(statusAnalyticName, device.DefaultRole != DeviceDefaultRoles.None ? Defaulted : Activated);
             }
 
             return devicesStatus;
