@@ -258,3 +258,60 @@ internal sealed class LoopbackServer : IDisposable
 
     public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
 }
+
+/// <summary>
+/// The audio engine API's stand-in, started once in this process and registered with old GG as its
+/// "engine" sub-app. It reports one headset whose endpoints are the speakers and microphone of the
+/// audio devices stand-in.
+/// </summary>
+internal static class EngineApiServer
+{
+    public const string Headset = "arctis";
+
+    private static readonly Lazy<bool> _started = new(Start);
+
+    public static void EnsureStarted() => Assert.True(_started.Value);
+
+    private static bool Start()
+    {
+        var directory = Directory.CreateTempSubdirectory("engine-api-").FullName;
+        var devices = Path.Combine(directory, "devices.json");
+        File.WriteAllText(devices, new JsonObject
+        {
+            ["devices"] = new JsonArray(new JsonObject
+            {
+                ["id"] = 7, ["name"] = Headset, ["fullName"] = "Arctis", ["imageUrl"] = "", ["isWireless"] = false, ["isConnected"] = true,
+                ["mmDevices"] = new JsonArray("{0.0.0.00000000}.{speakers}", "{0.0.1.00000000}.{microphone}"),
+                ["supportedFeatures"] = new JsonArray("headphone_out"),
+                ["supportedSubAppFeatures"] = new JsonArray(
+                    new JsonObject { ["subAppName"] = "sonar", ["subAppMode"] = "stream", ["features"] = new JsonArray("HeadphoneOut") }),
+            }),
+        }.ToJsonString());
+        var ggInfo = Path.Combine(directory, "oldgg.json");
+        File.WriteAllText(ggInfo, new JsonObject { ["address"] = OldGGServer.Address, ["certPem"] = OldGGServer.CertPem, ["token"] = OldGGServer.Token }.ToJsonString());
+
+        _ = Task.Run(() => (Task)typeof(EngineApi.EngineState).Assembly.EntryPoint!.Invoke(null, [new[] { "--devices", devices, "--gg-info", ggInfo }])!);
+        using var gg = OldGGServer.Client;
+        return SpinWait.SpinUntil(() => (bool?)JsonNode.Parse(gg.GetStringAsync("/subApps").Result)!["subApps"]!["engine"]?["isReady"] == true, TimeSpan.FromSeconds(30));
+    }
+}
+
+/// <summary>
+/// A stand-in for one collaborator of a service under test: members named in the answers return them,
+/// the others return their type's default.
+/// </summary>
+internal class Stub<T> : System.Reflection.DispatchProxy where T : class
+{
+    private Dictionary<string, Func<object?[], object?>> _answers = [];
+
+    public static T With(params (string Member, Func<object?[], object?> Answer)[] answers)
+    {
+        var stub = Create<T, Stub<T>>();
+        ((Stub<T>)(object)stub)._answers = answers.ToDictionary(a => a.Member, a => a.Answer);
+        return stub;
+    }
+
+    protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args) =>
+        _answers.TryGetValue(method!.Name, out var answer) ? answer(args ?? [])
+        : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+}

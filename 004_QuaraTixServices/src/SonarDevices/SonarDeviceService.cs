@@ -103,8 +103,9 @@ namespace QuaraTix.Services.SonarDevices
 
         public bool AreEndpointsConfigured()
         {
+            // Media has no validator, so the factory would throw for it.
             var sonarDevices = _audioDevicesInformationService.GetAudioDevices()
-                .Where(d => _mainVads.Contains(d.Role));
+                .Where(d => _mainVads.Contains(d.Role) && d.Role != DeviceRole.Media);
 
             // Returns true when no main endpoint is found, because All over an empty sequence is
             // true.
