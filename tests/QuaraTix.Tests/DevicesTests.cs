@@ -2,12 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Interop.Services.WindowsAPI;
 using QuaraTix.Models.AudioSettings;
-using System.Data;
-using EntityFramework.DbContextScope.Interfaces;
-using QuaraTix.Database;
-using QuaraTix.Models.Configs;
-using Config = QuaraTix.Models.Entities.Config;
-using SelectedConfig = QuaraTix.Models.Entities.SelectedConfig;
 using QuaraTix.Models.Features;
 using QuaraTix.Models.Modes;
 using QuaraTix.Models.Quickset.GG.Shared;
@@ -113,19 +107,7 @@ public sealed class DevicesTests : IDisposable
     [Fact]
     public void The_status_goes_to_GG_and_again_when_the_mode_changes()
     {
-        // Each virtual device has its selected config, as on an installed system.
-        using (var scope = _host.Get<IDbContextScopeFactory>().CreateWithTransaction(IsolationLevel.Serializable))
-        {
-            foreach (var vad in Enum.GetValues<VirtualAudioDevice>())
-            {
-                var config = new Config { Id = Guid.NewGuid(), Name = "Default", VirtualAudioDevice = vad, Data = "{}" };
-                config.IsSelected = new SelectedConfig { VirtualAudioDevice = vad, Config = config };
-                scope.DbContexts.Get<IQuaraTixDbContext>().Configs.Add(config);
-            }
-
-            scope.SaveChanges();
-        }
-
+        _host.SelectDefaultConfigs();
         var status = _host.Get<IStatusService>();
         status.IsEnabled = true;
         _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);

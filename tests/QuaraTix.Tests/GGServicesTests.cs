@@ -1,0 +1,158 @@
+using System.Text.Json.Nodes;
+using QuaraTix.Models.AudioSettings;
+using QuaraTix.Models.Events.ChatMix;
+using QuaraTix.Models.Events.DeviceConnection;
+using QuaraTix.Models.Events.WirelessDeviceConnection;
+using QuaraTix.Models.Events.Action;
+using QuaraTix.Models.EventsActions;
+using QuaraTix.Models.KeyboardShortcuts;
+using QuaraTix.Models.Overlays;
+using QuaraTix.Services.Engine;
+using QuaraTix.Services.GGDeviceEvent;
+using QuaraTix.Services.GGLocalization;
+using QuaraTix.Services.HttpClients.Repository;
+using QuaraTix.Services.KeyboardShortcuts;
+using QuaraTix.Services.Overlays;
+using QuaraTix.Services.Quickset;
+using QuaraTix.Services.SubApps;
+using QuaraTix.Services.Users;
+
+namespace QuaraTix.Tests;
+
+/// <summary>
+/// The services that follow GG: its events on the websocket and its HTTP routes (old GG's stand-in).
+/// </summary>
+public sealed class GGServicesTests : IDisposable
+{
+    private readonly ServicesFtoZHost _host = new();
+
+    [Fact]
+    public void A_user_logging_in_and_out_on_GG_is_followed_and_announced()
+    {
+        var users = _host.Get<IUserService>();
+        var uuid = Guid.NewGuid();
+        var events = new List<string>();
+        users.LoggedIn += (_, e) => events.Add($"in {e.Uuid}");
+        users.LoggedOut += (_, e) => events.Add($"out {e.Uuid}");
+        Assert.False(users.User.LoggedIn);
+
+        _host.GG.Push("EVENT_USER_LOGGED_IN", new { loggedIn = true, uuid, name = "Ana" });
+        var loggedIn = users.User;
+        _host.GG.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = Guid.NewGuid() });
+        _host.GG.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = uuid });
+
+        Assert.Equal("Ana", loggedIn.Name);
+        Assert.Equal([$"in {uuid}", $"out {uuid}"], events);
+        Assert.Null(users.User.Uuid);
+    }
+
+    [Fact]
+    public void The_GG_locale_is_read_at_start_and_again_when_GG_changes_it()
+    {
+        var localization = _host.Get<IGGLocalizationService>();
+        string? changed = null;
+        localization.GgLocaleChanged += (_, e) => changed = e.CurrentLocale;
+        localization.Register();
+
+        _host.GG.Push("EVENT_APP_SETTING_CHANGED", new { key = "theme", value = "dark" });
+        Assert.Null(changed);
+        _host.GG.Push("EVENT_APP_SETTING_CHANGED", new { key = "locale", value = "fr_FR" });
+
+        Assert.Equal("en_US", localization.CurrentGGLocale);
+        Assert.Equal("en_US", changed);
+    }
+
+    [Fact]
+    public void GGs_device_events_reach_their_handlers()
+    {
+        var deviceEvents = _host.Get<IGGDeviceEventService>();
+        var seen = new List<object>();
+        deviceEvents.ChatmixChanged += (_, e) => seen.Add(e);
+        deviceEvents.WirelessDeviceConnectionStatusChanged += (_, e) => seen.Add(e);
+        deviceEvents.DeviceConnection += (_, e) => seen.Add(e);
+
+        _host.GG.Push("EVENT_DEVICE_CHATMIX", new { devices = new[] { "headset" }, changeType = "Absolute", absoluteGameAttenuation = 20, absoluteChatAttenuation = 80 });
+        _host.GG.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = false, devices = Array.Empty<string>() });
+        _host.GG.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = true, devices = new[] { "{render}" } });
+        _host.GG.Push("EVENT_DEVICE_CONNECTION", new { id = 3, name = "headset" });
+
+        Assert.Collection(seen,
+            e => Assert.Equal((20, 80), (((ChatMixEventArgs)e).AbsoluteGameAttenuation, ((ChatMixEventArgs)e).AbsoluteChatAttenuation)),
+            e => Assert.True(((WirelessDeviceConnectionEventArgs)e).WirelessDeviceConnection.IsConnected),
+            e => Assert.Equal("headset", ((DeviceConnectionEventArgs)e).DeviceConnection.Name));
+    }
+
+    [Fact]
+    public void A_Sonar_shortcut_pressed_in_GG_becomes_its_action_and_shortcuts_are_assigned_through_GG()
+    {
+        var shortcutEvents = _host.Get<IKeyboardShortcutEventsService>();
+        var shortcuts = _host.Get<IKeyboardShortcutService>();
+        var actions = new List<ActionEventArgs>();
+        shortcutEvents.ShortcutTriggered += (_, e) => actions.Add(e);
+        shortcutEvents.Register();
+
+        _host.GG.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 1 });
+        _host.GG.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 16 });
+        int[] mutes = [7, 10, 13, 16, 19];
+        foreach (var id in mutes)
+        {
+            shortcuts.AssignShortcut(new KeyboardShortcut { Id = id, TriggerData = "F1" });
+        }
+
+        Assert.True(SpinWait.SpinUntil(() => mutes.All(id => shortcuts.GetShortcuts().Any(s => s.Id == id)), TimeSpan.FromSeconds(5)));
+        var assigned = shortcuts.AssignRenderShortcutsAsync(QuaraTix.Models.KeyboardShortcuts.Type.Mute, "Ctrl+M").Result.ToDictionary(s => s.Id, s => s.TriggerData);
+
+        Assert.Equal(EventAction.GameVolumeMute, Assert.Single(actions).ActionToTrigger);
+        Assert.Equal(["F1", "Ctrl+M", "Ctrl+M", "Ctrl+M", "Ctrl+M"], mutes.Select(id => assigned[id]));
+        Assert.Throws<ArgumentException>(() => shortcuts.AssignShortcut(new KeyboardShortcut { Id = 1, TriggerData = "F2" }));
+    }
+
+    [Fact]
+    public void When_the_engine_is_ready_its_client_is_registered_its_devices_read_and_the_status_sent()
+    {
+        EngineApiServer.EnsureStarted();
+        _host.SelectDefaultConfigs();
+        var subApps = _host.Get<ISubAppReadyService>();
+
+        subApps.Register();
+        _host.GG.WaitFor("EVENT_SONAR_STATUS");
+        _host.Get<IHttpClientRepository>().UnRegister("engine");
+        _host.GG.Push("EVENT_SUB_APP_READY", new { subAppName = "engine", metadata = new { } });
+
+        Assert.True(SpinWait.SpinUntil(() => _host.Get<IHttpClientRepository>().DoesClientExist("engine"), TimeSpan.FromSeconds(10)));
+        Assert.Equal(EngineApiServer.Headset, _host.Get<IEngineCommunicationService>().GetEngineDevice("{0.0.0.00000000}.{speakers}")?.Name);
+    }
+
+    [Fact]
+    public void The_overlays_are_registered_with_GG_then_shown_and_changed_there()
+    {
+        var overlays = _host.Get<IOverlaysService>();
+
+        Assert.True(overlays.RegisterOverlaysToGG().Result);
+        overlays.SetEnabled("muteOverlay", false).Wait();
+        overlays.SetAllOverlaysPosition(OverlayPosition.BottomLeft).Wait();
+        var settings = overlays.GetAllOverlaysSettings().Result!;
+
+        Assert.Equal(4, settings.Settings.Count());
+        Assert.All(settings.Settings, o => Assert.Equal((int)OverlayPosition.BottomLeft, o.Position));
+        Assert.False(settings.Settings.Single(o => o.Name == "muteOverlay").IsEnabled);
+        Assert.True(settings.Settings.Single(o => o.Name == "volumeOverlay").IsEnabled);
+    }
+
+    [Fact]
+    public void Quickset_gives_GG_the_selected_game_config_as_the_loadouts_default_and_reads_the_active_loadout()
+    {
+        _host.SelectDefaultConfigs();
+        var quickset = _host.Get<IQuicksetService>();
+
+        quickset.RegisterAsync().Wait();
+
+        Assert.True(quickset.IsEnabled);
+        Assert.Equal("Default", quickset.SelectedProfile?.Name);
+        using var gg = OldGGServer.Client;
+        var configs = JsonNode.Parse(gg.GetStringAsync("/v1/loadouts/active").Result)!["activeLoadout"]!["configs"]!.AsArray();
+        Assert.Contains(configs, c => (string?)c!["config_type"] == "sonar");
+    }
+
+    public void Dispose() => _host.Dispose();
+}
