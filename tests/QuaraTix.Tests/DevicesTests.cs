@@ -14,6 +14,7 @@ using QuaraTix.Services.Mode;
 using QuaraTix.Services.PowerMonitoring;
 using QuaraTix.Services.Quickset;
 using QuaraTix.Services.Redirections;
+using QuaraTix.Services.SnoozableAlert;
 using QuaraTix.Services.SonarDevices;
 using QuaraTix.Services.SonarDevices.ConfigurationValidator;
 using QuaraTix.Services.SonarStatus;
@@ -147,22 +148,28 @@ public sealed class DevicesTests : IDisposable
     [Fact]
     public void The_first_eligible_headset_is_the_one_with_both_endpoints_known_to_the_engine()
     {
-        _host.Dispose();
-        _host = new ServicesFtoZHost(services => services.AddSingleton(Stub<IGGQuicksetService>.With(
-            ("get_EligibleDevices", _ => new[] { new EligibleDevice("1", "other"), new EligibleDevice("7", EngineApiServer.Headset) }))));
-        _ = _host.Get<IEngineCommunicationService>();
-
-        _host.GG.Push("EVENT_MM_DEVICE_METADATA", new[]
-        {
-            new { device_id = Vad(DeviceRole.Game), deviceName = "other", supported_features = Array.Empty<string>() },
-            new { device_id = Speakers, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
-            new { device_id = Microphone, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
-        });
+        UseEligibleHeadset();
         var devices = _host.Get<ISteelseriesDeviceService>();
 
         var first = devices.GetFirstEligibleDevice();
+
         Assert.Equal((EngineApiServer.Headset, Speakers, Microphone), (first?.Name, first?.RenderId, first?.CaptureId));
         Assert.Null(devices.GetEligibleDevice("unknown"));
+    }
+
+    [Fact]
+    public void The_target_device_alert_suggests_the_headset_while_a_redirection_goes_elsewhere_until_snoozed_on_GG()
+    {
+        UseEligibleHeadset();
+        _host.Get<IClassicRedirectionService>().SetDeviceId(RedirectionId.Game, Speakers);
+        var alerts = _host.Get<ISnoozableAlertService>();
+
+        var alert = alerts.GetTargetDeviceSnoozableAlert();
+        alerts.SnoozeTargetDeviceAlert();
+
+        Assert.True(alert.ShouldShow);
+        Assert.Equal(EngineApiServer.Headset, alert.Device?.Name);
+        Assert.False(alerts.GetTargetDeviceSnoozableAlert().ShouldShow);
     }
 
     [Fact]
@@ -184,6 +191,23 @@ public sealed class DevicesTests : IDisposable
     }
 
     public void Dispose() => _host.Dispose();
+
+    /// <summary>
+    /// GG lists the headset as eligible, and its endpoints reach the engine's metadata through GG.
+    /// </summary>
+    private void UseEligibleHeadset()
+    {
+        _host.Dispose();
+        _host = new ServicesFtoZHost(services => services.AddSingleton(Stub<IGGQuicksetService>.With(
+            ("get_EligibleDevices", _ => new[] { new EligibleDevice("1", "other"), new EligibleDevice("7", EngineApiServer.Headset) }))));
+        _ = _host.Get<IEngineCommunicationService>();
+        _host.GG.Push("EVENT_MM_DEVICE_METADATA", new[]
+        {
+            new { device_id = Vad(DeviceRole.Game), deviceName = "other", supported_features = Array.Empty<string>() },
+            new { device_id = Speakers, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
+            new { device_id = Microphone, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
+        });
+    }
 
     private string Vad(DeviceRole role) => _host.Devices.GetAudioDeviceList(State.All).First(d => d.Role == role).ID;
 
