@@ -158,6 +158,24 @@ public sealed class DevicesTests : IDisposable
     }
 
     [Fact]
+    public void Targeting_a_headset_by_name_points_the_redirections_of_the_current_mode_at_its_endpoints()
+    {
+        UseEligibleHeadset();
+        var target = _host.Get<ISteelSeriesRedirectionService>();
+        var classic = _host.Get<IClassicRedirectionService>();
+
+        Assert.False(target.TrySetTargetDevice("unknown", DeviceDataFlow.All));
+        Assert.True(target.TrySetTargetDevice(EngineApiServer.Headset, DeviceDataFlow.All));
+        var classicTargets = (classic.GetDeviceId(RedirectionId.Game), classic.GetDeviceId(RedirectionId.Aux), classic.GetDeviceId(RedirectionId.Mic));
+        _host.Get<IModeService>().ModeId = ModeId.Stream;
+        target.TrySetTargetDevice(EngineApiServer.Headset, DeviceDataFlow.Capture);
+
+        Assert.Equal((Speakers, Speakers, Microphone), classicTargets);
+        var streams = _host.Get<IStreamRedirectionService>();
+        Assert.Equal((Microphone, ""), (streams.GetDeviceId(StreamRedirectionId.Mic), streams.GetDeviceId(StreamRedirectionId.Monitoring)));
+    }
+
+    [Fact]
     public void The_target_device_alert_suggests_the_headset_while_a_redirection_goes_elsewhere_until_snoozed_on_GG()
     {
         UseEligibleHeadset();
