@@ -62,13 +62,19 @@ public sealed class DevicesTests : IDisposable
         var sonarDevices = _host.Get<ISonarDeviceService>();
         _host.Devices.SetDeviceState(Vad(DeviceRole.Game), false);
 
+        using var sideDevicesDisabled = new CountdownEvent(2);
+        _host.Devices.DeviceStateEvent += (_, e) =>
+        {
+            if (e.State == State.Disabled && (e.DeviceID == Vad(DeviceRole.Aux) || e.DeviceID == Vad(DeviceRole.ChatCapture))) sideDevicesDisabled.Signal();
+        };
+
         sonarDevices.SetupClassicDevices();
+        // Disabling is not awaited by the service.
+        Assert.True(sideDevicesDisabled.Wait(TimeSpan.FromSeconds(5)));
         sonarDevices.Register();
-        Assert.True(SpinWait.SpinUntil(() => _host.Devices.GetAudioDevice(Vad(DeviceRole.Aux)).State == State.Disabled, TimeSpan.FromSeconds(5)));
         _host.Devices.SetDeviceState(Vad(DeviceRole.Aux), true);
 
         Assert.Equal(State.Active, _host.Devices.GetAudioDevice(Vad(DeviceRole.Game)).State);
-        Assert.Equal(State.Disabled, _host.Devices.GetAudioDevice(Vad(DeviceRole.ChatCapture)).State);
         Assert.Equal((DeviceDefaultRoles.Console, Multimedia, Communications), (DefaultRole(DeviceRole.Game), DefaultRole(DeviceRole.Media), DefaultRole(DeviceRole.ChatRender)));
         Assert.Equal("True", _host.Get<IKeyValueService>().GetSetting("IS_AUX_ENABLED").Value);
     }

@@ -25,16 +25,16 @@ public class ShutdownAndMonitoringTests
         stack.PushWithTimeout("web server", TimeSpan.FromMilliseconds(100), () => { ran.Enqueue("web server"); hung.Wait(); });
         stack.Push("websocket", () => ran.Enqueue("websocket"));
 
+        var shutdownAt = clock.Elapsed;
         stack.Shutdown(ShutdownReason.FailsToMonitorGGHealth);
         stack.Shutdown(ShutdownReason.ConsoleCloseSignal);
-        var shutdownReturnedAt = clock.Elapsed;
         hung.Set();
 
         Assert.Equal(["websocket", "web server", "database"], ran);
         Assert.True(stack.IsShuttingDown());
         Assert.Equal(ShutdownReason.FailsToMonitorGGHealth, stack.Reason);
         Assert.True(exitedAfter.Task.Wait(TimeSpan.FromSeconds(5)));
-        Assert.True(exitedAfter.Task.Result - shutdownReturnedAt >= TimeSpan.FromMilliseconds(250));
+        Assert.True(exitedAfter.Task.Result - shutdownAt >= TimeSpan.FromMilliseconds(300));
     }
 
     [Fact]
