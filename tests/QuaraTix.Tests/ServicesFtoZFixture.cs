@@ -1,36 +1,36 @@
 using System.Net;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
+using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using System.Text;
+using EntityFramework.DbContextScope.Interfaces;
 using EntityFramework.DbContextScope;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
-using EntityFramework.DbContextScope.Interfaces;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using QuaraTix.AudioRepository.Interfaces;
 using QuaraTix.Database;
-using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Interop.Services.Interfaces.MMDeviceAPI;
+using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.IoC.Extensions;
 using QuaraTix.Logging;
 using QuaraTix.Models.Heartbeat;
+using QuaraTix.Models.Redirection;
 using QuaraTix.Services.ApplicationConfiguration;
-using QuaraTix.Services.GGWebSocket;
+using QuaraTix.Services.Features.Watchers;
 using QuaraTix.Services.GGWebSocket.Sockets.Client;
 using QuaraTix.Services.GGWebSocket.Sockets.Models;
 using QuaraTix.Services.GGWebSocket.Sockets.Server;
+using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.HttpClients;
-using QuaraTix.Models.Redirection;
-using QuaraTix.Services.Features.Watchers;
 using QuaraTix.Services.OperatingSystem;
 using QuaraTix.Services.Redirections.RedirectionEngines;
-using QuaraTix.Services.SonarDevices;
 using QuaraTix.Services.ShutdownStack;
+using QuaraTix.Services.SonarDevices;
 using Shell.StandIns;
 using WindowsAudio.StandIns;
 using HttpClientNames = QuaraTix.Services.Constants.HttpClients;
@@ -231,7 +231,7 @@ internal static class OldGGServer
 }
 
 /// <summary>
-/// A plain HTTP server on a free loopback port, with the routes a test maps.
+/// An HTTP server (HTTPS with a certificate) on a free loopback port, with the routes a test maps.
 /// </summary>
 internal sealed class LoopbackServer : IDisposable
 {
