@@ -83,7 +83,7 @@ public sealed class GGServicesTests : IDisposable
     }
 
     [Fact]
-    public void A_Sonar_shortcut_pressed_in_GG_becomes_its_action_and_shortcuts_are_assigned_through_GG()
+    public async Task A_Sonar_shortcut_pressed_in_GG_becomes_its_action_and_shortcuts_are_assigned_through_GG()
     {
         var shortcutEvents = _host.Get<IKeyboardShortcutEventsService>();
         var shortcuts = _host.Get<IKeyboardShortcutService>();
@@ -100,7 +100,7 @@ public sealed class GGServicesTests : IDisposable
         }
 
         Assert.True(SpinWait.SpinUntil(() => mutes.All(id => shortcuts.GetShortcuts().Any(s => s.Id == id)), TimeSpan.FromSeconds(5)));
-        var assigned = shortcuts.AssignRenderShortcutsAsync(QuaraTix.Models.KeyboardShortcuts.Type.Mute, "Ctrl+M").Result.ToDictionary(s => s.Id, s => s.TriggerData);
+        var assigned = (await shortcuts.AssignRenderShortcutsAsync(QuaraTix.Models.KeyboardShortcuts.Type.Mute, "Ctrl+M")).ToDictionary(s => s.Id, s => s.TriggerData);
 
         Assert.Equal(EventAction.GameVolumeMute, Assert.Single(actions).ActionToTrigger);
         Assert.Equal(["F1", "Ctrl+M", "Ctrl+M", "Ctrl+M", "Ctrl+M"], mutes.Select(id => assigned[id]));
@@ -124,14 +124,14 @@ public sealed class GGServicesTests : IDisposable
     }
 
     [Fact]
-    public void The_overlays_are_registered_with_GG_then_shown_and_changed_there()
+    public async Task The_overlays_are_registered_with_GG_then_shown_and_changed_there()
     {
         var overlays = _host.Get<IOverlaysService>();
 
-        Assert.True(overlays.RegisterOverlaysToGG().Result);
-        overlays.SetEnabled("muteOverlay", false).Wait();
-        overlays.SetAllOverlaysPosition(OverlayPosition.BottomLeft).Wait();
-        var settings = overlays.GetAllOverlaysSettings().Result!;
+        Assert.True(await overlays.RegisterOverlaysToGG());
+        await overlays.SetEnabled("muteOverlay", false);
+        await overlays.SetAllOverlaysPosition(OverlayPosition.BottomLeft);
+        var settings = (await overlays.GetAllOverlaysSettings())!;
 
         Assert.Equal(4, settings.Settings.Count());
         Assert.All(settings.Settings, o => Assert.Equal((int)OverlayPosition.BottomLeft, o.Position));
@@ -140,17 +140,17 @@ public sealed class GGServicesTests : IDisposable
     }
 
     [Fact]
-    public void Quickset_gives_GG_the_selected_game_config_as_the_loadouts_default_and_reads_the_active_loadout()
+    public async Task Quickset_gives_GG_the_selected_game_config_as_the_loadouts_default_and_reads_the_active_loadout()
     {
         _host.SelectDefaultConfigs();
         var quickset = _host.Get<IQuicksetService>();
 
-        quickset.RegisterAsync().Wait();
+        await quickset.RegisterAsync();
 
         Assert.True(quickset.IsEnabled);
         Assert.Equal("Default", quickset.SelectedProfile?.Name);
         using var gg = OldGGServer.Client;
-        var configs = JsonNode.Parse(gg.GetStringAsync("/v1/loadouts/active").Result)!["activeLoadout"]!["configs"]!.AsArray();
+        var configs = JsonNode.Parse(await gg.GetStringAsync("/v1/loadouts/active"))!["activeLoadout"]!["configs"]!.AsArray();
         Assert.Contains(configs, c => (string?)c!["config_type"] == "sonar");
     }
 

@@ -10,7 +10,7 @@ namespace QuaraTix.Tests;
 public class HttpClientsTests
 {
     [Fact]
-    public void A_named_client_reaches_a_self_signed_server_only_once_its_certificate_is_pinned_and_sends_GGs_token()
+    public async Task A_named_client_reaches_a_self_signed_server_only_once_its_certificate_is_pinned_and_sends_GGs_token()
     {
         using var certificate = LoopbackServer.Certificate("127.0.0.1");
         string? authorization = null;
@@ -20,13 +20,13 @@ public class HttpClientsTests
         Assert.True(clients.Register("gg_like", server.Address, true));
         var client = clients.Resolve("gg_like");
 
-        Assert.ThrowsAny<HttpRequestException>(() => client.GetAsyncWithoutRetry(new Uri("/user", UriKind.Relative)).GetAwaiter().GetResult());
+        await Assert.ThrowsAnyAsync<HttpRequestException>(() => client.GetAsyncWithoutRetry(new Uri("/user", UriKind.Relative)));
         host.Get<ICertificateValidationService>().AddCertificate(certificate.ExportCertificatePem());
-        var response = client.GetAsync(new Uri("/user", UriKind.Relative)).Result;
+        var response = await client.GetAsync(new Uri("/user", UriKind.Relative));
 
         Assert.True(response.IsSuccessStatusCode);
         Assert.Equal($"Bearer {OldGGServer.Token}", authorization);
-        Assert.True(clients.Resolve("gg").GetAsync(new Uri("/healthCheck", UriKind.Relative)).Result.IsSuccessStatusCode);
+        Assert.True((await clients.Resolve("gg").GetAsync(new Uri("/healthCheck", UriKind.Relative))).IsSuccessStatusCode);
     }
 
     [Fact]

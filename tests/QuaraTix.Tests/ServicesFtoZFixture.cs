@@ -130,7 +130,7 @@ internal sealed class ServicesFtoZHost : IDisposable
 
         public event EventHandler? OnOpen;
         public event EventHandler<CloseEventArgs>? OnClose;
-        public event EventHandler<ErrorEventArgs>? OnError;
+        public event EventHandler<ErrorEventArgs>? OnError { add { } remove { } }
         public event EventHandler<MessageEventArgs>? OnMessage;
 
         public void Connect() => OnOpen?.Invoke(this, EventArgs.Empty);

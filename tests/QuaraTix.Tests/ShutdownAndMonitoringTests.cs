@@ -14,7 +14,7 @@ public class ShutdownAndMonitoringTests
     private static readonly Logging.ILogger Logger = new Logging.Logger(Serilog.Core.Logger.None);
 
     [Fact]
-    public void Shutdown_runs_the_callbacks_last_pushed_first_once_past_one_that_hangs_then_exits_after_the_grace_period()
+    public async Task Shutdown_runs_the_callbacks_last_pushed_first_once_past_one_that_hangs_then_exits_after_the_grace_period()
     {
         var ran = new ConcurrentQueue<string>();
         using var hung = new ManualResetEventSlim();
@@ -33,8 +33,7 @@ public class ShutdownAndMonitoringTests
         Assert.Equal(["websocket", "web server", "database"], ran);
         Assert.True(stack.IsShuttingDown());
         Assert.Equal(ShutdownReason.FailsToMonitorGGHealth, stack.Reason);
-        Assert.True(exitedAfter.Task.Wait(TimeSpan.FromSeconds(5)));
-        Assert.True(exitedAfter.Task.Result - shutdownAt >= TimeSpan.FromMilliseconds(300));
+        Assert.True(await exitedAfter.Task.WaitAsync(TimeSpan.FromSeconds(5)) - shutdownAt >= TimeSpan.FromMilliseconds(300));
     }
 
     [Fact]
