@@ -48,7 +48,7 @@ namespace QuaraTix.Database
             }.ConnectionString;
 
             // The schema's migrations are not shipped: a missing database file is created here
-            // with the context's tables and the seeded key_value rows.
+            // with the context's tables, the seeded key_value rows and the default presets.
             if (!File.Exists(databaseFile)) {
                 CreateDatabase(databaseFile);
             }
@@ -65,6 +65,7 @@ namespace QuaraTix.Database
             using (var dbContext = new QuaraTixDbContext(dbOptions, _logger)) {
                 dbContext.Database.EnsureCreated();
                 dbContext.KeysValues.AddRange(KeyValueSeed.Rows.Select(row => new Models.Entities.KeyValuePair { Key = row.Key, Value = row.Value }));
+                dbContext.Configs.AddRange(ConfigSeed.Rows);
                 dbContext.SaveChanges();
             }
         }

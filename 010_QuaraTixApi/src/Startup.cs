@@ -1,18 +1,14 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.Web.Http;
-using System.Web.Http.ExceptionHandling;
-using Microsoft.Owin;
-using Microsoft.Owin.Hosting;
-using Owin;
-using Owin.WebSocket.Extensions;
-using QuaraTix.Api.ExceptionHandlers;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Logging;
+using QuaraTix.Api.Controllers;
+using QuaraTix.Api.Middleware;
 using QuaraTix.Api.Models;
-using QuaraTix.Api.WebSocketMiddleware;
-using QuaraTix.IoC.UnityRegistration;
-using QuaraTix.Logging;
-using QuaraTix.Services.Interfaces;
-using Unity;
+using QuaraTix.Services.ApplicationConfiguration;
+using ILogger = QuaraTix.Logging.ILogger;
 
 namespace QuaraTix.Api
 {
@@ -23,20 +19,21 @@ namespace QuaraTix.Api
     public static class Startup
     {
         /// <summary>
-        /// Resolved once, when the type is first used, and shared by every StartServer call.
+        /// The services are the program's registrations; the web application built from them is
+        /// the container every later step resolves from (its WebServerInstance).
         /// </summary>
-        private static readonly IUnityContainer _container = UnityRegistrationUtilities.GetConfiguredContainer();
-
         [SuppressMessage(
             category: "Microsoft.Design",
             checkId: "CA1062:ValidateArgumentsOfPublicMethods",
-            Justification = "appBuilder's verified in the Configuration method")]
-        public static WebServer StartServer()
+            Justification = "services are verified in the Build method")]
+        public static WebServer StartServer(IServiceCollection services)
         {
-            IApplicationConfigurationService applicationConfigurationService =
-                _container.Resolve<IApplicationConfigurationService>();
+            var app = Build(services);
 
-            ILogger logger = _container.Resolve<ILogger>();
+            IApplicationConfigurationService applicationConfigurationService =
+                app.Services.GetRequiredService<IApplicationConfigurationService>();
+
+            ILogger logger = app.Services.GetRequiredService<ILogger>();
 
             var webServer = new WebServer();
 
@@ -46,7 +43,7 @@ namespace QuaraTix.Api
             if (!string.IsNullOrEmpty(encryptedWebServerAddress))
             {
                 webServer.WebServerAddress = $"http://{encryptedWebServerAddress}";
-                webServer.WebServerInstance = WebApp.Start(webServer.WebServerAddress, Configuration);
+                webServer.WebServerInstance = Start(app, webServer.WebServerAddress);
                 logger.Information("Web App Listening on {0}", webServer.WebServerAddress);
             }
             else
@@ -61,16 +58,18 @@ namespace QuaraTix.Api
                     try
                     {
                         // Each attempt asks for a new port, so a failed bind is retried on a
-                        // different port.
+                        // different port; a host that failed to start can't start again, so the
+                        // retry gets a new one.
                         port = NetworkUtilities.GetAvailablePort();
                         webServer.WebServerAddress = $"http://localhost:{port}";
-                        webServer.WebServerInstance = WebApp.Start(
-                            webServer.WebServerAddress,
-                            Configuration);
+                        app ??= Build(services);
+                        webServer.WebServerInstance = Start(app, webServer.WebServerAddress);
                     }
                     catch (Exception e)
                     {
                         logger.Error("Unable to bind to a port {0} because of {1}", port, e.Message);
+                        app?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                        app = null;
                     }
                     finally
                     {
@@ -93,49 +92,53 @@ namespace QuaraTix.Api
             category: "Microsoft.Design",
             checkId: "CA1062:ValidateArgumentsOfPublicMethods",
             Justification = "ValidateParameters verifies the params.")]
-        public static void Configuration(IAppBuilder appBuilder)
+        public static void Configuration(WebApplication app)
         {
             // Checked first, so nothing is built for a null builder.
-            if (appBuilder is null)
+            if (app is null)
             {
-                throw new ArgumentNullException(nameof(appBuilder), $"{nameof(appBuilder)} can't be null");
+                throw new ArgumentNullException(nameof(app), $"{nameof(app)} can't be null");
             }
 
-            var unityResolver = new UnityDependencyResolver(UnityRegistrationUtilities.GetConfiguredContainer());
+            // Registered first so that it wraps the socket route and the controllers, and turns
+            // what they let escape into ErrorController's JSON answer.
+            app.UseExceptionHandler(ErrorController.Route);
+            app.UseWebSockets();
+            app.UseMiddleware<RateObservationMiddleware>();
+            app.MapControllers();
+        }
 
-            var config = new HttpConfiguration
+        private static WebApplication Build(IServiceCollection services)
+        {
+            ArgumentNullException.ThrowIfNull(services);
+
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
             {
-                DependencyResolver = unityResolver
-            };
+                ApplicationName = typeof(Startup).Assembly.GetName().Name
+            });
+            builder.Logging.ClearProviders();
 
-            // Attribute routes are mapped before the convention route, so they take precedence.
-            config.MapHttpAttributeRoutes();
-            config.Routes.MapHttpRoute(
-                name: "SonarApi",
-                routeTemplate: "{controller}/{id}",
-                defaults: new { id = RouteParameter.Optional });
-            // Swaps Web API's default unhandled-exception handling for the JSON 500 response.
-            config.Services.Replace(typeof(IExceptionHandler), new GlobalExceptionHandler());
-
-            // Registered first so that it wraps the socket route and Web API, and catches what
-            // they let escape.
-            appBuilder.Use<ExceptionHandlerMiddleware>();
-            appBuilder.MapWebSocketRoute<OwinWebSocketConnection>("/sock", unityResolver);
-            appBuilder.UseWebApi(config);
-
-            var ctx = new OwinContext(appBuilder.Properties);
-            var token = ctx.Get<System.Threading.CancellationToken>("host.OnAppDisposing");
-
-            // A host that does not supply this key yields the default token, which equals None.
-            // There is then nothing to dispose with.
-            if (token != System.Threading.CancellationToken.None)
+            foreach (var service in services)
             {
-                token.Register(
-                    new Action(() =>
-                    {
-                        config.Dispose();
-                    }));
+                builder.Services.Add(service);
             }
+
+            // The models carry Json.NET attributes, and config data are JObjects.
+            builder.Services.AddControllers()
+                .AddApplicationPart(typeof(ErrorController).Assembly)
+                .AddNewtonsoftJson();
+            builder.Services.TryAddSingleton(TimeProvider.System);
+
+            var app = builder.Build();
+            Configuration(app);
+            return app;
+        }
+
+        private static WebApplication Start(WebApplication app, string address)
+        {
+            app.Urls.Add(address);
+            app.StartAsync().GetAwaiter().GetResult();
+            return app;
         }
     }
 }

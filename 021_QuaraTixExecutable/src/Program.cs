@@ -1,74 +1,103 @@
 using AutoMapper;
 using EntityFramework.DbContextScope;
 using EntityFramework.DbContextScope.Interfaces;
-using Newtonsoft.Json.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using QuaraTix.AudioRepository.Interfaces;
-using QuaraTix.Executable.Unity;
+using QuaraTix.Executable.Extensions;
 using QuaraTix.Interop.Services.Interfaces;
-using QuaraTix.IoC.UnityRegistration;
+using QuaraTix.Interop.Services.Interfaces.MMDeviceAPI;
+using QuaraTix.Interop.Services.Interfaces.WindowsAPI;
+using QuaraTix.IoC.Extensions;
 using QuaraTix.Logging;
-using QuaraTix.Models;
-using QuaraTix.Models.Constants;
+using QuaraTix.Models.AudioSettings;
+using QuaraTix.Models.Configs;
 using QuaraTix.Models.Events.SubApps;
 using QuaraTix.Models.Events.User;
 using QuaraTix.Models.Exceptions;
 using QuaraTix.Models.Shutdown;
-using QuaraTix.Models.Socket;
-using QuaraTix.Services;
-using QuaraTix.Services.AudioSampleProvider;
-using QuaraTix.Services.AutoMapper;
-using QuaraTix.Services.Interfaces;
-using QuaraTix.Services.Redirections.EngineRedirections;
-using QuaraTix.Services.Services;
-using QuaraTix.Services.Sockets.Client;
+using QuaraTix.Services.ApplicationConfiguration;
+using QuaraTix.Services.ApplicationRegistration;
+using QuaraTix.Services.AudioDeviceStatus;
+using QuaraTix.Services.AudioSamples.Providers;
+using QuaraTix.Services.AudioSamples.Recorders;
+using QuaraTix.Services.AudioSessions;
+using QuaraTix.Services.ChatMix;
+using QuaraTix.Services.Configs;
+using QuaraTix.Services.Configs.AudioSettings;
+using QuaraTix.Services.DeviceMetadatas;
+using QuaraTix.Services.Engine;
+using QuaraTix.Services.EventActionHandlers;
+using QuaraTix.Services.Fallback;
+using QuaraTix.Services.Features.Watchers;
+using QuaraTix.Services.GGLocalization;
+using QuaraTix.Services.GGMonitoring;
+using QuaraTix.Services.GGWebSocket;
+using QuaraTix.Services.GGWebSocket.Sockets.Client;
+using QuaraTix.Services.Heartbeat;
+using QuaraTix.Services.HttpClients;
+using QuaraTix.Services.Onboarding;
+using QuaraTix.Services.OperatingSystem;
+using QuaraTix.Services.Os;
+using QuaraTix.Services.Overlays;
+using QuaraTix.Services.Redirections;
+using QuaraTix.Services.Redirections.RedirectionEngines;
+using QuaraTix.Services.ShutdownStack;
+using QuaraTix.Services.SonarDevices;
+using QuaraTix.Services.SonarStatus;
+using QuaraTix.Services.SubApps;
+using QuaraTix.Services.Users;
+using Shell.StandIns;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Reflection;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Unity;
-using Unity.Injection;
+using WindowsAudio.StandIns;
 using QuaraTix.Api;
 using QuaraTix.Api.Models;
 using QuaraTix.Database;
-using QuaraTix.Models.StreamRedirection;
+using QuaraTix.Models.Redirection;
 
 namespace QuaraTix.Executable
 {
     internal static class Program
     {
         /// <summary>
-        /// Built in the static initializer, so the container exists before Main starts and before
-        /// the ProcessExit and Ctrl+C handlers can resolve from it.
+        /// The container, built with the web server, so every step after StartWebServer resolves
+        /// from the one the API uses.
         /// </summary>
-        private static readonly IUnityContainer _container = UnityRegistrationUtilities.GetConfiguredContainer();
+        private static IServiceProvider _container;
+
+        /// <summary>
+        /// Made before the container exists, so the ProcessExit and Ctrl+C handlers can reach it
+        /// from the start.
+        /// </summary>
+        private static IShutdownStackService _shutdownService;
 
         private const string ENGINE_GUID_TAG_NAME = "Engine GUID";
         private const string ENGINE_VERSION_TAG_NAME = "Engine Version";
         private const string APPLICATION_NAME_TAG_NAME = "AppName";
         private const string APPLICATION_NAME = "Sonar";
 
-        private static void Main()
+        private static void Main(string[] args)
         {
             // Set first so parsing and formatting during startup do not depend on the machine's
             // regional settings; this affects only the main thread.
             SetThreadCultureToInvariant();
 
-            // Must run before the first Resolve, since the container can only resolve types from
-            // assemblies that have been registered with it.
-            BootstrapAssemblyLoadingForDI();
+            // The registrations; the container is built from them when the web server starts.
+            var services = new ServiceCollection();
+            var configuration = new ConfigurationBuilder().AddEnvironmentVariables().AddCommandLine(args).Build();
 
-            var applicationConfigurationService = _container.Resolve<IApplicationConfigurationService>();
+            var applicationConfigurationService = services.AddSonarApplicationConfiguration(configuration);
 
-            ConfigureLogging(applicationConfigurationService);
-
-            var loggingConfiguration = _container.Resolve<ILoggingConfiguration>();
-            var logger = _container.Resolve<ILogger>();
-            var shutdownService = _container.Resolve<IShutdownStackService>();
+            var loggingConfiguration = new LoggingConfiguration();
+            var logger = ConfigureLogging(services, loggingConfiguration, applicationConfigurationService);
+            var shutdownService = _shutdownService = new ShutdownStackService(logger);
+            services.AddSingleton(shutdownService);
 
             using (var quitEvent = new ManualResetEvent(false))
             {
@@ -82,68 +111,85 @@ namespace QuaraTix.Executable
                 AppDomain.CurrentDomain.ProcessExit += CurrentDomain_ProcessExit;
                 Console.CancelKeyPress += Console_CancelKeyPress;
 
-                TrustSteelSeriesCertificates();
+                var certificateValidationService = TrustSteelSeriesCertificates(services, logger, applicationConfigurationService);
 
                 // The named mutex keeps a single engine process per machine session; it is
                 // released only after the quit event fires.
                 using (var mutex = new Mutex(true, Constants.Mutex.QUARATIX_MUTEX))
                 {
                     // WaitOne with a zero timeout only tests ownership without blocking; a second
-                    // instance logs and starts shutdown, then falls through to the startup loop,
-                    // which stops at its first IsShuttingDown check.
+                    // instance logs, runs the shutdown stack and returns, since it does not own
+                    // the mutex it would release.
                     if (!mutex.WaitOne(TimeSpan.Zero))
                     {
                         logger.Fatal("Another instance of SteelSeriesQuaraTix.exe is already running");
 
-                        shutdownService.Shutdown(ShutdownReasons.DUPLICATE_INSTANCE);
+                        shutdownService.Shutdown(ShutdownReason.AnotherProcessIsRunning);
+                        return;
                     }
 
                     // The mapper and database factory are registered as instances here, so
-                    // services resolved after this point share them.
-                    var mapper = _container.Resolve<IAutoMapperConfigurationService>().Initialize();
-                    _container.RegisterInstance(mapper);
+                    // services resolved after this point share them. Of 004's mapper set-up only
+                    // the application maps have their types still in the build.
+                    var mapper = new MapperConfiguration(cfg =>
+                    {
+                        cfg.CreateMap<Application, Database.Entities.Application>()
+                           .ForMember(x => x.Configs, opt => opt.Ignore());
+                        cfg.CreateMap<Database.Entities.Application, Application>();
+                    }).CreateMapper();
+                    services.AddSingleton(mapper);
 
                     // Example: a DatabasePath of C:\Data combined with the database name gives
                     // C:\Data\<name>.
                     var databasePath = Path.Combine(applicationConfigurationService.DatabasePath,
                         Constants.Database.DATABASE_NAME);
-                    _container.RegisterInstance<IDbContextScopeFactory>(
-                        new DbContextScopeFactory(new DbContextFactory(databasePath)));
+                    services.AddSingleton<IDbContextFactory>(sp => new DbContextFactory(databasePath, sp, logger));
+                    services.AddSingleton<IDbContextScopeFactory, DbContextScopeFactory>();
 
-                    var samplesProvider = _container.Resolve<ISamplesProvider>();
+                    services.AddSingleton<IAudioSampleProvider>(sp =>
+                        new AudioSampleProvider(sp.GetRequiredService<IFileSystem>(), applicationConfigurationService.AudioSamplePath));
 
-                    _container.RegisterInstance<IAudioSamples>(
-                        new AudioSamples(logger, samplesProvider, applicationConfigurationService.AudioSamplePath));
+                    // The conventions keep what is already registered, so the stand-ins of the
+                    // operating system take the place of the Windows implementations.
+                    if (!System.OperatingSystem.IsWindows())
+                    {
+                        RegisterOperatingSystemStandIns(services);
+                    }
+
+                    BootstrapAssemblyLoadingForDI(services);
+
+                    RegisterRedirectionEngineRedirections(services);
+                    RegisterServicesSkippedByConventions(services, applicationConfigurationService, logger, certificateValidationService);
 
                     // Started before the queued steps because RegisterWithGG needs its address;
                     // its teardown is pushed early so it is disposed late, keeping the API
                     // reachable while other services shut down.
-                    var webServer = StartWebServer(logger, shutdownService);
+                    var webServer = StartWebServer(services, logger, shutdownService);
 
-                    // Order matters: HTTP clients must exist before registering with GG, the GG
-                    // websocket must be connected before any step that calls RegisterEvent on
-                    // IGGWebSocketService, and the chatmix and redirection casts register the same
-                    // instance under several interfaces before later services resolve them.
+                    // Order matters: HTTP clients must exist before registering with GG, and the
+                    // GG websocket must be connected before any step that calls RegisterEvent on
+                    // IGGWebSocketService.
                     var initialOperations = new Queue<Action>();
-                    initialOperations.Enqueue(() => RegisterRedirectionEngineRedirections(logger, shutdownService));
                     initialOperations.Enqueue(() => RegisterHttpClients(logger, shutdownService));
                     initialOperations.Enqueue(() => RegisterWithGG(webServer, shutdownService));
                     initialOperations.Enqueue(() => StartGGHealthCheckService(shutdownService));
                     initialOperations.Enqueue(() => ConnectToGGWebSocket(logger, shutdownService));
-                    initialOperations.Enqueue(() => RegisterRedirectionServices(logger, shutdownService));
-                    initialOperations.Enqueue(() => RegisterVolumeService(shutdownService));
+                    initialOperations.Enqueue(() => RegisterForGGLocalizationEvents(shutdownService));
+                    initialOperations.Enqueue(() => RegisterOverlaysToGG(logger));
                     initialOperations.Enqueue(() => ConfigureFallbackService(shutdownService));
-                    initialOperations.Enqueue(() => RegisterChatmixServices(logger, shutdownService));
                     initialOperations.Enqueue(() => RegisterEventActionHandlerService(logger, shutdownService));
                     initialOperations.Enqueue(() => StartAudioDeviceAnalyticService(shutdownService));
+                    initialOperations.Enqueue(() => StartAudioSessionService(shutdownService));
                     initialOperations.Enqueue(() => StartVadUsageMonitoringService(shutdownService));
+                    initialOperations.Enqueue(() => StartSonarDeviceMonitoring(shutdownService));
                     initialOperations.Enqueue(() => ConfigureVADService(shutdownService));
                     initialOperations.Enqueue(() => ConfigureOnboardingService(logger, shutdownService));
                     initialOperations.Enqueue(() => StartUserService(loggingConfiguration, shutdownService, logger));
-                    initialOperations.Enqueue(InitializeConfigsInAGS);
-                    initialOperations.Enqueue(() => RegisterForSubAppDisableMessage(logger, shutdownService));
+                    initialOperations.Enqueue(() => InitializeConfigsInAGS(logger, shutdownService));
+                    initialOperations.Enqueue(() => RegisterForSubAppDisableMessage(shutdownService));
                     initialOperations.Enqueue(() => RegisterForChatMixEvents(logger, shutdownService));
                     initialOperations.Enqueue(() => RegisterForAudioDeviceMetadataEvents(logger, shutdownService));
+                    initialOperations.Enqueue(() => RegisterForEngineEvents(shutdownService));
                     initialOperations.Enqueue(() => RegisterForGGShutdownEvent(shutdownService));
                     initialOperations.Enqueue(() => SendAppReadyMessageToGG(shutdownService));
                     initialOperations.Enqueue(() => StartHeartBeatService(shutdownService));
@@ -192,7 +238,7 @@ namespace QuaraTix.Executable
 
         private static void StartAudioDeviceAnalyticService(IShutdownStackService shutdownService)
         {
-            var trackingService = _container.Resolve<IAudioDeviceStatusService>();
+            var trackingService = _container.GetRequiredService<IAudioDeviceStatusService>();
             trackingService.Register();
 
             shutdownService.Push("Device notification tracking service", () =>
@@ -200,10 +246,18 @@ namespace QuaraTix.Executable
                 trackingService.Unregister();
             });
         }
+
+        private static void StartAudioSessionService(IShutdownStackService shutdownService)
+        {
+            var audioSessionService = _container.GetRequiredService<IAudioSessionService>();
+            audioSessionService.Register();
+
+            shutdownService.Push("Audio session service", audioSessionService.Unregister);
+        }
         
         private static void StartVadUsageMonitoringService(IShutdownStackService shutdownService)
         {
-            var vadUsageMonitoringService = _container.Resolve<IVadUsageMonitoringService>();
+            var vadUsageMonitoringService = _container.GetRequiredService<ISonarDeviceUsageMonitoringService>();
             vadUsageMonitoringService.Start();
             
             shutdownService.Push("VAD usage monitoring service", () =>
@@ -212,53 +266,63 @@ namespace QuaraTix.Executable
             });
         }
 
+        /// <summary>
+        /// The monitoring service watches device events from its construction on.
+        /// </summary>
+        private static void StartSonarDeviceMonitoring(IShutdownStackService shutdownService)
+        {
+            var sonarDeviceService = _container.GetRequiredService<ISonarDeviceService>();
+            sonarDeviceService.Register();
+            var sonarDeviceMonitoringService = _container.GetRequiredService<ISonarDeviceMonitoringService>();
+
+            shutdownService.Push("VAD monitoring service", () =>
+            {
+                sonarDeviceMonitoringService.Shutdown();
+                sonarDeviceService.Unregister();
+            });
+        }
+
         private static void ConfigureVADService(IShutdownStackService shutdownService)
         {
-            var vadService = _container.Resolve<IVADService>();
-            shutdownService.Push("VAD Service", vadService.DisableAllVads);
+            var vadService = _container.GetRequiredService<ISonarDeviceService>();
+            shutdownService.Push("VAD Service", vadService.DisableAllDevices);
         }
 
         private static void ConfigureOnboardingService(ILogger logger, IShutdownStackService shutdownService)
         {
             try
             {
-                _container.Resolve<IOnboardingService>().Initialize();
+                _container.GetRequiredService<IOnboardingService>().Initialize();
             }
             catch (Exception e)
             {
                 logger.Fatal(e, "Failed to initialize onboarding service. Exiting.");
-                shutdownService.Shutdown(ShutdownReasons.ONBOARDING_ERROR);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToOnboardingService);
             }
         }
 
-        private static void ConfigureLogging(IApplicationConfigurationService applicationConfigurationService)
+        private static ILogger ConfigureLogging(IServiceCollection services, ILoggingConfiguration logging,
+            IApplicationConfigurationService applicationConfigurationService)
         {
-            var logging = _container.Resolve<ILoggingConfiguration>();
-            _container.RegisterInstance(logging);
+            services.AddSingleton(logging);
 
-            logging.ConfigureLogging(LogEventLevel,
+            var logger = logging.CreateLogger(LogEventLevel,
                 applicationConfigurationService.Environment,
-                applicationConfigurationService.Version, new Dictionary<string, string>()
+                applicationConfigurationService.Version, applicationConfigurationService.IsTimeAnalysisEnabled,
+                new Dictionary<string, string>()
                 {
                     { ENGINE_GUID_TAG_NAME, applicationConfigurationService.EngineGuid },
                     { ENGINE_VERSION_TAG_NAME, applicationConfigurationService.Version },
                     { APPLICATION_NAME_TAG_NAME, APPLICATION_NAME }
                 });
+            services.AddSingleton(logger);
+            return logger;
         }
 
         private static void CurrentDomain_ProcessExit(object sender, EventArgs e)
         {
-            // ProcessExit can fire after the container has already been torn down, in which case
-            // resolving throws ResolutionFailedException.
-            try
-            {
-                _container.Resolve<IShutdownStackService>().Shutdown(ShutdownReasons.TERMINATE);
-            }
-            catch(ResolutionFailedException)
-            {
-                //Catch for the situation that the shutdown has already occurred.
-                //No need to explicitly handle the situation, process would be cleaned up in followup calls
-            }
+            // Also raised when Main returns after an orderly shutdown, which then does nothing.
+            _shutdownService.Shutdown(ShutdownReason.ConsoleCloseSignal);
         }
 
         private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)
@@ -266,19 +330,28 @@ namespace QuaraTix.Executable
             // Cancelling the event keeps the runtime from killing the process at once, so the
             // orderly shutdown stack runs instead.
             e.Cancel = true;
-            _container.Resolve<IShutdownStackService>().Shutdown(ShutdownReasons.SIGNAL);
+            _shutdownService.Shutdown(ShutdownReason.ConsoleCloseSignal);
         }
 
-        private static WebServer StartWebServer(ILogger logger, IShutdownStackService shutdownService)
+        private static WebServer StartWebServer(IServiceCollection services, ILogger logger, IShutdownStackService shutdownService)
         {
-            var webServer = Startup.StartServer();
+            var webServer = Startup.StartServer(services);
 
             // A null instance means no port was bound; shutdown is requested but the method still
             // pushes the disposal entry and returns.
             if (webServer.WebServerInstance == null)
             {
                 logger.Fatal("Failed to bind to a port for web server. Exiting.");
-                shutdownService.Shutdown(ShutdownReasons.WEBSERVER_ERROR);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToGGWebServer);
+            }
+            else
+            {
+                var app = (WebApplication)webServer.WebServerInstance;
+                _container = app.Services;
+                // The host traps SIGTERM and Ctrl+C itself and only stops; its stop starts the
+                // orderly shutdown, off the host's own thread.
+                app.Lifetime.ApplicationStopping.Register(() =>
+                    Task.Run(() => shutdownService.Shutdown(ShutdownReason.ConsoleCloseSignal)));
             }
 
             // have the web server disposal inside a queue to allow other disposals to happen befor killing the api
@@ -298,15 +371,11 @@ namespace QuaraTix.Executable
         {
             try
             {
-                // A malformed endpoint throws UriFormatException, which is handled below like a
+                // A malformed endpoint throws UriFormatException when the client registered in
+                // RegisterServicesSkippedByConventions is made, which is handled below like a
                 // failed connection.
-                var uri = new Uri(_container.Resolve<IApplicationConfigurationService>().GGWebSocketEndpoint);
-
-                var ggWebSocket = new WebSocketClient(uri, logger);
-                // Registered before resolving IGGWebSocketService so that service receives this
-                // client instance.
-                _container.RegisterInstance<IWebSocketClient>(ggWebSocket);
-                var ggWebSocketService = _container.Resolve<IGGWebSocketService>();
+                var ggWebSocket = _container.GetRequiredService<IWebSocketClient>();
+                var ggWebSocketService = _container.GetRequiredService<IGGWebSocketService>();
                 ggWebSocketService.Connect();
 
                 shutdownService.Push("GG WebSocket", () =>
@@ -314,13 +383,32 @@ namespace QuaraTix.Executable
                     // Disconnect runs before the client is disposed, since it still needs the open
                     // socket.
                     ggWebSocketService.Disconnect();
-                    ggWebSocket.Dispose();
+                    (ggWebSocket as IDisposable)?.Dispose();
                 });
             }
             catch (Exception e) when(e is UriFormatException || e is WebSocketConnectionException)
             {
                 logger.Error(e, "There was an error connecting to the GG websocket");
-                shutdownService.Shutdown(ShutdownReasons.WEBSOCKET_ERROR, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToConnectToGGWebSocketClient, true);
+            }
+        }
+
+        private static void RegisterForGGLocalizationEvents(IShutdownStackService shutdownService)
+        {
+            var localizationService = _container.GetRequiredService<IGGLocalizationService>();
+            localizationService.Register();
+
+            shutdownService.Push("GG localization events", localizationService.Unregister);
+        }
+
+        /// <summary>
+        /// A failure is only logged: the overlays then stay unknown to GG.
+        /// </summary>
+        private static void RegisterOverlaysToGG(ILogger logger)
+        {
+            if (!_container.GetRequiredService<IOverlaysService>().RegisterOverlaysToGG().Result)
+            {
+                logger.Error("The overlays could not be registered with GG");
             }
         }
 
@@ -328,7 +416,7 @@ namespace QuaraTix.Executable
         {
             try
             {
-                var registerHttpClientsService = _container.Resolve<IRegisterHttpClientsService>();
+                var registerHttpClientsService = _container.GetRequiredService<IRegisterHttpClientsService>();
                 registerHttpClientsService.RegisterHttpClients();
 
                 shutdownService.Push("HTTP Clients", () =>
@@ -339,13 +427,13 @@ namespace QuaraTix.Executable
             catch (UriFormatException e)
             {
                 logger.Error(e, "There was an error registering the GG HTTP client");
-                shutdownService.Shutdown(ShutdownReasons.GG_REGISTRATION, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToGGHTTPClients, true);
             }
         }
 
         private static void RegisterWithGG(WebServer webServer, IShutdownStackService shutdownService)
         {
-            var applicationRegistrationService = _container.Resolve<IApplicationRegistrationService>();
+            var applicationRegistrationService = _container.GetRequiredService<IApplicationRegistrationService>();
 
             var registrationResponse =
                 applicationRegistrationService.RegisterWebServerWithGG(webServer.WebServerAddress);
@@ -353,7 +441,7 @@ namespace QuaraTix.Executable
             // ReSharper disable once PossibleNullReferenceException
             if (!registrationResponse.Result)
             {
-                shutdownService.Shutdown(ShutdownReasons.GG_REGISTRATION, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToGGWebServer, true);
             }
         }
 
@@ -362,7 +450,7 @@ namespace QuaraTix.Executable
         {
             try
             {
-                var userService = _container.Resolve<IUserNotificationService>();
+                var userService = _container.GetRequiredService<IUserService>();
 
                 // Local functions are used so the same delegate instances can be unsubscribed in
                 // the teardown actions.
@@ -373,7 +461,7 @@ namespace QuaraTix.Executable
 
                 void OnLoggedOut(object sender, UserEventArgs e)
                 {
-                    loggingConfiguration.UserUuid = Logging.Constants.Configuration.ANONYMOUS_USER_UUID;
+                    loggingConfiguration.UserUuid = Logging.Constants.Configuration.AnonymousUserUuid;
                 }
 
                 userService.LoggedIn += OnLoggedIn;
@@ -392,21 +480,32 @@ namespace QuaraTix.Executable
             catch (Exception e)
             {
                 logger.Error(e, "There was an error starting the user service");
-                shutdownService.Shutdown(ShutdownReasons.USER_SERVICE_ERROR, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToStartUserService, true);
             }
         }
 
-        private static void TrustSteelSeriesCertificates()
+        /// <summary>
+        /// The certificate validation (GG's own certificate, given in GG_CERT_TEXT, is trusted)
+        /// applies to every HTTPS request made through the named HTTP client and to the GG
+        /// websocket.
+        /// </summary>
+        private static ICertificateValidationService TrustSteelSeriesCertificates(IServiceCollection services,
+            ILogger logger, IApplicationConfigurationService applicationConfigurationService)
         {
-            // Adds to, rather than replaces, any callback already on ServicePointManager; it
-            // applies to every HTTPS request made through the process.
-            ServicePointManager.ServerCertificateValidationCallback +=
-                _container.Resolve<IRegisterServerCertificateValidationService>().RegisterCallback;
+            var certificateValidationService = services.AddRegisterServerCertificateService(logger, applicationConfigurationService);
+
+            services.AddHttpClient(Services.Constants.HttpClients.SonarHttpClientName)
+                .ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
+                {
+                    ServerCertificateCustomValidationCallback = certificateValidationService.IsValidServerCertificate
+                });
+
+            return certificateValidationService;
         }
 
         private static void StartGGHealthCheckService(IShutdownStackService shutdownService)
         {
-            var ggMonitoringService = _container.Resolve<IGGMonitoringService>();
+            var ggMonitoringService = _container.GetRequiredService<IGGMonitoringService>();
 
             // The token source is cancelled and disposed only at shutdown; the long-running
             // monitor must observe the token to exit.
@@ -428,120 +527,87 @@ namespace QuaraTix.Executable
         /// Configs are upgraded before the selected ones are initialized, so initialization always
         /// sees the upgraded format; nothing is pushed for teardown.
         /// </summary>
-        private static void InitializeConfigsInAGS()
+        private static void InitializeConfigsInAGS(ILogger logger, IShutdownStackService shutdownService)
         {
-            var configService = _container.Resolve<IConfigsService>();
-            configService.UpgradeConfigs();
-            configService.InitializeSelectedConfigsInAGS();
+            try
+            {
+                _container.GetRequiredService<IConfigsService>().UpgradeConfigs();
+                _container.GetRequiredService<IAudioSettingApplicationService>().InitializeSelectedConfigsInAGS();
+            }
+            catch (Exception e)
+            {
+                logger.Error(e, "There was an error initializing the configs in AGS");
+                shutdownService.Shutdown(ShutdownReason.FailsToInitializeAGSBasicControl, true);
+            }
         }
 
         /// <summary>
-        /// Loads every assembly referenced by an already loaded one (one level deep) and registers
-        /// all of them; assemblies loaded later are registered through the AssemblyLoad handler.
+        /// Registers what the conventions scan finds in the assemblies the program references;
+        /// it runs after the registrations above, since it keeps what is already registered and
+        /// takes only outside interfaces that are.
         /// </summary>
-        private static void BootstrapAssemblyLoadingForDI()
+        private static void BootstrapAssemblyLoadingForDI(IServiceCollection services)
         {
-            var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
-
-            // Distinct plus the FullName check keeps an assembly from being loaded and registered
-            // twice.
-            loadedAssemblies.SelectMany(x => x.GetReferencedAssemblies())
-                .Distinct().Where(y => loadedAssemblies.Any(a => a.FullName == y.FullName) == false).ToList()
-                .ForEach(x => { loadedAssemblies.Add(AppDomain.CurrentDomain.Load(x)); });
-
-            UnityContainerRegistration.RegisterAssemblies(loadedAssemblies);
-
-            AppDomain.CurrentDomain.AssemblyLoad += RegisterOnAssemblyLoad;
+            services.AddSonarByConventions();
         }
 
-        private static void RegisterChatmixServices(ILogger logger, IShutdownStackService shutdownService)
+        /// <summary>
+        /// The Windows audio layer, shell and version call, which other systems lack.
+        /// </summary>
+        private static void RegisterOperatingSystemStandIns(IServiceCollection services)
         {
-            try
-            {
-                // The cast requires IChatMixService to resolve to ChatMixService; that one object
-                // is then registered under the user and device interfaces so all three share
-                // state.
-                var chatmixService = (ChatMixService)_container.Resolve<IChatMixService>();
-                _container.RegisterInstance<IChatMixUserService>(chatmixService);
-                _container.RegisterInstance<IChatMixDeviceService>(chatmixService);
-            }
-            catch (Exception e)
-            {
-                logger.Error(e, "There was an error to start chatmix service");
-                shutdownService.Shutdown(ShutdownReasons.CHATMIX_REGISTRATION_ERROR, true);
-            }
+            services.AddSingleton<IAudioDevicesInteropService, AudioDevicesStandIn>();
+            services.AddSingleton<IAudioSettingsInteropService, AudioSettingsStandIn>();
+            services.AddSingleton<IAudioStreamProcessingInteropService, AudioStreamProcessingStandIn>();
+            services.AddSingleton<IAudioDeviceRoutingInteropService, AudioDeviceRoutingStandIn>();
+            services.AddSingleton<IPowrProfService, PowrProfStandIn>();
+            services.AddSingleton<IMMDeviceEnumerator, MMDeviceEnumeratorStandIn>();
+            services.AddSingleton<INtDllProxy, NtDllStandIn>();
+            services.AddSingleton<IOperatingSystem, OperatingSystemStandIn>();
         }
 
-        private static void RegisterRedirectionEngineRedirections(ILogger logger,
-            IShutdownStackService shutdownService)
+        /// <summary>
+        /// Classes whose constructors take values besides services, which the conventions scan
+        /// leaves out.
+        /// </summary>
+        private static void RegisterServicesSkippedByConventions(IServiceCollection services,
+            IApplicationConfigurationService applicationConfigurationService, ILogger logger,
+            ICertificateValidationService certificateValidationService)
         {
-            try
-            {
-                // Each registration is named by its RedirectionId so the redirection kinds can be
-                // resolved separately; Game, Media and Aux use ApoRedirection, the others
-                // LibraryRedirection.
-                _container.RegisterType<IRedirection, ApoRedirection>(RedirectionId.Game.ToString(),
-                    new InjectionConstructor(RedirectionId.Game, typeof(IAudioRepository)));
-                _container.RegisterType<IRedirection, LibraryRedirection>(RedirectionId.Chat.ToString(),
-                    new InjectionConstructor(RedirectionId.Chat, true, typeof(IAudioStreamProcessingInteropService)));
-                _container.RegisterType<IRedirection, LibraryRedirection>(RedirectionId.Mic.ToString(),
-                    new InjectionConstructor(RedirectionId.Mic, true,
-                        typeof(IAudioStreamProcessingInteropService)));
-                _container.RegisterType<IRedirection, LibraryRedirection>(RedirectionId.MicPlayer.ToString(),
-                    new InjectionConstructor(RedirectionId.MicPlayer, true,
-                        typeof(IAudioStreamProcessingInteropService)));
-                _container.RegisterType<IRedirection, LibraryRedirection>(RedirectionId.MicCopy.ToString(),
-                    new InjectionConstructor(RedirectionId.MicCopy, false,
-                        typeof(IAudioStreamProcessingInteropService)));
-                _container.RegisterType<IRedirection, LibraryRedirection>(RedirectionId.StreamingCopy.ToString(),
-                    new InjectionConstructor(RedirectionId.StreamingCopy, false,
-                        typeof(IAudioStreamProcessingInteropService)));
-                _container.RegisterType<IRedirection, ApoRedirection>(RedirectionId.Media.ToString(),
-                    new InjectionConstructor(RedirectionId.Media, typeof(IAudioRepository)));
-                _container.RegisterType<IRedirection, ApoRedirection>(RedirectionId.Aux.ToString(),
-                    new InjectionConstructor(RedirectionId.Aux, typeof(IAudioRepository)));
-            }
-            catch (Exception e)
-            {
-                logger.Error(e, "Could not register engine redirections");
-                shutdownService.Shutdown(ShutdownReasons.REDIRECTION_REGISTRATION_ERROR, true);
-            }
+            // Made on first use, in ConnectToGGWebSocket; GG's self-signed certificate is trusted
+            // as for HTTP.
+            services.AddSingleton<IWebSocketClient>(_ => new WebSocketClient(
+                new Uri(applicationConfigurationService.GGWebSocketEndpoint), logger,
+                certificateValidationService.IsValidServerCertificate));
+
+            services.AddSingletonFromActivator<ISonarDeviceUsageMonitoringService, SonarDeviceUsageMonitoringService>(
+                SonarDeviceUsageMonitoringService.DefaultMinSessionDuration);
+
+            // One settings set per virtual audio device; the two chat devices take capture configs
+            // (their config types derive from BaseCaptureConfig), the others render configs.
+            services.AddSingleton<IVadConfigSettings>(sp => sp.CreateInstance<RenderConfigSettings>(VirtualAudioDevice.Game));
+            services.AddSingleton<IVadConfigSettings>(sp => sp.CreateInstance<CaptureConfigSettings>(VirtualAudioDevice.ChatRender));
+            services.AddSingleton<IVadConfigSettings>(sp => sp.CreateInstance<CaptureConfigSettings>(VirtualAudioDevice.ChatCapture));
+            services.AddSingleton<IVadConfigSettings>(sp => sp.CreateInstance<RenderConfigSettings>(VirtualAudioDevice.Media));
+            services.AddSingleton<IVadConfigSettings>(sp => sp.CreateInstance<RenderConfigSettings>(VirtualAudioDevice.Aux));
+
+            services.AddSingleton<IFeatureWatcherCompound>(sp => sp.CreateInstance<FeatureWatcherCompound>());
+            services.AddSingleton<IMicRecorder>(sp => sp.CreateInstance<MicRecorder>());
         }
 
-        private static void RegisterRedirectionServices(ILogger logger, IShutdownStackService shutdownService)
+        /// <summary>
+        /// One registration per RedirectionId; the redirection engine takes them all. Game, Media
+        /// and Aux use ApoRedirection, the others LibraryRedirection.
+        /// </summary>
+        private static void RegisterRedirectionEngineRedirections(IServiceCollection services)
         {
-            try
-            {
-                // Same pattern as chatmix: one RedirectionService instance backs both the classic
-                // and stream interfaces.
-                var redirectionService = (RedirectionService)_container.Resolve<IRedirectionService>();
-                _container.RegisterInstance<IClassicRedirectionService>(redirectionService);
-                _container.RegisterInstance<IStreamRedirectionService>(redirectionService);
-            }
-            catch (Exception e)
-            {
-                logger.Error(e, "Could not register redirection services");
-                shutdownService.Shutdown(ShutdownReasons.REDIRECTION_REGISTRATION_ERROR, true);
-            }
-        }
-
-        private static void RegisterVolumeService(IShutdownStackService shutdownService)
-        {
-            var volumeService = _container.Resolve<IVolumeService>();
-            shutdownService.Push("volume service shutdown", () =>
-            {
-                volumeService.Unregister();
-            });
-        }
-
-        private static void RegisterOnAssemblyLoad(object sender, AssemblyLoadEventArgs args)
-        {
-            var assemblies = new List<Assembly>
-            {
-                args.LoadedAssembly
-            };
-
-            UnityContainerRegistration.RegisterAssemblies(assemblies);
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<ApoRedirection>(RedirectionId.Game));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<LibraryRedirection>(RedirectionId.Chat, true));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<LibraryRedirection>(RedirectionId.Mic, true));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<LibraryRedirection>(RedirectionId.MicPlayer, true));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<LibraryRedirection>(RedirectionId.MicCopy, false));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<ApoRedirection>(RedirectionId.Media));
+            services.AddSingleton<IRedirection>(sp => sp.CreateInstance<ApoRedirection>(RedirectionId.Aux));
         }
 
         private static void SetThreadCultureToInvariant()
@@ -553,52 +619,40 @@ namespace QuaraTix.Executable
 
         private static void RegisterForGGShutdownEvent(IShutdownStackService shutdownService)
         {
-            _container.Resolve<IGGWebSocketService>()
-                .RegisterEvent(Constants.Events.EVENT_SHUTDOWN, Constants.Events.APP_START_EVENT_SHUTODOWN_ID,
-                    (data) =>
+            _container.GetRequiredService<IGGWebSocketService>()
+                .RegisterEvent(Constants.Events.EVENT_SHUTDOWN,
+                    () =>
                     {
-                        shutdownService.Shutdown(ShutdownReasons.GG_SHUTDOWN);
+                        shutdownService.Shutdown(ShutdownReason.ChatMixServiceExiting);
                     });
         }
 
-        private static void RegisterForSubAppDisableMessage(ILogger logger, IShutdownStackService shutdownService)
+        private static void RegisterForSubAppDisableMessage(IShutdownStackService shutdownService)
         {
-            _container.Resolve<IGGWebSocketService>()
-                .RegisterEvent(Constants.Events.EVENT_SUB_APP_DISABLE,
-                    Constants.Events.APP_START_EVENT_SHUTODOWN_ID, (data) =>
+            // A payload of the wrong shape is logged by the websocket service and otherwise
+            // ignored, so it cannot stop the process.
+            _container.GetRequiredService<IGGWebSocketService>()
+                .RegisterEvent<SubAppDisableResponse>(Constants.Events.EVENT_SUB_APP_DISABLE, (subAppDisableResponse) =>
                     {
-                        // ReSharper disable once SuspiciousTypeConversion.Global
-                        if (data is JObject jsonData)
-                        {
-                            try
-                            {
-                                var subAppDisableResponse = jsonData.ToObject<SubAppDisableResponse>();
-                                if (subAppDisableResponse.SubAppName.Equals(Models.Constants.SubApplication.APP_NAME,
-                                    StringComparison.InvariantCulture))
-                                    shutdownService.Shutdown(ShutdownReasons.GG_DISABLE);
-                            }
-                            catch (Newtonsoft.Json.JsonSerializationException e)
-                            {
-                                // A payload of the wrong shape is logged and otherwise ignored, so
-                                // it cannot stop the process.
-                                logger.Error(e, $"Unexpected event data format: {data}");
-                            }
-                        }
+                        if (subAppDisableResponse?.SubAppName?.Equals(Models.Constants.SubApplication.AppName,
+                            StringComparison.InvariantCulture) == true)
+                            shutdownService.Shutdown(ShutdownReason.DisabledActionReceived);
                     });
         }
 
         private static void SendAppReadyMessageToGG(IShutdownStackService shutdownService)
         {
-            var applicationNotificationService = _container.Resolve<IApplicationNotificationService>();
+            var applicationRegistrationService = _container.GetRequiredService<IApplicationRegistrationService>();
             // Sent near the end of startup, after all event subscriptions are in place.
-            applicationNotificationService.SendAppIsReady();
-
-            shutdownService.Push("Application notification service", () => { applicationNotificationService.Dispose(); });
+            if (!applicationRegistrationService.SendGGAppReady().Result)
+            {
+                shutdownService.Shutdown(ShutdownReason.FailsToSendAppIsReadyToGG, true);
+            }
         }
 
         private static void StartHeartBeatService(IShutdownStackService shutdownService)
         {
-            var heartBeatService = _container.Resolve<IHeartbeatService>();
+            var heartBeatService = _container.GetRequiredService<IHeartbeatService>();
             heartBeatService.Start();
 
             shutdownService.Push("Sonar heart beat service", () => { heartBeatService.Dispose(); });
@@ -608,12 +662,12 @@ namespace QuaraTix.Executable
         {
             try
             {
-                _container.Resolve<IChatMixEventsService>().Register();
+                _container.GetRequiredService<IChatMixEventsService>().Register();
             }
             catch (Exception e)
             {
                 logger.Error(e, "There was an error registering for chatmix events from GG");
-                shutdownService.Shutdown(ShutdownReasons.CHATMIX_REGISTRATION_ERROR, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToChatMixService, true);
             }
         }
 
@@ -621,7 +675,7 @@ namespace QuaraTix.Executable
         {
             try
             {
-                var eventsActionsService = _container.Resolve<IEventActionHandlerService>();
+                var eventsActionsService = _container.GetRequiredService<IEventActionHandlerService>();
                 eventsActionsService.Register();
                 shutdownService.Push("ActionsEventsHandlers Service", () => { eventsActionsService.Unregister(); });
             }
@@ -637,18 +691,35 @@ namespace QuaraTix.Executable
         {
             try
             {
-                _container.Resolve<IDeviceMetadataService>().Register();
+                _container.GetRequiredService<IDeviceMetadataService>().Register();
             }
             catch (Exception e)
             {
                 logger.Error(e, "There was an error starting the audio device metadata service");
-                shutdownService.Shutdown(ShutdownReasons.AUDIO_DEVICE_METADATA_REGISTRATION_ERROR, true);
+                shutdownService.Shutdown(ShutdownReason.FailsToRegisterToEngineCommunicationService, true);
             }
+        }
+
+        /// <summary>
+        /// The audio engine's HTTP client is registered now if the engine is up, else when GG says
+        /// it is ready; each time, the engine gets the device data, actions and status.
+        /// </summary>
+        private static void RegisterForEngineEvents(IShutdownStackService shutdownService)
+        {
+            var engineCommunicationService = _container.GetRequiredService<IEngineCommunicationService>();
+            var subAppReadyService = _container.GetRequiredService<ISubAppReadyService>();
+            subAppReadyService.Register();
+
+            shutdownService.Push("Engine events", () =>
+            {
+                subAppReadyService.Unregister();
+                engineCommunicationService.Unregister();
+            });
         }
 
         private static void StartStreamRedirectionErrorService(IShutdownStackService shutdownService)
         {
-            var streamRedirectionErrorService = _container.Resolve<IStreamRedirectionErrorService>();
+            var streamRedirectionErrorService = _container.GetRequiredService<IClassicRedirectionErrorService>();
             streamRedirectionErrorService.Register();
 
             shutdownService.Push("Stream redirection error service", () =>
@@ -659,16 +730,16 @@ namespace QuaraTix.Executable
 
         private static void ConfigureFallbackService(IShutdownStackService shutdownService)
         {
-            var service = _container.Resolve<IFallbackService>();
+            var service = _container.GetRequiredService<IFallbackService>();
             shutdownService.Push("Fallback service", () =>
             {
-                service.StopMonitoring();
+                service.Dispose();
             });
         }
 
         private static void ConfigureStatusService(IShutdownStackService shutdownService)
         {
-            var statusService = _container.Resolve<IVadGGNotifierService>();
+            var statusService = _container.GetRequiredService<IStatusService>();
 
             // Enabled and sent before monitoring starts so the hub gets an initial status;
             // teardown reverses this and reports the disabled state.

@@ -6,6 +6,7 @@ namespace QuaraTix.Api.Controllers
 	using Microsoft.AspNetCore.Mvc;
 
 	using QuaraTix.Logging;
+	using QuaraTix.Models.Volumes;
 	using QuaraTix.Models.Volumes.Socket;
 	using QuaraTix.Services.Volume;
 

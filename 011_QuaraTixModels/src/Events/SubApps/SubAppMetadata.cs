@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace QuaraTix.Models.Events.SubApps
 {
-    public record SubAppMetadata(string webServerAddress)
+    public record SubAppMetadata([property: JsonIgnore] string webServerAddress)
     {
         /// <summary>
         /// Serialized as webServerAddress, and the registration payload nests it under metadata.

@@ -3,7 +3,7 @@ using SubApp = QuaraTix.Models.Constants.SubApplication;
 
 namespace QuaraTix.Models.Events.SubApps
 {
-    public record SubAppRegistrationPayload(string webServerAddress)
+    public record SubAppRegistrationPayload([property: JsonIgnore] string webServerAddress)
     {
         [JsonProperty("name")]
         public string Name { get; set; } = SubApp.AppName;

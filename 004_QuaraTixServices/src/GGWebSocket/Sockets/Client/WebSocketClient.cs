@@ -1,4 +1,5 @@
 using System;
+using System.Net.Security;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -20,6 +21,7 @@ public class WebSocketClient : IWebSocketClient, IDisposable
 
     private readonly Uri _uri;
     private readonly ILogger _logger;
+    private readonly RemoteCertificateValidationCallback? _certificateValidation;
     /// <summary>
     /// ClientWebSocket takes one send at a time.
     /// </summary>
@@ -33,16 +35,20 @@ public class WebSocketClient : IWebSocketClient, IDisposable
     public event EventHandler<ErrorEventArgs>? OnError;
     public event EventHandler<MessageEventArgs>? OnMessage;
 
-    public WebSocketClient(Uri uri, ILogger logger)
+    /// <param name="certificateValidation">Judges the server's certificate over wss:// (the
+    /// system's check when null).</param>
+    public WebSocketClient(Uri uri, ILogger logger, RemoteCertificateValidationCallback? certificateValidation = null)
     {
         _uri = uri ?? throw new ArgumentNullException(nameof(uri));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        _certificateValidation = certificateValidation;
     }
 
     public void Connect()
     {
         // A closed ClientWebSocket cannot be opened again, so each connection gets its own.
         var socket = new ClientWebSocket();
+        socket.Options.RemoteCertificateValidationCallback = _certificateValidation;
         _socket?.Dispose();
         _socket = socket;
         _ = Task.Run(() => RunAsync(socket));
