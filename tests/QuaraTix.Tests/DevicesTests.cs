@@ -114,7 +114,6 @@ public sealed class DevicesTests : IDisposable
     [Fact]
     public void The_status_goes_to_GG_and_again_when_the_mode_changes()
     {
-        _host.SelectDefaultConfigs();
         var status = _host.Get<IStatusService>();
         status.IsEnabled = true;
         _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);

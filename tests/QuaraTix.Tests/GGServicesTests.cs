@@ -111,7 +111,6 @@ public sealed class GGServicesTests : IDisposable
     public void When_the_engine_is_ready_its_client_is_registered_its_devices_read_and_the_status_sent()
     {
         EngineApiServer.EnsureStarted();
-        _host.SelectDefaultConfigs();
         var subApps = _host.Get<ISubAppReadyService>();
 
         subApps.Register();
@@ -142,7 +141,6 @@ public sealed class GGServicesTests : IDisposable
     [Fact]
     public async Task Quickset_gives_GG_the_selected_game_config_as_the_loadouts_default_and_reads_the_active_loadout()
     {
-        _host.SelectDefaultConfigs();
         var quickset = _host.Get<IQuicksetService>();
 
         await quickset.RegisterAsync();

@@ -97,22 +97,6 @@ internal sealed class ServicesFtoZHost : IDisposable
 
     public T Get<T>() where T : notnull => _services.GetRequiredService<T>();
 
-    /// <summary>
-    /// Gives each virtual device a selected config, as an installed system has.
-    /// </summary>
-    public void SelectDefaultConfigs()
-    {
-        using var scope = Get<IDbContextScopeFactory>().CreateWithTransaction(System.Data.IsolationLevel.Serializable);
-        foreach (var vad in Enum.GetValues<QuaraTix.Models.Configs.VirtualAudioDevice>())
-        {
-            var config = new QuaraTix.Models.Entities.Config { Id = Guid.NewGuid(), Name = $"Default {vad}", VirtualAudioDevice = vad, Data = "{}" };
-            config.IsSelected = new QuaraTix.Models.Entities.SelectedConfig { VirtualAudioDevice = vad, Config = config };
-            scope.DbContexts.Get<IQuaraTixDbContext>().Configs.Add(config);
-        }
-
-        scope.SaveChanges();
-    }
-
     public void Dispose()
     {
         _services.Dispose();
