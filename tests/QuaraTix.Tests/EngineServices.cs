@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -45,6 +46,17 @@ namespace QuaraTix.Tests;
 public sealed class EngineServices : IDisposable
 {
     private static readonly object _environment = new();
+
+    /// <summary>
+    /// The start trusts GG's certificate process-wide (ServicePointManager); with several engines
+    /// in one test run, a certificate is trusted when one of their validations accepts it.
+    /// </summary>
+    private static readonly ConcurrentDictionary<ICertificateValidationService, bool> _trusted = new();
+
+    static EngineServices() => ServicePointManager.ServerCertificateValidationCallback =
+        (sender, certificate, chain, errors) => _trusted.Keys.Any(validation => validation.IsValidServerCertificate(sender, certificate!, chain!, errors));
+
+    private readonly ICertificateValidationService _certificateValidation;
     private readonly ServiceProvider _services;
     private readonly ConcurrentQueue<string> _sent = new();
 
@@ -66,6 +78,7 @@ public sealed class EngineServices : IDisposable
         }
 
         var certificateValidation = new CertificateValidationService(new CertificateChainStatusValidator(logger), logger, applicationConfiguration);
+        _trusted[_certificateValidation = certificateValidation] = true;
         var services = new ServiceCollection()
             .AddSingleton<IConfiguration>(configuration)
             .AddSingleton<IApplicationConfigurationService>(applicationConfiguration)
@@ -143,6 +156,7 @@ public sealed class EngineServices : IDisposable
 
     public void Dispose()
     {
+        _trusted.TryRemove(_certificateValidation, out _);
         _services.Dispose();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         Directory.Delete(Path.GetDirectoryName(DataPath)!, recursive: true);

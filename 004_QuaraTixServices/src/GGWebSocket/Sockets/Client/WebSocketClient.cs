@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -43,6 +44,8 @@ public class WebSocketClient : IWebSocketClient, IDisposable
     {
         // A closed ClientWebSocket cannot be opened again, so each connection gets its own.
         var socket = new ClientWebSocket();
+        // GG's certificate is trusted through ServicePointManager (the start's TrustSteelSeriesCertificates), which ClientWebSocket does not read itself.
+        socket.Options.RemoteCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback;
         _socket?.Dispose();
         _socket = socket;
         _ = Task.Run(() => RunAsync(socket));
