@@ -147,7 +147,7 @@ public sealed class EngineServices : IDisposable
     /// <summary>
     /// The data of the messages named <paramref name="eventName"/> sent to the front end so far.
     /// </summary>
-    public List<JsonNode?> SentData(string eventName) => Sent.Where(m => (string?)m["Event"] == eventName).Select(m => m["Data"]).ToList();
+    public List<JsonNode?> SentData(string eventName) => Sent.Where(m => (string?)m["event"] == eventName).Select(m => m["data"]).ToList();
 
     public static void WaitUntil(Func<bool> condition, int seconds = 10)
     {
