@@ -194,7 +194,8 @@ public sealed class GGStandIns : IDisposable
             {"devices": [
               {"id": 1, "name": "wireless_headset", "fullName": "Wireless Headset", "isWireless": true, "isConnected": true,
                "mmDevices": ["{{Speakers}}"], "supportedFeatures": ["software_chatmix_finite", "headphone_out", "line_out"],
-               "supportedSubAppFeatures": [{"subAppName": "sonar", "subAppMode": "classic", "features": ["HeadphoneOut", "LineOut"]}]},
+               "supportedSubAppFeatures": [{"subAppName": "sonar", "subAppMode": "classic", "features": ["HeadphoneOut", "LineOut"]},
+                                           {"subAppName": "sonar", "subAppMode": "stream", "features": ["HeadphoneOut", "LineOut", "Bindable"]}]},
               {"id": 2, "name": "usb_mic", "fullName": "USB Microphone", "mmDevices": ["{{Microphone}}"], "supportedFeatures": ["sonar_fw_update_required"]}
             ]}
             """);

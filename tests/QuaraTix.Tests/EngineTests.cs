@@ -28,8 +28,8 @@ public class EngineTests(GGStandIns gg) : IClassFixture<GGStandIns>
         Assert.Equal(("wireless_headset", "Wireless Headset"), (communication.GetEngineDevice(GGStandIns.Speakers)!.Name, communication.GetEngineDevice(GGStandIns.Speakers)!.FullName));
         Assert.Equal([Feature.SoftwareChatmixFinite, Feature.HeadphoneOut, Feature.LineOut], communication.GetDeviceFeatures(GGStandIns.Speakers));
         Assert.Equal([Feature.SonarFwUpdateRequired], communication.GetDeviceFeatures(GGStandIns.Microphone));
-        Assert.True(communication.IsSteelseriesAudioDeviceSupportsFeature(GGStandIns.Speakers, Feature.HeadphoneOut, ModeId.Classic));
-        Assert.False(communication.IsSteelseriesAudioDeviceSupportsFeature(GGStandIns.Speakers, Feature.HeadphoneOut, ModeId.Stream));
+        Assert.True(communication.IsSteelseriesAudioDeviceSupportsFeature(GGStandIns.Speakers, Feature.Bindable, ModeId.Stream));
+        Assert.False(communication.IsSteelseriesAudioDeviceSupportsFeature(GGStandIns.Speakers, Feature.Bindable, ModeId.Classic));
         var headset = communication.GetEngineDeviceData(GGStandIns.Speakers);
         Assert.True(headset.IsWirelessSteelseriesSupported && headset.IsWirelessSteelseriesConnected);
         Assert.False(communication.GetEngineDeviceData(GGStandIns.Microphone).IsWirelessSteelseriesSupported);
