@@ -133,7 +133,7 @@ public class AudioDeviceServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>
     }
 
     [Fact]
-    public void Session_changes_reach_the_front_end_except_system_sounds_and_excluded_processes()
+    public void Sessions_reach_the_front_end_and_the_application_list_except_excluded_processes()
     {
         using var engine = PlayingEngine(out var devices);
         engine.Get<IKeyValueService>().Update("AUDIO_PROCESS_EXCLUSION_LIST", """["Discord.exe"]""");
@@ -144,7 +144,10 @@ public class AudioDeviceServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>
         devices.Open(Speakers, Session(7, "GAME.EXE"));
         devices.Open(Speakers, Session(8, "discord.exe"));
         devices.Open(Speakers, Session(9, "sounds") with { IsSystemSound = true });
+        var applications = engine.Get<IAudioDeviceRoutingService>().GetDevicesApplications().Single(d => d.DeviceId == Speakers).AudioSessions;
         devices.Close(Speakers, 7);
+
+        Assert.Equal([("GAME.EXE", true), ("sounds", false)], applications.Select(s => (s.ProcessName, s.IsRoutingErrorProne)));
 
         var opened = Assert.Single(engine.SentData("SONAR_EVENT_AUDIO_SESSION_OPENED_DATA"))!;
         Assert.Equal(Speakers, (string)opened["deviceId"]!);

@@ -24,9 +24,9 @@ public class EventActionHandlersTests(GGStandIns gg) : IClassFixture<GGStandIns>
         engine.Get<IModeService>().ModeId = ModeId.Stream;
         var volumes = engine.Get<ISonarDeviceVolumeService>();
 
+        Act("sonar", "MONITOR_GAME_VOLUME", 35);
         Act("engine", "MONITOR_GAME_VOLUME", 80);
         Act("sonar", "NO_SUCH_ACTION", 80);
-        Act("sonar", "MONITOR_GAME_VOLUME", 35);
         Act("sonar", "STREAMING_CHAT_MUTE", true);
 
         EngineServices.WaitUntil(() => volumes.GetStreamingMute(StreamRedirectionId.Streaming, DeviceRole.ChatRender));
