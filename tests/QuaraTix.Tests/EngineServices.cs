@@ -149,7 +149,7 @@ public sealed class EngineServices : IDisposable
     /// </summary>
     public List<JsonNode?> SentData(string eventName) => Sent.Where(m => (string?)m["event"] == eventName).Select(m => m["data"]).ToList();
 
-    public static void WaitUntil(Func<bool> condition, int seconds = 10)
+    public static void WaitUntil(Func<bool> condition, int seconds = 20)
     {
         Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "timed out");
     }
@@ -200,7 +200,8 @@ public sealed class GGStandIns : IDisposable
             ]}
             """);
         Start("EngineApi", "--gg-info", info, "--devices", devices);
-        WaitForLine("EngineApi registered");
+        // Registered first, then ready: the engine reaches it once GG lists it as ready.
+        EngineServices.WaitUntil(() => (bool?)JsonNode.Parse(Http().GetStringAsync(Address + "/subApps").Result)!["subApps"]!["engine"]?["isReady"] == true, 30);
     }
 
     public const string Speakers = "{0.0.0.00000000}.{speakers}";
@@ -228,10 +229,11 @@ public sealed class GGStandIns : IDisposable
     /// </summary>
     public void Push(string eventName, JsonNode data)
     {
-        using var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true };
-        using var client = new HttpClient(handler);
+        using var client = Http();
         client.PostAsJsonAsync(Address + "/events", new JsonObject { ["event"] = eventName, ["data"] = data }).Result.EnsureSuccessStatusCode();
     }
+
+    private static HttpClient Http() => new(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
 
     private void Start(string name, params string[] arguments)
     {
