@@ -153,6 +153,7 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
         ids.Take(4).ToList().ForEach(id => configs.SetIsFavorite(id, true));
 
         configs.SetFavoritePosition(ids[0], 7);
+        Assert.Equal([3, 0, 1, 2], ids.Take(4).Select(id => configs.GetConfig(id).FavoritePosition));
         configs.SetFavoritePosition(ids[3], 1);
 
         Assert.Equal([3, 0, 2, 1], ids.Take(4).Select(id => configs.GetConfig(id).FavoritePosition));

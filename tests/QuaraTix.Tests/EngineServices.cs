@@ -20,7 +20,6 @@ using QuaraTix.Services.ApplicationConfiguration;
 using QuaraTix.Services.AudioSamples.Providers;
 using QuaraTix.Services.AudioSamples.Recorders;
 using QuaraTix.Services.Configs.AudioSettings;
-using HttpClientNames = QuaraTix.Services.Constants.HttpClients;
 using QuaraTix.Services.Features.Watchers;
 using QuaraTix.Services.GGWebSocket.Sockets.Client;
 using QuaraTix.Services.GGWebSocket.Sockets.Server;
@@ -34,6 +33,7 @@ using QuaraTix.Services.ShutdownStack;
 using QuaraTix.Services.SonarDevices;
 using Shell.StandIns;
 using WindowsAudio.StandIns;
+using HttpClientNames = QuaraTix.Services.Constants.HttpClients;
 
 namespace QuaraTix.Tests;
 
@@ -63,7 +63,7 @@ public sealed class EngineServices : IDisposable
     public EngineServices(GGStandIns? gg = null, Action<IServiceCollection>? replace = null)
     {
         Directory.CreateDirectory(DataPath);
-        var logger = new Logger(Environment.GetEnvironmentVariable("QT_DEBUG") == null ? Serilog.Core.Logger.None : Serilog.ConsoleLoggerConfigurationExtensions.Console(new Serilog.LoggerConfiguration().MinimumLevel.Debug().WriteTo).CreateLogger());
+        var logger = new Logger(Serilog.Core.Logger.None);
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["expectedVersion"] = "1.5.0" }).Build();
         ApplicationConfigurationService applicationConfiguration;
         lock (_environment)
