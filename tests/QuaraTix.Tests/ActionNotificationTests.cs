@@ -46,9 +46,9 @@ public class ActionNotificationTests(GGStandIns gg) : IClassFixture<GGStandIns>
         gg.Push("EVENT_APP_SETTING_CHANGED", new JsonObject { ["key"] = "theme", ["value"] = "dark" });
         gg.Push("EVENT_APP_SETTING_CHANGED", new JsonObject { ["key"] = "locale", ["value"] = "fr" });
 
-        gg.WaitForLine("Request finished", "POST", "/v2/subAppActions - 200");
+        gg.Output.WaitFor("Request finished", "POST", "/v2/subAppActions - 200");
         Thread.Sleep(300);
-        Assert.Single(gg.Lines, l => l.Contains("Request finished") && l.Contains("/v2/subAppActions"));
+        Assert.Single(gg.Output.All, l => l.Contains("Request finished") && l.Contains("/v2/subAppActions"));
     }
 
     [Fact]
@@ -64,7 +64,7 @@ public class ActionNotificationTests(GGStandIns gg) : IClassFixture<GGStandIns>
         engine.Get<IModeService>().ModeId = ModeId.Stream;
         engine.Get<ISonarDeviceVolumeService>().SetStreamingVolume(StreamRedirectionId.Monitoring, DeviceRole.Game, 0.35f);
 
-        gg.WaitForLine("sent EVENT_SUB_APP_ACTIONS_DATA_CHANGED", "CHATMIX_GAME");
-        gg.WaitForLine("sent EVENT_SUB_APP_ACTIONS_DATA_CHANGED", "MONITOR_GAME_VOLUME", "35");
+        gg.Output.WaitFor("sent EVENT_SUB_APP_ACTIONS_DATA_CHANGED", "CHATMIX_GAME");
+        gg.Output.WaitFor("sent EVENT_SUB_APP_ACTIONS_DATA_CHANGED", "MONITOR_GAME_VOLUME", "35");
     }
 }

@@ -32,7 +32,7 @@ public class ApplicationServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>
 
         engine.Get<IAnalyticsService>().Track(AnalyticsEvent.CreateMicMonitoringRecordDurationEvent(TimeSpan.FromSeconds(3)));
 
-        gg.WaitForLine("analytics event", "Mic recording stopped");
+        gg.Output.WaitFor("analytics event", "Mic recording stopped");
     }
 
     [Fact]

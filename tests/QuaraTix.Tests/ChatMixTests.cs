@@ -70,14 +70,14 @@ public class ChatMixTests(GGStandIns gg) : IClassFixture<GGStandIns>
         engine.Get<IClassicRedirectionService>().SetDeviceId(RedirectionId.Chat, Speakers);
         engine.Get<IChatMixEventsService>().Register();
 
-        gg.WaitForLine("sent EVENT_DEVICE_FETCH_CHATMIX", Speakers);
+        gg.Output.WaitFor("sent EVENT_DEVICE_FETCH_CHATMIX", Speakers);
         Assert.Equal(ChatMixState.FiniteWheel, chatMix.Data.State);
         Assert.Throws<ReadonlyResourceException>(() => chatMix.SetChatMixFromUser(new ChatMix { Balance = 0.5f }));
         gg.Push("EVENT_DEVICE_CHATMIX", Wheel("{another-headset}", 40, 100));
         gg.Push("EVENT_DEVICE_CHATMIX", Wheel(Speakers, 100, 40));
 
         EngineServices.WaitUntil(() => Math.Abs(chatMix.Data.Balance + 0.6f) < 0.001f);
-        gg.WaitForLine("sent EVENT_SONAR_CHATMIX_DATA", "-0.6");
+        gg.Output.WaitFor("sent EVENT_SONAR_CHATMIX_DATA", "-0.6");
     }
 
     private static JsonObject Wheel(string device, int game, int chat) => new()

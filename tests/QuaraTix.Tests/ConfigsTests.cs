@@ -3,7 +3,6 @@ using System.Net;
 using System.Web;
 using EntityFramework.DbContextScope.Interfaces;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -165,7 +164,7 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
     public async Task A_config_is_shared_as_a_GG_deep_link_and_imported_back_from_it()
     {
         using var engine = new EngineServices(gg);
-        await using var sharing = await SharingService.Start();
+        using var sharing = new SharingService();
         var clients = engine.Get<IHttpClientRepository>();
         clients.UnRegister("config_sharing");
         clients.Register("config_sharing", sharing.Address, false);
@@ -213,33 +212,26 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
     /// The config sharing service and its CDN, which are not here: a loopback server that keeps
     /// what is shared and serves it back.
     /// </summary>
-    private sealed class SharingService : IAsyncDisposable
+    private sealed class SharingService : IDisposable
     {
         private readonly List<string> _shared = [];
-        private WebApplication _app = null!;
+        private readonly LoopbackServer _server;
 
-        public Uri Address { get; private set; } = null!;
+        public SharingService() => _server = new LoopbackServer(app =>
+        {
+            app.MapPost("/", async (HttpRequest request) =>
+            {
+                if (Fail) return Results.StatusCode(500);
+                _shared.Add(await new StreamReader(request.Body).ReadToEndAsync());
+                return Results.Json(new { shareUrl = $"{Address}shared/{_shared.Count - 1}" });
+            });
+            app.MapGet("/shared/{index:int}", (int index) => Results.Text(_shared[index], "application/json"));
+        });
+
+        public Uri Address => _server.Address;
 
         public bool Fail { get; set; }
 
-        public static async Task<SharingService> Start()
-        {
-            var service = new SharingService();
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.WebHost.UseUrls("http://127.0.0.1:0");
-            service._app = builder.Build();
-            service._app.MapPost("/", async (HttpRequest request) =>
-            {
-                if (service.Fail) return Results.StatusCode(500);
-                service._shared.Add(await new StreamReader(request.Body).ReadToEndAsync());
-                return Results.Json(new { shareUrl = $"{service.Address}shared/{service._shared.Count - 1}" });
-            });
-            service._app.MapGet("/shared/{index:int}", (int index) => Results.Text(service._shared[index], "application/json"));
-            await service._app.StartAsync();
-            service.Address = new Uri(service._app.Urls.First() + "/");
-            return service;
-        }
-
-        public ValueTask DisposeAsync() => _app.DisposeAsync();
+        public void Dispose() => _server.Dispose();
     }
 }

@@ -64,7 +64,7 @@ public class DeviceOutTests(GGStandIns gg) : IClassFixture<GGStandIns>
         return engine;
     }
 
-    private List<string> Settings() => gg.Lines.Where(l => l.Contains("Request finished") && l.Contains("/v1/device/settings - 200")).ToList();
+    private List<string> Settings() => gg.Output.All.Where(l => l.Contains("Request finished") && l.Contains("/v1/device/settings - 200")).ToList();
 
     private static JsonObject HeadphoneOut(int volume) => new()
     {

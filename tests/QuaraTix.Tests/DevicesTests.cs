@@ -8,7 +8,6 @@ using QuaraTix.Models.Quickset.GG.Shared;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Services.Engine;
 using QuaraTix.Services.Features;
-using QuaraTix.Services.HttpClients;
 using QuaraTix.Services.KeyValues;
 using QuaraTix.Services.Mode;
 using QuaraTix.Services.PowerMonitoring;
@@ -28,31 +27,30 @@ namespace QuaraTix.Tests;
 /// The services over the audio devices: the engine's virtual devices, volumes, status, power and
 /// the headset features.
 /// </summary>
-public sealed class DevicesTests : IDisposable
+public sealed class DevicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, IDisposable
 {
-    private const string Speakers = "{0.0.0.00000000}.{speakers}";
-    private const string Microphone = "{0.0.1.00000000}.{microphone}";
-    private ServicesFtoZHost _host = new();
+    private const string Speakers = GGStandIns.Speakers, Microphone = GGStandIns.Microphone;
+    private EngineServices _host = new(gg, ggSocketDouble: true);
 
     [Fact]
     public void A_virtual_device_passes_its_validator_only_while_it_is_the_default_of_its_roles()
     {
         var validators = _host.Get<IConfigurationValidatorFactory>();
-        bool IsValid(DeviceRole role, DeviceDataFlow flow) => validators.Create(_host.Devices.GetAudioDeviceList(State.All, flow).Single(d => d.Role == role)).IsValid();
+        bool IsValid(DeviceRole role, DeviceDataFlow flow) => validators.Create(Devices.GetAudioDeviceList(State.All, flow).Single(d => d.Role == role)).IsValid();
         Assert.False(IsValid(DeviceRole.Game, DeviceDataFlow.Render));
         Assert.False(IsValid(DeviceRole.ChatCapture, DeviceDataFlow.Capture));
 
-        _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);
-        _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatRender), Multimedia);
+        Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);
+        Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatRender), Multimedia);
         foreach (var role in new[] { DeviceDefaultRoles.Console, Multimedia, Communications })
         {
-            _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatCapture), role);
+            Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatCapture), role);
         }
 
         Assert.True(IsValid(DeviceRole.Game, DeviceDataFlow.Render));
         Assert.True(IsValid(DeviceRole.ChatRender, DeviceDataFlow.Render));
         Assert.True(IsValid(DeviceRole.ChatCapture, DeviceDataFlow.Capture));
-        _host.Devices.SetAudioDeviceAsDefault(Microphone, Communications);
+        Devices.SetAudioDeviceAsDefault(Microphone, Communications);
         Assert.False(IsValid(DeviceRole.ChatCapture, DeviceDataFlow.Capture));
     }
 
@@ -60,10 +58,10 @@ public sealed class DevicesTests : IDisposable
     public void Set_up_enables_the_main_devices_keeps_side_devices_as_set_makes_the_defaults_and_stores_a_side_device_switched_on()
     {
         var sonarDevices = _host.Get<ISonarDeviceService>();
-        _host.Devices.SetDeviceState(Vad(DeviceRole.Game), false);
+        Devices.SetDeviceState(Vad(DeviceRole.Game), false);
 
         using var sideDevicesDisabled = new CountdownEvent(2);
-        _host.Devices.DeviceStateEvent += (_, e) =>
+        Devices.DeviceStateEvent += (_, e) =>
         {
             if (e.State == State.Disabled && (e.DeviceID == Vad(DeviceRole.Aux) || e.DeviceID == Vad(DeviceRole.ChatCapture))) sideDevicesDisabled.Signal();
         };
@@ -72,9 +70,9 @@ public sealed class DevicesTests : IDisposable
         // Disabling is not awaited by the service.
         Assert.True(sideDevicesDisabled.Wait(TimeSpan.FromSeconds(5)));
         sonarDevices.Register();
-        _host.Devices.SetDeviceState(Vad(DeviceRole.Aux), true);
+        Devices.SetDeviceState(Vad(DeviceRole.Aux), true);
 
-        Assert.Equal(State.Active, _host.Devices.GetAudioDevice(Vad(DeviceRole.Game)).State);
+        Assert.Equal(State.Active, Devices.GetAudioDevice(Vad(DeviceRole.Game)).State);
         Assert.Equal((DeviceDefaultRoles.Console, Multimedia, Communications), (DefaultRole(DeviceRole.Game), DefaultRole(DeviceRole.Media), DefaultRole(DeviceRole.ChatRender)));
         Assert.Equal("True", _host.Get<IKeyValueService>().GetSetting("IS_AUX_ENABLED").Value);
     }
@@ -87,13 +85,13 @@ public sealed class DevicesTests : IDisposable
         volumes.SetClassicVolume(DeviceRole.Game, 0.4f);
 
         volumes.SetClassicMasterVolume(0.4f);
-        var game = _host.Devices.GetAudioDevice(Vad(DeviceRole.Game));
-        Assert.Equal(0.2f, _host.Devices.GetDeviceVolume(game), 3);
-        Assert.Equal(0.4f, _host.Devices.GetDeviceVolume(_host.Devices.GetAudioDevice(Vad(DeviceRole.Media))), 3);
+        var game = Devices.GetAudioDevice(Vad(DeviceRole.Game));
+        Assert.Equal(0.2f, Devices.GetDeviceVolume(game), 3);
+        Assert.Equal(0.4f, Devices.GetDeviceVolume(Devices.GetAudioDevice(Vad(DeviceRole.Media))), 3);
 
-        _host.Devices.SetDeviceVolume(game, 0.9f);
+        Devices.SetDeviceVolume(game, 0.9f);
         Assert.Equal(0.9f, volumes.ClassicMasterVolume, 3);
-        Assert.NotEmpty(_host.UI.Events("SONAR_EVENT_VOLUME_DATA"));
+        Assert.NotEmpty(_host.SentData("SONAR_EVENT_VOLUME_DATA"));
         Assert.Throws<InvalidOperationException>(() => { _host.Get<IModeService>().ModeId = ModeId.Stream; volumes.SetClassicVolume(DeviceRole.Game, 0.5f); });
     }
 
@@ -107,7 +105,7 @@ public sealed class DevicesTests : IDisposable
         volume.SetDeviceVolume(Speakers, 0.25f);
 
         Assert.Equal(0.25f, Assert.Single(volume.GetDeviceVolumes(), v => v.DeviceId == Speakers).Volume);
-        Assert.Equal(0.25f, (float)_host.UI.Events("SONAR_EVENT_DEVICE_VOLUMES_UPDATE").Last()![0]!["volume"]!);
+        Assert.Equal(0.25f, (float)_host.SentData("SONAR_EVENT_DEVICE_VOLUMES_UPDATE").Last()![0]!["volume"]!);
         Assert.Throws<ArgumentException>(() => volume.SetDeviceVolume(Microphone, 0.5f));
     }
 
@@ -116,17 +114,17 @@ public sealed class DevicesTests : IDisposable
     {
         var status = _host.Get<IStatusService>();
         status.IsEnabled = true;
-        _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);
-        _host.Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatRender), Multimedia);
+        Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.Game), DeviceDefaultRoles.Console);
+        Devices.SetAudioDeviceAsDefault(Vad(DeviceRole.ChatRender), Multimedia);
 
         status.SendStatus();
-        var sent = _host.GG.WaitFor("EVENT_SONAR_STATUS")!;
+        var sent = GGSocket.WaitFor("EVENT_SONAR_STATUS")!;
         status.StartEventMonitoring();
         _host.Get<IModeService>().ModeId = ModeId.Stream;
 
         Assert.Equal((true, false, "classic", true), ((bool)sent["isEnabled"]!, (bool)sent["isOnboardingDone"]!, (string?)sent["mode"], (bool)sent["areEndpointsConfigured"]!));
         Assert.Equal("console", (string?)sent["devices"]!.Single(d => (string?)d["id"] == Vad(DeviceRole.Game))["defaultRole"]);
-        Assert.True(SpinWait.SpinUntil(() => (string?)_host.GG.WaitFor("EVENT_SONAR_STATUS")!["mode"] == "stream", TimeSpan.FromSeconds(5)));
+        Assert.True(SpinWait.SpinUntil(() => (string?)GGSocket.WaitFor("EVENT_SONAR_STATUS")!["mode"] == "stream", TimeSpan.FromSeconds(5)));
     }
 
     [Fact]
@@ -158,7 +156,7 @@ public sealed class DevicesTests : IDisposable
 
         var first = devices.GetFirstEligibleDevice();
 
-        Assert.Equal((EngineApiServer.Headset, Speakers, Microphone), (first?.Name, first?.RenderId, first?.CaptureId));
+        Assert.Equal((GGStandIns.Headset, Speakers, Microphone), (first?.Name, first?.RenderId, first?.CaptureId));
         Assert.Null(devices.GetEligibleDevice("unknown"));
     }
 
@@ -170,10 +168,10 @@ public sealed class DevicesTests : IDisposable
         var classic = _host.Get<IClassicRedirectionService>();
 
         Assert.False(target.TrySetTargetDevice("unknown", DeviceDataFlow.All));
-        Assert.True(target.TrySetTargetDevice(EngineApiServer.Headset, DeviceDataFlow.All));
+        Assert.True(target.TrySetTargetDevice(GGStandIns.Headset, DeviceDataFlow.All));
         var classicTargets = (classic.GetDeviceId(RedirectionId.Game), classic.GetDeviceId(RedirectionId.Aux), classic.GetDeviceId(RedirectionId.Mic));
         _host.Get<IModeService>().ModeId = ModeId.Stream;
-        target.TrySetTargetDevice(EngineApiServer.Headset, DeviceDataFlow.Capture);
+        target.TrySetTargetDevice(GGStandIns.Headset, DeviceDataFlow.Capture);
 
         Assert.Equal((Speakers, Speakers, Microphone), classicTargets);
         var streams = _host.Get<IStreamRedirectionService>();
@@ -191,24 +189,21 @@ public sealed class DevicesTests : IDisposable
         alerts.SnoozeTargetDeviceAlert();
 
         Assert.True(alert.ShouldShow);
-        Assert.Equal(EngineApiServer.Headset, alert.Device?.Name);
+        Assert.Equal(GGStandIns.Headset, alert.Device?.Name);
         Assert.False(alerts.GetTargetDeviceSnoozableAlert().ShouldShow);
     }
 
     [Fact]
     public void Headphone_out_is_on_in_stream_mode_while_the_monitoring_device_is_a_headset_that_supports_it()
     {
-        EngineApiServer.EnsureStarted();
-        _host.Get<IRegisterHttpClientsService>().RegisterEngineClient();
         var features = _host.Get<IFeatureService>();
-        Assert.True(SpinWait.SpinUntil(() => _host.Get<QuaraTix.Services.HttpClients.Repository.IHttpClientRepository>().DoesClientExist("engine"), TimeSpan.FromSeconds(10)));
         _host.Get<IEngineCommunicationService>().UpdateCache();
 
         _host.Get<IModeService>().ModeId = ModeId.Stream;
         _host.Get<IStreamRedirectionService>().SetDeviceId(StreamRedirectionId.Monitoring, Speakers);
 
         Assert.True(features.IsEnabled(Feature.HeadphoneOut));
-        Assert.Contains(_host.UI.Events("SONAR_EVENT_FEATURE_UPDATED"), e => (string?)e!["id"] == "HeadphoneOut" && (bool)e["isEnabled"]!);
+        Assert.Contains(_host.SentData("SONAR_EVENT_FEATURE_UPDATED"), e => (string?)e!["id"] == "HeadphoneOut" && (bool)e["isEnabled"]!);
         _host.Get<IModeService>().ModeId = ModeId.Classic;
         Assert.False(features.IsEnabled(Feature.HeadphoneOut));
     }
@@ -221,18 +216,22 @@ public sealed class DevicesTests : IDisposable
     private void UseEligibleHeadset()
     {
         _host.Dispose();
-        _host = new ServicesFtoZHost(services => services.AddSingleton(Stub<IGGQuicksetService>.With(
-            ("get_EligibleDevices", _ => new[] { new EligibleDevice("1", "other"), new EligibleDevice("7", EngineApiServer.Headset) }))));
+        _host = new EngineServices(gg, services => services.AddSingleton(Stub<IGGQuicksetService>.With(
+            ("get_EligibleDevices", _ => new[] { new EligibleDevice("1", "other"), new EligibleDevice("7", GGStandIns.Headset) }))), ggSocketDouble: true);
         _ = _host.Get<IEngineCommunicationService>();
-        _host.GG.Push("EVENT_MM_DEVICE_METADATA", new[]
+        GGSocket.Push("EVENT_MM_DEVICE_METADATA", new[]
         {
             new { device_id = Vad(DeviceRole.Game), deviceName = "other", supported_features = Array.Empty<string>() },
-            new { device_id = Speakers, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
-            new { device_id = Microphone, deviceName = EngineApiServer.Headset, supported_features = Array.Empty<string>() },
+            new { device_id = Speakers, deviceName = GGStandIns.Headset, supported_features = Array.Empty<string>() },
+            new { device_id = Microphone, deviceName = GGStandIns.Headset, supported_features = Array.Empty<string>() },
         });
     }
 
-    private string Vad(DeviceRole role) => _host.Devices.GetAudioDeviceList(State.All).First(d => d.Role == role).ID;
+    private IAudioDevicesInteropService Devices => _host.Get<IAudioDevicesInteropService>();
 
-    private DeviceDefaultRoles DefaultRole(DeviceRole role) => _host.Devices.GetAudioDevice(Vad(role)).DefaultRole;
+    private GGSocketDouble GGSocket => _host.GGSocket!;
+
+    private string Vad(DeviceRole role) => Devices.GetAudioDeviceList(State.All).First(d => d.Role == role).ID;
+
+    private DeviceDefaultRoles DefaultRole(DeviceRole role) => Devices.GetAudioDevice(Vad(role)).DefaultRole;
 }

@@ -136,12 +136,19 @@ public class EngineRoutesTests(EngineHost engine) : IClassFixture<EngineHost>
     {
         using var socket = new ClientWebSocket();
         await socket.ConnectAsync(new Uri($"ws://{engine.Api.BaseAddress!.Authority}/sock"), CancellationToken.None);
-        await engine.Ok("PUT", $"/ClassicRedirections/media/deviceId/{Speakers}");
+        var buffer = new byte[16384];
+        // The engine adds the socket to those it sends to just after the handshake: the redirection
+        // is set again until the socket hears of it.
+        var first = socket.ReceiveAsync(buffer, CancellationToken.None);
+        for (var tries = 0; tries < 40; tries++)
+        {
+            await engine.Ok("PUT", $"/ClassicRedirections/media/deviceId/{Speakers}");
+            if (await Task.WhenAny(first, Task.Delay(500)) == first) break;
+        }
 
         await engine.Ok("PUT", $"/VolumeSettings/devices/{Speakers}/volume/0.6");
 
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
-        var buffer = new byte[16384];
         string message;
         do
         {

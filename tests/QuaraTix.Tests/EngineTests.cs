@@ -69,6 +69,6 @@ public class EngineTests(GGStandIns gg) : IClassFixture<GGStandIns>
 
         streams.UpdateStreamMonitoring(true);
 
-        gg.WaitForLine("Request finished", "POST", "/device/1/deviceFunction/sidetone-enabled - 200");
+        gg.Output.WaitFor("Request finished", "POST", "/device/1/deviceFunction/sidetone-enabled - 200");
     }
 }

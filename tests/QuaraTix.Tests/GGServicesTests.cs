@@ -22,9 +22,9 @@ namespace QuaraTix.Tests;
 /// <summary>
 /// The services that follow GG: its events on the websocket and its HTTP routes (old GG's stand-in).
 /// </summary>
-public sealed class GGServicesTests : IDisposable
+public sealed class GGServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, IDisposable
 {
-    private readonly ServicesFtoZHost _host = new();
+    private readonly EngineServices _host = new(gg, ggSocketDouble: true);
 
     [Fact]
     public void A_user_logging_in_and_out_on_GG_is_followed_and_announced()
@@ -36,10 +36,10 @@ public sealed class GGServicesTests : IDisposable
         users.LoggedOut += (_, e) => events.Add($"out {e.Uuid}");
         Assert.False(users.User.LoggedIn);
 
-        _host.GG.Push("EVENT_USER_LOGGED_IN", new { loggedIn = true, uuid, name = "Ana" });
+        GGSocket.Push("EVENT_USER_LOGGED_IN", new { loggedIn = true, uuid, name = "Ana" });
         var loggedIn = users.User;
-        _host.GG.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = Guid.NewGuid() });
-        _host.GG.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = uuid });
+        GGSocket.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = Guid.NewGuid() });
+        GGSocket.Push("EVENT_USER_LOGGED_OUT", new { user_uuid = uuid });
 
         Assert.Equal("Ana", loggedIn.Name);
         Assert.Equal([$"in {uuid}", $"out {uuid}"], events);
@@ -54,9 +54,9 @@ public sealed class GGServicesTests : IDisposable
         localization.GgLocaleChanged += (_, e) => changed = e.CurrentLocale;
         localization.Register();
 
-        _host.GG.Push("EVENT_APP_SETTING_CHANGED", new { key = "theme", value = "dark" });
+        GGSocket.Push("EVENT_APP_SETTING_CHANGED", new { key = "theme", value = "dark" });
         Assert.Null(changed);
-        _host.GG.Push("EVENT_APP_SETTING_CHANGED", new { key = "locale", value = "fr_FR" });
+        GGSocket.Push("EVENT_APP_SETTING_CHANGED", new { key = "locale", value = "fr_FR" });
 
         Assert.Equal("en_US", localization.CurrentGGLocale);
         Assert.Equal("en_US", changed);
@@ -71,10 +71,10 @@ public sealed class GGServicesTests : IDisposable
         deviceEvents.WirelessDeviceConnectionStatusChanged += (_, e) => seen.Add(e);
         deviceEvents.DeviceConnection += (_, e) => seen.Add(e);
 
-        _host.GG.Push("EVENT_DEVICE_CHATMIX", new { devices = new[] { "headset" }, changeType = "Absolute", absoluteGameAttenuation = 20, absoluteChatAttenuation = 80 });
-        _host.GG.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = false, devices = Array.Empty<string>() });
-        _host.GG.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = true, devices = new[] { "{render}" } });
-        _host.GG.Push("EVENT_DEVICE_CONNECTION", new { id = 3, name = "headset" });
+        GGSocket.Push("EVENT_DEVICE_CHATMIX", new { devices = new[] { "headset" }, changeType = "Absolute", absoluteGameAttenuation = 20, absoluteChatAttenuation = 80 });
+        GGSocket.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = false, devices = Array.Empty<string>() });
+        GGSocket.Push("EVENT_WIRELESS_DEVICE_CONNECTION_STATUS", new { deviceName = "headset", isConnected = true, devices = new[] { "{render}" } });
+        GGSocket.Push("EVENT_DEVICE_CONNECTION", new { id = 3, name = "headset" });
 
         Assert.Collection(seen,
             e => Assert.Equal((20, 80), (((ChatMixEventArgs)e).AbsoluteGameAttenuation, ((ChatMixEventArgs)e).AbsoluteChatAttenuation)),
@@ -91,8 +91,8 @@ public sealed class GGServicesTests : IDisposable
         shortcutEvents.ShortcutTriggered += (_, e) => actions.Add(e);
         shortcutEvents.Register();
 
-        _host.GG.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 1 });
-        _host.GG.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 16 });
+        GGSocket.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 1 });
+        GGSocket.Push("EVENT_KEYBOARD_SHORTCUT", new { shortcutId = 16 });
         int[] mutes = [7, 10, 13, 16, 19];
         foreach (var id in mutes)
         {
@@ -110,16 +110,15 @@ public sealed class GGServicesTests : IDisposable
     [Fact]
     public void When_the_engine_is_ready_its_client_is_registered_its_devices_read_and_the_status_sent()
     {
-        EngineApiServer.EnsureStarted();
         var subApps = _host.Get<ISubAppReadyService>();
 
         subApps.Register();
-        _host.GG.WaitFor("EVENT_SONAR_STATUS");
+        GGSocket.WaitFor("EVENT_SONAR_STATUS");
         _host.Get<IHttpClientRepository>().UnRegister("engine");
-        _host.GG.Push("EVENT_SUB_APP_READY", new { subAppName = "engine", metadata = new { } });
+        GGSocket.Push("EVENT_SUB_APP_READY", new { subAppName = "engine", metadata = new { } });
 
         Assert.True(SpinWait.SpinUntil(() => _host.Get<IHttpClientRepository>().DoesClientExist("engine"), TimeSpan.FromSeconds(10)));
-        Assert.Equal(EngineApiServer.Headset, _host.Get<IEngineCommunicationService>().GetEngineDevice("{0.0.0.00000000}.{speakers}")?.Name);
+        Assert.Equal(GGStandIns.Headset, _host.Get<IEngineCommunicationService>().GetEngineDevice("{0.0.0.00000000}.{speakers}")?.Name);
     }
 
     [Fact]
@@ -147,10 +146,12 @@ public sealed class GGServicesTests : IDisposable
 
         Assert.True(quickset.IsEnabled);
         Assert.Equal("Default", quickset.SelectedProfile?.Name);
-        using var gg = OldGGServer.Client;
-        var configs = JsonNode.Parse(await gg.GetStringAsync("/v1/loadouts/active"))!["activeLoadout"]!["configs"]!.AsArray();
+        using var client = gg.Client();
+        var configs = JsonNode.Parse(await client.GetStringAsync("/v1/loadouts/active"))!["activeLoadout"]!["configs"]!.AsArray();
         Assert.Contains(configs, c => (string?)c!["config_type"] == "sonar");
     }
 
     public void Dispose() => _host.Dispose();
+
+    private GGSocketDouble GGSocket => _host.GGSocket!;
 }

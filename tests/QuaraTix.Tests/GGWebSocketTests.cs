@@ -15,10 +15,10 @@ namespace QuaraTix.Tests;
 /// <summary>
 /// The GG websocket service over its websocket client, against a loopback websocket server playing GG.
 /// </summary>
-public sealed class GGWebSocketTests : IDisposable
+public sealed class GGWebSocketTests(GGStandIns gg) : IClassFixture<GGStandIns>, IDisposable
 {
     private static readonly Logging.ILogger Logger = new Logging.Logger(Serilog.Core.Logger.None);
-    private readonly ServicesFtoZHost _host = new();
+    private readonly EngineServices _host = new(gg);
     private readonly GGSocketServer _gg = new();
 
     [Fact]
@@ -36,7 +36,7 @@ public sealed class GGWebSocketTests : IDisposable
 
         Assert.True(received.TryTake(out var data, TimeSpan.FromSeconds(5)));
         Assert.Equal("engine", data["subAppName"]);
-        Assert.Equal(OldGGServer.Token, (string?)_gg.WaitFor("EVENT_SOCKET_AUTHENTICATION_TOKEN")?["Token"]);
+        Assert.Equal(gg.Token, (string?)_gg.WaitFor("EVENT_SOCKET_AUTHENTICATION_TOKEN")?["Token"]);
         Assert.True((bool?)_gg.WaitFor("EVENT_SONAR_STATUS")?["isEnabled"]);
     }
 

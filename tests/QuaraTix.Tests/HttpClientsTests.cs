@@ -7,7 +7,7 @@ using QuaraTix.Services.HttpClients.Repository;
 
 namespace QuaraTix.Tests;
 
-public class HttpClientsTests
+public class HttpClientsTests(GGStandIns gg) : IClassFixture<GGStandIns>
 {
     [Fact]
     public async Task A_named_client_reaches_a_self_signed_server_only_once_its_certificate_is_pinned_and_sends_GGs_token()
@@ -15,7 +15,7 @@ public class HttpClientsTests
         using var certificate = LoopbackServer.Certificate("127.0.0.1");
         string? authorization = null;
         using var server = new LoopbackServer(app => app.MapGet("/user", (HttpRequest request) => authorization = request.Headers.Authorization), certificate);
-        using var host = new ServicesFtoZHost();
+        using var host = new EngineServices(gg);
         var clients = host.Get<IHttpClientRepository>();
         Assert.True(clients.Register("gg_like", server.Address, true));
         var client = clients.Resolve("gg_like");
@@ -25,7 +25,7 @@ public class HttpClientsTests
         var response = await client.GetAsync(new Uri("/user", UriKind.Relative));
 
         Assert.True(response.IsSuccessStatusCode);
-        Assert.Equal($"Bearer {OldGGServer.Token}", authorization);
+        Assert.Equal($"Bearer {gg.Token}", authorization);
         Assert.True((await clients.Resolve("gg").GetAsync(new Uri("/healthCheck", UriKind.Relative))).IsSuccessStatusCode);
     }
 

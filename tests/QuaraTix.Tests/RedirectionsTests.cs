@@ -17,13 +17,14 @@ namespace QuaraTix.Tests;
 
 public sealed class RedirectionsTests : IDisposable
 {
-    private const string Speakers = "{0.0.0.00000000}.{speakers}";
-    private const string Microphone = "{0.0.1.00000000}.{microphone}";
-    private ServicesFtoZHost _host = new();
+    private const string Speakers = GGStandIns.Speakers, Microphone = GGStandIns.Microphone;
+    private EngineServices _host = new();
 
     [Fact]
     public void A_classic_redirection_takes_only_an_active_physical_device_of_its_flow_and_runs_once_started()
     {
+        _host.Dispose();
+        _host = new EngineServices(replace: services => LibraryRedirections(services, Enum.GetValues<RedirectionId>()));
         var classic = _host.Get<IClassicRedirectionService>();
         var changes = new List<string>();
         classic.DeviceChanged += (_, e) => changes.Add($"{e.Id} {e.NewDeviceId}");
@@ -32,11 +33,11 @@ public sealed class RedirectionsTests : IDisposable
         var runningBeforeStart = classic.IsRunning(RedirectionId.Game);
         _host.Get<IRedirectionService>().Start();
 
-        Assert.Equal(Speakers, _host.Streams.GetOutputDevice(RedirectionId.Game));
+        Assert.Equal(Speakers, _host.Get<IAudioStreamProcessingInteropService>().GetOutputDevice(RedirectionId.Game));
         Assert.False(runningBeforeStart);
         Assert.True(classic.IsRunning(RedirectionId.Game));
         Assert.Equal([$"Game {Speakers}"], changes);
-        Assert.NotEmpty(_host.UI.Events("SONAR_EVENT_REDIRECTION_STATUS_UPDATE"));
+        Assert.NotEmpty(_host.SentData("SONAR_EVENT_REDIRECTION_STATUS_UPDATE"));
         Assert.Throws<ArgumentException>(() => classic.SetDeviceId(RedirectionId.Game, Vad(DeviceRole.Media)));
         Assert.Throws<ArgumentException>(() => classic.SetDeviceId(RedirectionId.Game, Microphone));
     }
@@ -61,7 +62,7 @@ public sealed class RedirectionsTests : IDisposable
         Assert.Equal("True", storedEnabled);
         Assert.True(streams.IsStreamMonitoringLocked);
         Assert.False(streams.IsStreamMonitoringEnabled);
-        Assert.Equal([true, false, true], _host.UI.Events("SONAR_EVENT_STREAM_MONITORING_LOCK_STATUS_UPDATE").Select(d => (bool)d!));
+        Assert.Equal([true, false, true], _host.SentData("SONAR_EVENT_STREAM_MONITORING_LOCK_STATUS_UPDATE").Select(d => (bool)d!));
     }
 
     [Fact]
@@ -85,14 +86,10 @@ public sealed class RedirectionsTests : IDisposable
         }
 
         _host.Dispose();
-        _host = new ServicesFtoZHost(services =>
+        _host = new EngineServices(replace: services =>
         {
-            services.RemoveAll<IRedirection>();
+            LibraryRedirections(services, RedirectionId.Game, RedirectionId.Mic, RedirectionId.MicPlayer, RedirectionId.MicCopy, RedirectionId.Media);
             services.AddSingleton(Failing(RedirectionId.Chat, 2)).AddSingleton(Failing(RedirectionId.Aux, int.MaxValue));
-            foreach (var id in new[] { RedirectionId.Game, RedirectionId.Mic, RedirectionId.MicPlayer, RedirectionId.MicCopy, RedirectionId.Media })
-            {
-                services.AddSingleton<IRedirection>(provider => new LibraryRedirection(id, true, provider.GetRequiredService<IAudioStreamProcessingInteropService>()));
-            }
         });
         _ = _host.Get<IClassicRedirectionService>();
         _host.Get<IClassicRedirectionErrorService>().Register();
@@ -110,5 +107,18 @@ public sealed class RedirectionsTests : IDisposable
 
     public void Dispose() => _host.Dispose();
 
-    private string Vad(DeviceRole role) => _host.Devices.GetAudioDeviceList(State.All).First(d => d.Role == role).ID;
+    /// <summary>
+    /// Only library redirections, whose devices the stream processing stand-in shows (the start
+    /// makes Game, Media and Aux APO redirections).
+    /// </summary>
+    private static void LibraryRedirections(IServiceCollection services, params RedirectionId[] ids)
+    {
+        services.RemoveAll<IRedirection>();
+        foreach (var id in ids)
+        {
+            services.AddSingleton<IRedirection>(provider => new LibraryRedirection(id, true, provider.GetRequiredService<IAudioStreamProcessingInteropService>()));
+        }
+    }
+
+    private string Vad(DeviceRole role) => _host.Get<IAudioDevicesInteropService>().GetAudioDeviceList(State.All).First(d => d.Role == role).ID;
 }

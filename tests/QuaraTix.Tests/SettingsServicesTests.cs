@@ -2,6 +2,7 @@ using System.Data;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Modes;
 using QuaraTix.Models.Redirection;
@@ -20,9 +21,9 @@ namespace QuaraTix.Tests;
 /// <summary>
 /// The services over the key-value settings of the engine's database.
 /// </summary>
-public sealed class SettingsServicesTests : IDisposable
+public sealed class SettingsServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, IDisposable
 {
-    private readonly ServicesFtoZHost _host = new();
+    private readonly EngineServices _host = new(gg);
 
     [Fact]
     public void A_setting_is_inserted_read_updated_and_deleted_but_Update_never_inserts()
@@ -59,7 +60,7 @@ public sealed class SettingsServicesTests : IDisposable
     {
         var redirections = _host.Get<IClassicRedirectionService>();
         var linkAll = _host.Get<ILinkAllService>();
-        var speakers = _host.Devices.GetAudioDeviceList(State.Active, DeviceDataFlow.Render).Single(d => d.Role == DeviceRole.None).ID;
+        var speakers = Devices.GetAudioDeviceList(State.Active, DeviceDataFlow.Render).Single(d => d.Role == DeviceRole.None).ID;
         redirections.SetDeviceId(RedirectionId.Game, speakers);
 
         linkAll.IsRenderLinkAllEnabled = true;
@@ -82,9 +83,9 @@ public sealed class SettingsServicesTests : IDisposable
 
         Assert.Equal(1, finished);
         Assert.True(new OnboardingRepository(_host.Get<IKeyValueService>()).IsOnboardingFinished);
-        var vads = _host.Devices.GetAudioDeviceList(State.All).Where(d => d.Role != DeviceRole.None).ToDictionary(d => d.Role, d => d.State);
+        var vads = Devices.GetAudioDeviceList(State.All).Where(d => d.Role != DeviceRole.None).ToDictionary(d => d.Role, d => d.State);
         Assert.Equal(State.Active, vads[DeviceRole.Game]);
-        Assert.True(SpinWait.SpinUntil(() => _host.Devices.GetAudioDeviceList(State.Disabled).Any(d => d.Role == DeviceRole.Aux), TimeSpan.FromSeconds(5)));
+        Assert.True(SpinWait.SpinUntil(() => Devices.GetAudioDeviceList(State.Disabled).Any(d => d.Role == DeviceRole.Aux), TimeSpan.FromSeconds(5)));
     }
 
     [Fact]
@@ -99,9 +100,9 @@ public sealed class SettingsServicesTests : IDisposable
         var clients = _host.Get<IHttpClientRepository>();
         clients.UnRegister("gg");
         clients.Register("gg", gg.Address, true);
-        var game = _host.Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Game).ID;
-        _host.Devices.SetAudioDeviceAsDefault(game, DeviceDefaultRoles.Console);
-        _host.Devices.SetDeviceState(_host.Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Aux).ID, false);
+        var game = Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Game).ID;
+        Devices.SetAudioDeviceAsDefault(game, DeviceDefaultRoles.Console);
+        Devices.SetDeviceState(Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Aux).ID, false);
         var heartbeat = _host.Get<IHeartbeatService>();
 
         heartbeat.Start();
@@ -115,4 +116,6 @@ public sealed class SettingsServicesTests : IDisposable
     }
 
     public void Dispose() => _host.Dispose();
+
+    private IAudioDevicesInteropService Devices => _host.Get<IAudioDevicesInteropService>();
 }

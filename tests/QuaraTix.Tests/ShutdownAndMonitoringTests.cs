@@ -9,7 +9,7 @@ using QuaraTix.Services.ShutdownStack;
 
 namespace QuaraTix.Tests;
 
-public class ShutdownAndMonitoringTests
+public class ShutdownAndMonitoringTests(GGStandIns gg) : IClassFixture<GGStandIns>
 {
     private static readonly Logging.ILogger Logger = new Logging.Logger(Serilog.Core.Logger.None);
 
@@ -49,7 +49,7 @@ public class ShutdownAndMonitoringTests
                 ? Results.Json(new { healthCheck = new { status = true, db_read = true } })
                 : Results.Json(new { healthCheck = new { status = true, db_read = false } }, statusCode: 503);
         }));
-        using var host = new ServicesFtoZHost();
+        using var host = new EngineServices();
         var clients = host.Get<IHttpClientRepository>();
         clients.UnRegister("gg");
         clients.Register("gg", gg.Address, true);
@@ -66,7 +66,7 @@ public class ShutdownAndMonitoringTests
     [Fact]
     public void GG_health_check_stops_without_shutting_down_when_cancelled_and_shuts_down_at_once_without_a_gg_client()
     {
-        using var host = new ServicesFtoZHost();
+        using var host = new EngineServices(gg);
         var clients = host.Get<IHttpClientRepository>();
         var cancelled = new ShutdownStackService(Logger, () => { }, TimeSpan.Zero);
         using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(300));

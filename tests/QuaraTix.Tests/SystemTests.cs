@@ -1,10 +1,8 @@
-using AutoMapper;
-using EntityFramework.DbContextScope.Interfaces;
 using QuaraTix.Models.Configs;
 using QuaraTix.Models.SystemSettings;
 using QuaraTix.Services;
+using QuaraTix.Services.Interfaces;
 using QuaraTix.Services.OperatingSystem;
-using DbApplication = QuaraTix.Database.Entities.Application;
 
 namespace QuaraTix.Tests;
 
@@ -45,14 +43,8 @@ public class SystemTests
     [Fact]
     public void Applications_are_added_by_path_with_unique_identifiers_then_updated_listed_and_deleted()
     {
-        using var host = new ServicesFtoZHost();
-        // The application maps of the first commit's AutoMapper set-up (AutoMapperConfigurationService).
-        var mapper = new MapperConfiguration(map =>
-        {
-            map.CreateMap<Application, DbApplication>().ForMember(a => a.Configs, option => option.Ignore());
-            map.CreateMap<DbApplication, Application>();
-        }).CreateMapper();
-        var applications = new ApplicationsService(new Logging.Logger(Serilog.Core.Logger.None), mapper, host.Get<IDbContextScopeFactory>());
+        using var host = new EngineServices();
+        var applications = host.Get<IApplicationsService>();
 
         var first = applications.InsertNewGameFromPath("/games/quake/quake.exe");
         var second = applications.InsertNewGameFromPath("/other/quake/quake.exe");
