@@ -9,6 +9,8 @@
 //   --token T  or OLDGG_TOKEN   the token the websocket accepts; absent: a random one
 //   --info F   or OLDGG_INFO    once listening, writes to F the JSON
 //                               { "address": "127.0.0.1:PORT", "certPem": "...", "wsEndpoint": "wss://127.0.0.1:PORT/ws", "token": "..." }
+//   --eligible-devices N1,N2  or OLDGG_ELIGIBLE_DEVICES   the names of the devices that GET /v1/loadouts/eligibleDevices
+//                               lists (as the audio engine names them); absent: none
 //   Arguments win over the environment; unknown arguments are ignored (GG passes its leftovers on).
 //   Once listening it prints the one line "OldGG listening on https://127.0.0.1:PORT". The certificate is
 //   self-signed, made at start, for 127.0.0.1 and localhost. It exits cleanly on POST /shutdown, Ctrl+C or SIGTERM.
@@ -28,6 +30,8 @@ public static class Program
         var port = int.TryParse(Option(args, "--port", "OLDGG_PORT"), out var requestedPort) ? requestedPort : 0;
         var token = Option(args, "--token", "OLDGG_TOKEN") ?? Guid.NewGuid().ToString();
         var infoFile = Option(args, "--info", "OLDGG_INFO");
+        var eligibleDevices = (Option(args, "--eligible-devices", "OLDGG_ELIGIBLE_DEVICES") ?? "")
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         using var certificate = CreateCertificate();
 
         // GG's leftover arguments are not handed to the host, so none of them is read as a setting.
@@ -40,7 +44,7 @@ public static class Program
         var events = new EventSocket(token);
         app.UseWebSockets();
         app.Map(WebSocketPath, events.Accept);
-        new Routes(events).Map(app);
+        new Routes(events, eligibleDevices).Map(app);
 
         await app.StartAsync();
 

@@ -2,7 +2,7 @@
 // engine's services in 004, GG's SubAppsService, KeyboardShortcutsService, OverlayNotificationService and
 // AnalyticsService in 015, GG's second instance in 013, AimTrainer.Launcher in 022). What is posted is kept in
 // memory, and reads answer from it. The only defaults are plain ones: locale en_US, a signed-out user, an
-// enabled loadout feature with one active "Default" loadout, and empty lists. Beyond the callers' routes there is
+// enabled loadout feature with one active "Default" loadout, the eligible devices given at start, and empty lists. Beyond the callers' routes there is
 // one: POST /events pushes one of GG's events to the websocket clients, for the engine's event handlers.
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -10,7 +10,7 @@ using System.Text.Json.Nodes;
 
 namespace OldGG;
 
-public sealed class Routes(EventSocket events)
+public sealed class Routes(EventSocket events, string[] eligibleDevices)
 {
     /// <summary>
     /// Answers keep quotes and other characters as they are, rather than as \u escapes.
@@ -280,7 +280,10 @@ public sealed class Routes(EventSocket events)
             }
         });
         app.MapGet("/v1/loadouts/status", () => Json(new JsonObject { ["status"] = new JsonObject { ["active"] = true, ["profiles_enabled"] = true } }));
-        app.MapGet("/v1/loadouts/eligibleDevices", () => Json(new JsonObject { ["eligibleDevices"] = new JsonArray() }));
+        app.MapGet("/v1/loadouts/eligibleDevices", () => Json(new JsonObject
+        {
+            ["eligibleDevices"] = new JsonArray(eligibleDevices.Select(name => (JsonNode)new JsonObject { ["id"] = name, ["name"] = name }).ToArray())
+        }));
         app.MapPost("/v1/loadouts/defaultConfig/add", async (HttpRequest request) =>
         {
             if (Config(await ReadObject(request)) is not { } config)

@@ -12,8 +12,8 @@ public class EngineCollection;
 
 /// <summary>
 /// The engine started as the README starts it, each program a process from its own build folder:
-/// old GG's stand-in, the audio engine API's stand-in registered with it (with its own devices
-/// file), then the engine with the environment that old GG's info file gives.
+/// old GG's stand-in, the audio engine API's stand-in registered with it (reporting no device, so
+/// that the chat mix is the engine's own), then the engine with the environment that old GG's info file gives.
 /// </summary>
 public sealed class EngineHost : IDisposable
 {
@@ -37,7 +37,7 @@ public sealed class EngineHost : IDisposable
 
     private void StartAll()
     {
-        _gg = new GGStandIns(devices: null);
+        _gg = new GGStandIns("""{"devices": []}""");
         Directory.CreateDirectory(Path.Combine(_folder.FullName, "data", "db"));
         Directory.CreateDirectory(Path.Combine(_folder.FullName, "install"));
         var environment = new Dictionary<string, string>(_gg.Environment)

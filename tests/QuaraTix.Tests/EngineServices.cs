@@ -262,10 +262,7 @@ public sealed class GGStandIns : IDisposable
     {
     }
 
-    /// <summary>
-    /// With no <paramref name="devices"/>, the audio engine API stand-in reports its own devices file.
-    /// </summary>
-    internal GGStandIns(string? devices)
+    internal GGStandIns(string devices)
     {
         try
         {
@@ -281,11 +278,8 @@ public sealed class GGStandIns : IDisposable
                 ["GG_CERT_TEXT"] = (string)json["certPem"]!, ["GG_API_AUTH_TOKEN"] = Token,
             };
             var devicesFile = Path.Combine(_folder.FullName, "devices.json");
-            if (devices != null)
-            {
-                File.WriteAllText(devicesFile, devices);
-            }
-            Start("EngineApi", devices == null ? ["--gg-info", info] : ["--gg-info", info, "--devices", devicesFile]);
+            File.WriteAllText(devicesFile, devices);
+            Start("EngineApi", "--gg-info", info, "--devices", devicesFile);
             // Registered first, then ready: the engine reaches it once GG lists it as ready.
             using var gg = Client();
             EngineServices.WaitUntil(() => (bool?)JsonNode.Parse(gg.GetStringAsync("/subApps").Result)!["subApps"]!["engine"]?["isReady"] == true, 30);

@@ -5,7 +5,7 @@ using QuaraTix.Logging;
 
 namespace QuaraTix.Services.HttpClients.RegisterServerCertificates
 {
-    public partial class CertificateChainStatusValidator : ICertificateChainStatusValidator
+    public class CertificateChainStatusValidator : ICertificateChainStatusValidator
     {
         private readonly ILogger _logger;
         /// <summary>
@@ -54,6 +54,16 @@ namespace QuaraTix.Services.HttpClients.RegisterServerCertificates
             return certificate.Subject == certificate.Issuer
                 ? CreateOkResult(chainStatus, certificate)
                 : CreateErrorResult(chainStatus, certificate);
+        }
+
+        /// <summary>
+        /// Any chain status without its own rule rejects the certificate; the status is logged
+        /// with the message when the result's Log is called.
+        /// </summary>
+        private ChainStatusValidationResult CreateErrorResult(X509ChainStatus chainStatus, X509Certificate certificate)
+        {
+            return new ChainStatusValidationResult(false, message =>
+                _logger.Error($"{message} Certificate chain status: {chainStatus.Status}: '{chainStatus.StatusInformation}'; Subject: {certificate.Subject}, Issuer: {certificate.Issuer}"));
         }
 
         private static ChainStatusValidationResult CreateOkResult(X509ChainStatus chainStatus, X509Certificate certificate)
