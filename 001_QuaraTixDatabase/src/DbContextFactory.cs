@@ -72,7 +72,8 @@ namespace QuaraTix.Database
 
         TDbContext IDbContextFactory.CreateDbContext<TDbContext>()
         {
-            using (var connection = new SqliteConnection(_connexionString)) {
+            {
+                var connection = new SqliteConnection(_connexionString);
                 var dbOptions = new DbContextOptionsBuilder<QuaraTixDbContext>()
                     .UseSqlite(connection)
                     .LogTo(message => _logger.Warning(message), Microsoft.Extensions.Logging.LogLevel.Warning)
