@@ -120,14 +120,14 @@ public static class ServiceProviderExtensions
 
     private static Boolean IsConstructible(Type type, IServiceCollection services)
     {
-        // Constructors marked TestOnlyConstructor are ignored. With none left, the class is kept
-        // because of the default constructor. With several left, exactly one must qualify, so the
+        // Constructors marked TestOnlyConstructor are ignored. With none left, the class is skipped
+        // because no usable public constructor exists. With several left, exactly one must qualify, so the
         // container never has to choose between them.
         return type is { IsAbstract: false, IsPublic: true } &&
             type.GetConstructors().Where(c => !IsTestOnly(c)).ToArray() is var constructors &&
             (constructors.Length switch
             {
-                0 => true,
+                0 => false,
                 1 => IsConstructible(constructors.Single(), services),
                 _ => constructors.Count(c => IsConstructible(c, services)) == 1
             });
