@@ -47,10 +47,8 @@ namespace GG.Database
 
 		TDbContext IDbContextFactory.CreateDbContext<TDbContext>()
 		{
-			using var con = new SqliteConnection(_connectionString);
-
 			var dbOptionsBuilder = new DbContextOptionsBuilder<GGDbContext>();
-			dbOptionsBuilder.UseSqlite(con);
+			dbOptionsBuilder.UseSqlite(_connectionString);
 
 			// A GGDbContext is always built, and a TDbContext it cannot be cast to ends in the
 			// exception below.
