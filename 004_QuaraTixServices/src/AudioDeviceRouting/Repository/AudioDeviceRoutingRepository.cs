@@ -40,7 +40,7 @@ public class AudioDeviceRoutingRepository : IAudioDeviceRoutingRepository
     /// </summary>
     public void IncrementUsage(DeviceRole role, DeviceRole fromRole, int count = 1)
     {
-        if (_usages.TryGetValue(role.ToString(), out var usage))
+        if (GetUsages().TryGetValue(role.ToString(), out var usage))
         {
             SetUsageCount(usage, fromRole, count);
         }
