@@ -42,8 +42,9 @@ namespace QuaraTix.Services.AudioDeviceRouting.RoutingWatcher
       _audioSessionService.SessionOpened += OnSessionOpened;
       _audioSessionService.SessionClosed += OnSessionClosed;
 
-      // The timer fires after watchDuration; System.Timers.Timer repeats by default, so the check
-      // runs again on each interval until the watcher is disposed.
+      // The timer fires once after watchDuration; AutoReset is turned off so the check
+      // runs a single time when the watch duration ends.
+      _timer.AutoReset = false;
       _timer.Interval = watchDuration.TotalMilliseconds;
       _timer.Elapsed += OnTimerEnded;
       _timer.Start();
