@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using QuaraTix.Logging;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Configs;
@@ -202,7 +203,7 @@ namespace QuaraTix.Services.Configs
                 json.FormFactor = FormFactor.Headphones;
                 // Replaces the data with the converted config serialized back to JSON. Fields the
                 // converter does not model are not carried over.
-                config.Data = JsonConvert.SerializeObject(json);
+                config.Data = JObject.FromObject(json);
             }
         }
 
