@@ -380,7 +380,7 @@ public class ConfigsService : IConfigsService
     public IEnumerable<Config> SetIsFavorite(Guid id, bool isFavorite)
     {
         using var _ = _logger.TimeAnalysis();
-        var dbContextScope = _configRepository.BeginScope();
+        using var dbContextScope = _configRepository.BeginScope();
 
         var config = GetConfig(id);
 
@@ -433,7 +433,7 @@ public class ConfigsService : IConfigsService
             throw new ArgumentOutOfRangeException(nameof(position));
         }
 
-        var dbContextScope = _configRepository.BeginScope();
+        using var dbContextScope = _configRepository.BeginScope();
 
         var config = GetConfig(id);
 
