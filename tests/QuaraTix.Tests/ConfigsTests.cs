@@ -65,6 +65,7 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
         var oldGame = Store(engine, VirtualAudioDevice.Game, 1, new V1.GameConfig());
         var oldChat = Store(engine, VirtualAudioDevice.ChatCapture, 1, new QuaraTix.Models.Configs.Types.V1.ChatCaptureConfig());
         var unknown = Store(engine, VirtualAudioDevice.Media, 2, new MediaConfig());
+        var oldRender = Store(engine, VirtualAudioDevice.ChatRender, 1, new V1.ChatRenderConfig { Equalizer = new() { IsEnabled = true, OnekHz = 6 } });
         var configs = engine.Get<IConfigsService>();
         Assert.DoesNotContain(configs.GetConfigs(null), c => c.Id == oldGame || c.Id == oldChat || c.Id == unknown);
 
@@ -72,6 +73,10 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
 
         Assert.Equal((5, 6), (configs.GetConfig(oldGame).SchemaVersion, configs.GetConfig(oldChat).SchemaVersion));
         Assert.Equal(2, configs.GetConfig(unknown).SchemaVersion);
+        // The stored default data has the config's own old shape and is upgraded with it.
+        var render = configs.GetConfig(oldRender);
+        Assert.Equal(5, render.SchemaVersion);
+        Assert.Equal(6, ((JObject)render.DefaultData).ToObject<ChatRenderConfig>()!.ParametricEQ.Filter6.Gain);
         Assert.Equal(2, configs.GetConfigs(null).Count(c => c.Id == oldGame || c.Id == oldChat || c.Id == unknown));
     }
 

@@ -57,16 +57,20 @@ public class ChatRenderConfigUpgrader : IVadConfigUpgrader
         {
             case 1:
                 data = ((V1.ChatRenderConfig)data).Upgrade();
+                defaultData = GetDefaultDataObject<V1.ChatRenderConfig>(config);
+                defaultData = ((V1.ChatRenderConfig)defaultData).Upgrade();
                 goto case 2;
             case 2:
                 data = ((V2.ChatRenderConfig)data).Upgrade();
+                if (config.SchemaVersion == 2) defaultData = GetDefaultDataObject<V2.ChatRenderConfig>(config);
+                defaultData = ((V2.ChatRenderConfig)defaultData).Upgrade();
                 goto case 3;
             case 3:
                 data = ((V3.ChatRenderConfig)data).Upgrade();
                 // Default data is only converted when starting at version 3 or lower, and it is
-                // read as V3 whatever the starting version is. From version 4 on, the stored
+                // read as the model type of the starting version. From version 4 on, the stored
                 // default data is written back unchanged.
-                defaultData = GetDefaultDataObject<V3.ChatRenderConfig>(config);
+                if (config.SchemaVersion == 3) defaultData = GetDefaultDataObject<V3.ChatRenderConfig>(config);
                 defaultData = ((V3.ChatRenderConfig)defaultData).Upgrade();
                 goto case 4;
             case 4:
