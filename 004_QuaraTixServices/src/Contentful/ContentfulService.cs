@@ -84,9 +84,18 @@ public class ContentfulService : IContentfulService
         }
 
         var imageUri = NormalizeUrl(entry.Image?.File?.Url);
-        var imageData = imageUri != null
-            ? await GetAndUpdateContentfulImageDataAsync(imageUri)
-            : null;
+        ContentfulImageData? imageData;
+        try
+        {
+            imageData = imageUri != null
+                ? await GetAndUpdateContentfulImageDataAsync(imageUri)
+                : null;
+        }
+        catch (Exception ex) when (IsRetryableException(ex))
+        {
+            _logger.Error(ex, "error downloading in-app toast image");
+            return null;
+        }
 
         return new InAppToastMessage
         {
@@ -180,8 +189,13 @@ public class ContentfulService : IContentfulService
             }
         }
 
-        // The response status is not checked, so the body is encoded whatever it holds.
+        // Error responses are neither encoded nor cached.
         var response = await _httpClient.GetAsync(imageUrl);
+
+        if (!response.IsSuccessStatusCode)
+        {
+            return null;
+        }
 
         var contentType = response.Content.Headers.ContentType?.MediaType ?? DefaultContentType;
 
