@@ -179,10 +179,13 @@ public class EngineCommunicationService : IEngineCommunicationService
     /// </returns>
     public IEnumerable<Feature> GetDeviceFeatures(string id)
     {
-        // Unlike the other lookups, this read does not take _deviceMetadataLock.
-        if (!string.IsNullOrWhiteSpace(id) && _deviceMetadata.TryGetValue(id, out DeviceMetadata? metadata))
+        // Like the other lookups, this read takes _deviceMetadataLock.
+        lock (_deviceMetadataLock)
         {
-            return metadata.SupportedFeatures;
+            if (!string.IsNullOrWhiteSpace(id) && _deviceMetadata.TryGetValue(id, out DeviceMetadata? metadata))
+            {
+                return metadata.SupportedFeatures;
+            }
         }
 
         return Array.Empty<Feature>();
