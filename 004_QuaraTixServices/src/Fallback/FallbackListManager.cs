@@ -318,6 +318,7 @@ namespace QuaraTix.Services.Fallback
                 }
                 _fallbackLists[role] = fallbacks;
                 UpdateFallbackList(role);
+                UpdateExcludedList(role);
             }
         }
 
