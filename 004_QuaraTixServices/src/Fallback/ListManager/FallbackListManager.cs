@@ -56,9 +56,9 @@ namespace QuaraTix.Services.Fallback.ListManager
         {
             lock (_fallbackListsLock)
             {
-                // Returns a new dictionary, but its values wrap the live lists. Enumerating them
-                // later happens outside the lock.
-                return _fallbackLists.ToDictionary(x => x.Key, x => x.Value.AsEnumerable());
+                // Returns a new dictionary whose values are snapshot copies, so callers can
+                // enumerate them while the lists keep changing.
+                return _fallbackLists.ToDictionary(x => x.Key, x => x.Value.ToList().AsEnumerable());
             }
         }
 
