@@ -48,7 +48,7 @@ namespace QuaraTix.Services.Features
             AddFeature(Feature.MicLineOut, new MicLineOutFeatureWatcher(engineCommunicationService, redirectionService, streamRedirectionService, audioDevicesInteropService,
                 audioDevicesInformationService));
 
-            AddFeature(Feature.BuiltInEq, new BuiltInEqFeatureWatcher(engineCommunicationService, classicRedirectionService, streamRedirectionService, redirectionService));
+            AddFeature(Feature.BuiltInEq, new BuiltInEqFeatureWatcher(engineCommunicationService, classicRedirectionService, streamRedirectionService, redirectionService, logger));
         }
 
         public event EventHandler<FeatureChangedEventArgs> FeatureChanged;
