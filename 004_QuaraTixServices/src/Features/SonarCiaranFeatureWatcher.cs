@@ -74,9 +74,7 @@ public class SonarCiaranFeatureWatcher : IFeatureWatcher
     {
         if (_redirectionService.ModeId == ModeId.Classic)
         {
-            _isEnabled &= _deviceMetadataService
-                .GetFeaturesForDevice(e.NewDeviceId)
-                .Contains(Feature.SonarCiaran);
+            _isEnabled = IsSonarClassicCiaranEnabled();
             NotifyFeatureChanged(_isEnabled);
         }
     }
@@ -90,9 +88,7 @@ public class SonarCiaranFeatureWatcher : IFeatureWatcher
     {
         if (_redirectionService.ModeId == ModeId.Stream)
         {
-            _isEnabled &= _deviceMetadataService
-                .GetFeaturesForDevice(e.NewDeviceId)
-                .Contains(Feature.SonarCiaran);
+            _isEnabled = IsSonarStreamCiaranEnabled();
             NotifyFeatureChanged(_isEnabled);
         }
     }
