@@ -158,16 +158,15 @@ public class BuiltInEqFeatureWatcher : IFeatureWatcher
 
     private void OnDeviceStateChanged(object? sender, DeviceStateEventArgs e)
     {
-        // In Classic mode device state is ignored here even for classic devices; only
-        // stream-routed devices are checked.
-        if (_redirectionService.ModeId == EngineMode.Classic)
-        {
-            return;
-        }
+        // The routing list of the current mode is checked: classic devices in Classic mode,
+        // stream-routed devices otherwise.
+        IEnumerable<string> routedDeviceIds = _redirectionService.ModeId == EngineMode.Classic ?
+            _classicRedirectionService.ClassicRedirections.Select(a => a.DeviceId!).Distinct() :
+            _streamRedirectionService.StreamRedirections.Select(a => a.DeviceId!).Distinct();
 
-        // Only devices that take part in stream routing can change the result, so other devices
+        // Only devices that take part in the current routing can change the result, so other devices
         // raise nothing.
-        if (!_streamRedirectionService.StreamRedirections.Select(a => a.DeviceId!).Distinct().Contains(e.DeviceID))
+        if (!routedDeviceIds.Contains(e.DeviceID))
         {
             return;
         }
