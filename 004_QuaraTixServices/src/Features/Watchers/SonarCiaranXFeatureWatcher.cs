@@ -59,7 +59,8 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
 
     /// <summary>
     /// Classic mode checks only the Communications device; stream mode is true if either the Game
-    /// or ChatRender device maps to the requested feature. Any other mode reports false.
+    /// or ChatRender device maps to the requested feature, with 7.1 taking precedence over stereo.
+    /// Any other mode reports false.
     /// </summary>
     public bool IsEnabled(Feature featureId)
     {
@@ -78,7 +79,10 @@ public class SonarCiaranXFeatureWatcher : IFeatureWatcher
                 GetStreamModeDeviceFeature(StreamRedirectionId.Monitoring);
             bool isMicrophoneDeviceSupportedCiaran = microphoneDeviceFeature != null &&
                                                      featureId == microphoneDeviceFeature;
-            return isGameDeviceSupportedCiaran || isMicrophoneDeviceSupportedCiaran;
+            bool isStereoOverriddenBy7P1 = featureId == Feature.SonarCiaran9 &&
+                                           (gameDeviceFeature == Feature.SonarCiaran7 ||
+                                            microphoneDeviceFeature == Feature.SonarCiaran7);
+            return (isGameDeviceSupportedCiaran || isMicrophoneDeviceSupportedCiaran) && !isStereoOverriddenBy7P1;
         }
 
         return false;
