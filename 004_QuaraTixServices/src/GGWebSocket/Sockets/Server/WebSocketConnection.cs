@@ -20,6 +20,7 @@ namespace QuaraTix.Services.GGWebSocket.Sockets.Server
         private readonly TaskCompletionSource<object> _taskCompletion;
 
         private readonly CancellationTokenSource _messageCancellationTokenSource = new CancellationTokenSource();
+        private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
         private bool _disposed;
 
         public WebSocketConnection(WebSocket websocket, TaskCompletionSource<object> taskCompletion, ILogger logger)
@@ -46,6 +47,7 @@ namespace QuaraTix.Services.GGWebSocket.Sockets.Server
                 // told whether the message went out.
                 Task.Run(async () =>
                 {
+                    await _sendLock.WaitAsync().ConfigureAwait(false);
                     try
                     {
                         if (_websocket.State == WebSocketState.Open)
@@ -60,6 +62,10 @@ namespace QuaraTix.Services.GGWebSocket.Sockets.Server
                     catch (Exception e)
                     {
                         _logger.Error(e, "Cannot send message on Sonar websocket");
+                    }
+                    finally
+                    {
+                        _sendLock.Release();
                     }
                 });
             }
@@ -93,6 +99,10 @@ namespace QuaraTix.Services.GGWebSocket.Sockets.Server
             catch (WebSocketException e)
             {
                 _logger.Warning(e, "Fail to listen to web socket");
+            }
+            catch (OperationCanceledException)
+            {
+                //Intentionally Empty
             }
             finally
             {
