@@ -40,7 +40,7 @@ namespace QuaraTix.Services.HttpClients.RegisterServerCertificates
         {
             return new ChainStatusValidationResult(false, message =>
             {
-                _logger.Debug($"Certificate chain status: {X509ChainStatusFlags.NotTimeValid}: '{chainStatus.StatusInformation}'; Effective date: {certificate.GetEffectiveDateString()}, Expiration date: {certificate.GetExpirationDateString()}, Utc: {DateTime.UtcNow}, Local: {DateTime.Now}");
+                _logger.Debug($"Certificate chain status: {X509ChainStatusFlags.NotTimeValid}: '{chainStatus.StatusInformation}'; Effective date: {certificate?.GetEffectiveDateString()}, Expiration date: {certificate?.GetExpirationDateString()}, Utc: {DateTime.UtcNow}, Local: {DateTime.Now}");
                 _logger.Warning(message);
             });
         }
@@ -51,7 +51,7 @@ namespace QuaraTix.Services.HttpClients.RegisterServerCertificates
         /// </summary>
         private ChainStatusValidationResult CreateUntrustedRootResult(X509ChainStatus chainStatus, X509Certificate certificate)
         {
-            return certificate.Subject == certificate.Issuer
+            return certificate != null && certificate.Subject == certificate.Issuer
                 ? CreateOkResult(chainStatus, certificate)
                 : CreateErrorResult(chainStatus, certificate);
         }
@@ -63,7 +63,7 @@ namespace QuaraTix.Services.HttpClients.RegisterServerCertificates
         private ChainStatusValidationResult CreateErrorResult(X509ChainStatus chainStatus, X509Certificate certificate)
         {
             return new ChainStatusValidationResult(false, message =>
-                _logger.Error($"{message} Certificate chain status: {chainStatus.Status}: '{chainStatus.StatusInformation}'; Subject: {certificate.Subject}, Issuer: {certificate.Issuer}"));
+                _logger.Error($"{message} Certificate chain status: {chainStatus.Status}: '{chainStatus.StatusInformation}'; Subject: {certificate?.Subject}, Issuer: {certificate?.Issuer}"));
         }
 
         private static ChainStatusValidationResult CreateOkResult(X509ChainStatus chainStatus, X509Certificate certificate)
