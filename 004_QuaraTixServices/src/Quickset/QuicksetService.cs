@@ -347,9 +347,16 @@ public class QuicksetService : IQuicksetService
         if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Game)
             return;
 
-        await _ggQuicksetService
-            .UpdateActiveProfileConfigAsync(e.Id)
-            .ConfigureAwait(continueOnCapturedContext: false);
+        try
+        {
+            await _ggQuicksetService
+                .UpdateActiveProfileConfigAsync(e.Id)
+                .ConfigureAwait(continueOnCapturedContext: false);
+        }
+        catch (Exception ex)
+        {
+            _logger.Error(ex, "Could not update active profile config in Quickset");
+        }
 
         UpdateSelectedLoadout();
         UpdateProfilesList();
@@ -360,9 +367,16 @@ public class QuicksetService : IQuicksetService
         if (e == null || e.VirtualAudioDevice != VirtualAudioDevice.Game)
             return;
 
-        await _ggQuicksetService
-            .UpdateProfilesConfigAsync(e.Id)
-            .ConfigureAwait(continueOnCapturedContext: false);
+        try
+        {
+            await _ggQuicksetService
+                .UpdateProfilesConfigAsync(e.Id)
+                .ConfigureAwait(continueOnCapturedContext: false);
+        }
+        catch (Exception ex)
+        {
+            _logger.Error(ex, "Could not update profiles config in Quickset");
+        }
 
         UpdateSelectedLoadout();
         UpdateProfilesList();
@@ -397,7 +411,16 @@ public class QuicksetService : IQuicksetService
         if (_ggQuicksetService.IsActive)
         {
             if (!_registered)
-                await RegisterAsync();
+            {
+                try
+                {
+                    await RegisterAsync();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex, "Could not register Quickset service");
+                }
+            }
         }
         else
         {
