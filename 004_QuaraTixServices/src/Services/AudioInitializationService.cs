@@ -52,11 +52,17 @@ namespace QuaraTix.Services.Services
             var devices = _audioDevicesInformationService.GetAudioDevices(
                 DeviceDataFlow.Render,
                 State.MissingDeviceOrDisabled);
-            // Only devices reported as MissingDeviceOrDisabled are collected. An empty result
+            // Devices reported as MissingDeviceOrDisabled or Active are collected. An empty result
             // throws, so Initialize stops before starting redirections.
             devices.AddRange(_audioDevicesInformationService.GetAudioDevices(
                 DeviceDataFlow.Capture,
                 State.MissingDeviceOrDisabled));
+            devices.AddRange(_audioDevicesInformationService.GetAudioDevices(
+                DeviceDataFlow.Render,
+                State.Active));
+            devices.AddRange(_audioDevicesInformationService.GetAudioDevices(
+                DeviceDataFlow.Capture,
+                State.Active));
             if (devices.Count == 0)
             {
                 throw new InvalidOperationException("Unable to find our VADs");
