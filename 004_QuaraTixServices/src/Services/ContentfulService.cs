@@ -239,6 +239,11 @@ public class ContentfulService : IContentfulService
 
         // Load from the network if no matching cache.
         var response = await _httpClient.GetAsync(imageUrl);
+        if (!response.IsSuccessStatusCode)
+        {
+            return null;
+        }
+
         // Without a Content-Type header the data URI is labelled DefaultContentType.
         var contentType = response.Content.Headers.ContentType?.MediaType ?? DefaultContentType;
         var base64 = Convert.ToBase64String(await response.Content.ReadAsByteArrayAsync());
