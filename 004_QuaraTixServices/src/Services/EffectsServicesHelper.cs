@@ -110,8 +110,8 @@ namespace QuaraTix.Services.Services
             analyticsService.Track(AnalyticsEvent.CreateVadSettingsChangeEvent(
                 repositoryId,
                 settingEventID,
-                string.Format(CultureInfo.InvariantCulture, currentValue.ToString()),
-                string.Format(CultureInfo.InvariantCulture, newValue.ToString())));
+                string.Format(CultureInfo.InvariantCulture, "{0}", currentValue),
+                string.Format(CultureInfo.InvariantCulture, "{0}", newValue)));
         }
     }
 }
