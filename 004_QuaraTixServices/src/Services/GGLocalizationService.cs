@@ -65,7 +65,7 @@ namespace QuaraTix.Services.GGLocalization
         }
 
         /// <inheritdoc />
-        public string CurrentGGLocale => _localizationTexts.Locale?.Iso;
+        public string CurrentGGLocale => _localizationTexts?.Locale?.Iso;
 
         /// <inheritdoc />
         public CommonLocalizations Common => _localizationTexts?.Locale?.Common;
