@@ -114,6 +114,11 @@ public class GGQuicketService : IGGQuicksetService
     /// </summary>
     public async Task UpdateProfilesConfigAsync(Guid deletedConfigId)
     {
+        if (Profiles == null)
+        {
+            UpdateProfilesData();
+        }
+
         var profileIds = Profiles
             .Where(p => p.Configs.FirstOrDefault(c => c.Type == Constants.Quickset.SonarConfigType)?.Id == deletedConfigId.ToString())
             .Select(p => p.Id)
