@@ -138,6 +138,8 @@ namespace QuaraTix.Services.Services
                     return;
                 }
 
+                // stop any connect or reconnect loop still running on the previous token
+                _connectionTokenSource?.Cancel();
                 // fresh token to cancel connection logic if needed (stop websocket and dispose)
                 _connectionTokenSource = new CancellationTokenSource();
                 _status = ConnectionStatus.Connecting;
@@ -168,11 +170,11 @@ namespace QuaraTix.Services.Services
         {
             using (_logger.TimeAnalysis())
             {
+                // Cancelled in every status, and before Close, so a running reconnect loop sees
+                // cancellation even between attempts, and no automatic reconnect follows.
+                _connectionTokenSource?.Cancel();
                 if (_status is ConnectionStatus.Connecting or ConnectionStatus.Connected)
                 {
-                    // Cancelled before Close so the close callback sees Closing and a running
-                    // reconnect loop sees cancellation, and no automatic reconnect follows.
-                    _connectionTokenSource?.Cancel();
                     _status = ConnectionStatus.Closing;
                     _webSocketClient.Close();
                     _logger.Debug("Websocket close pending");
@@ -187,6 +189,7 @@ namespace QuaraTix.Services.Services
         public bool RegisterEvent(string eventName, string id, WebSocketEventHandler.WebSocketCallbackFunc callback)
         {
             using (_logger.TimeAnalysis())
+            lock (_events)
             {
                 if (_events.TryGetValue(eventName, out IList<WebSocketEventHandler> eventList))
                 {
@@ -212,6 +215,7 @@ namespace QuaraTix.Services.Services
         public void UnregisterEvent(string eventName, string id)
         {
             using (_logger.TimeAnalysis())
+            lock (_events)
             {
                 if (!_events.TryGetValue(eventName, out IList<WebSocketEventHandler> eventList))
                 {
@@ -361,7 +365,15 @@ namespace QuaraTix.Services.Services
                 jsonData = JsonConvert.DeserializeObject<WebSocketEvent>(webSocketData);
 
                 // Events with no registered handler are silently ignored.
-                if (_events.TryGetValue(jsonData.Event, out IList<WebSocketEventHandler> eventList))
+                IList<WebSocketEventHandler> eventList = null;
+                lock (_events)
+                {
+                    if (_events.TryGetValue(jsonData.Event, out IList<WebSocketEventHandler> registered))
+                    {
+                        eventList = registered.ToList();
+                    }
+                }
+                if (eventList != null)
                 {
                     _logger.Debug($"Received a websocket message of event type {jsonData.Event} on the GG websocket");
 
@@ -466,9 +478,15 @@ namespace QuaraTix.Services.Services
             try
             {
                 // Whichever finishes first wins: with ten seconds and five attempts, a timeout
-                // leaves the connection attempt loop running until the status leaves Connecting or
-                // the token is cancelled.
-                var retTask = await Task.WhenAny(ConnectionTaskAsync(ct), Task.Delay(TimeSpan.FromSeconds(_connectTimeoutSec), ct)).ConfigureAwait(true);
+                // cancels the connection attempt loop and waits for it to end.
+                using var attemptSource = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                Task connectionTask = ConnectionTaskAsync(attemptSource.Token);
+                var retTask = await Task.WhenAny(connectionTask, Task.Delay(TimeSpan.FromSeconds(_connectTimeoutSec), ct)).ConfigureAwait(true);
+                if (retTask != connectionTask)
+                {
+                    attemptSource.Cancel();
+                    await Task.WhenAny(connectionTask).ConfigureAwait(true);
+                }
                 if (retTask.IsFaulted)
                 {
                     // A faulted attempt surfaces as AggregateException and is wrapped below in
