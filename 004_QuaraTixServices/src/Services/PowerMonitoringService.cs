@@ -2,7 +2,6 @@ using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Interop.Services.WindowsAPI.PowrProf;
 using QuaraTix.Services.Interfaces;
 using System;
-using System.Runtime.InteropServices;
 
 namespace QuaraTix.Services.Services;
 
@@ -64,7 +63,6 @@ public class PowerMonitoringService : IPowerMonitoringService, IDisposable
         if (disposing && _registrationHandle != IntPtr.Zero)
         {
             _powrProfService.PowerUnregisterSuspendResumeNotification(_registrationHandle);
-            Marshal.FreeHGlobal(_registrationHandle);
             _registrationHandle = IntPtr.Zero;
         }
 
@@ -75,8 +73,9 @@ public class PowerMonitoringService : IPowerMonitoringService, IDisposable
     {
         switch (type)
         {
-            // Both suspend codes raise SuspendEvent; the resume code 18 alone raises ResumeEvent.
+            // The suspend code raises SuspendEvent; the resume code 18 alone raises ResumeEvent, as it follows every resume.
             case PbtApmResumeSuspend:
+                break;
             case PbtApmSuspend:
                 SuspendEvent?.Invoke(this, EventArgs.Empty);
                 break;
