@@ -101,8 +101,8 @@ public class RegisterHttpClientsService : IRegisterHttpClientsService
 	{
 		try
 		{
-			// The task is neither awaited nor observed, so exceptions inside it never reach these
-			// catch blocks; the method returns before the client is registered.
+			// The task is not awaited, so exceptions inside it are logged by its continuation
+			// rather than these catch blocks; the method returns before the client is registered.
 			Task.Run(async () =>
 			{
 				var engineInformation =
@@ -131,7 +131,15 @@ public class RegisterHttpClientsService : IRegisterHttpClientsService
 					_logger.Information(
 						"Unable to register to engine client: No Engine connection information");
 				}
-			});
+			}).ContinueWith(t =>
+			{
+				foreach (var exception in t.Exception.InnerExceptions)
+				{
+					_logger.Debug(exception, "RegisterEngineHttpsClient inner exception");
+				}
+
+				_logger.Error(t.Exception, "Unable to register to engine client");
+			}, TaskContinuationOptions.OnlyOnFaulted);
 		}
 		catch (AggregateException aggregateException)
 		{
