@@ -63,12 +63,12 @@ namespace QuaraTix.Services.Services
                 // Here we check to make sure that the chain is not just self signed
                 foreach (var chainStatus in chain.ChainStatus)
                 {
-                    // We look for no errors in the chain. This means that the chain is valid and there's no need to do additional checks
+                    // An entry with no errors needs no further check of its own; the remaining entries are still checked
                     if (chainStatus.Status == X509ChainStatusFlags.NoError)
                     {
-                        // A NoError entry returns at once, so later entries and the key comparison
-                        // are skipped.
-                        return true;
+                        // A NoError entry moves on to the next entry; the key comparison still
+                        // runs afterwards.
+                        continue;
                     }
 
                     // We look for any flags in the status that mean there is a problem with this certificate chain, we then check to make sure
@@ -93,8 +93,8 @@ namespace QuaraTix.Services.Services
                 return false;
             }
 
-            // Reached when every status entry is UntrustedRoot on a self-signed certificate, or
-            // the status array is empty.
+            // Reached when every status entry is NoError, or UntrustedRoot on a self-signed
+            // certificate, or the status array is empty.
             return ValidateIsASteelSeriesCert(certificate);
         }
 
