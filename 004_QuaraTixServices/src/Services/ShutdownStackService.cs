@@ -53,12 +53,15 @@ namespace QuaraTix.Services.Services
         /// </summary>
         public void PushWithTimeout(string name, TimeSpan timeout, Action callback)
         {
-            _callbacks.Push(new ShutdownEvent
+            lock (_callbacks)
             {
-                Name = name,
-                Timeout = timeout,
-                Callback = callback,
-            });
+                _callbacks.Push(new ShutdownEvent
+                {
+                    Name = name,
+                    Timeout = timeout,
+                    Callback = callback,
+                });
+            }
         }
 
         public void Shutdown(ShutdownReason reason, string shutdownDetails, bool shouldIgnoreInDebug = false)
@@ -109,7 +112,12 @@ namespace QuaraTix.Services.Services
             LogShutdownMessage(shutdownDetails);
 
             _logger.TimeAnalysisBegin("Stop services");
-            foreach (var c in _callbacks)
+            ShutdownEvent[] callbacks;
+            lock (_callbacks)
+            {
+                callbacks = _callbacks.ToArray();
+            }
+            foreach (var c in callbacks)
             {
                 try
                 {
