@@ -449,9 +449,9 @@ namespace QuaraTix.Services.Services
 
                 try
                 {
-                    // The event's device ID is reported when it became active, and null for any
-                    // other state.
-                    _streamRedirectionDeviceChanged?.Invoke(this, GetStreamRedirectionChangedEventArgs(role, eventArgs.State == State.Active ? eventArgs.DeviceID : null));
+                    // The stored target device ID is reported when the device became active, and
+                    // null for any other state.
+                    _streamRedirectionDeviceChanged?.Invoke(this, GetStreamRedirectionChangedEventArgs(role, eventArgs.State == State.Active ? vadID : null));
                 }
                 catch (Exception ex)
                 {
