@@ -134,6 +134,10 @@ namespace QuaraTix.Services.Services
             {
                 _logger.Error(ex, "Can't convert user data to model");
             }
+            catch (TaskCanceledException ex)
+            {
+                _logger.Error(ex, "Can't get user information");
+            }
 
             return returnValue;
         }
