@@ -169,7 +169,7 @@ namespace QuaraTix.Services.Services
 			{
 				_logger.Error(e, "Can't get user information");
 			}
-            catch (JsonSerializationException e)
+            catch (JsonException e)
             {
                 _logger.Error(e, "Can't convert user data to model");
             }
