@@ -33,8 +33,8 @@ namespace QuaraTix.Services.Services
         /// </summary>
         private static readonly Dictionary<DeviceRole, DeviceDefaultRoles> _defaultRoleByDeviceRole = new Dictionary<DeviceRole, DeviceDefaultRoles>
         {
-            { DeviceRole.Game, DeviceDefaultRoles.UserDefaultCommunication },
-            { DeviceRole.Chat, DeviceDefaultRoles.UserDefault },
+            { DeviceRole.Game, DeviceDefaultRoles.UserDefault },
+            { DeviceRole.Chat, DeviceDefaultRoles.UserDefaultCommunication },
             { DeviceRole.Media, DeviceDefaultRoles.UserDefaultMultimedia }
         };
 
