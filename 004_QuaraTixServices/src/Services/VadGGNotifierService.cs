@@ -147,8 +147,8 @@ public class VadGGNotifierService : IVadGGNotifierService
             return _classicRedirectionService.GetDeviceId(redirectionId);
         }
 
-        // Outside classic mode, media is reported with the game stream's device.
-        if (redirectionId == RedirectionId.Media)
+        // Outside classic mode, every device other than media is reported with the game stream's device.
+        if (redirectionId != RedirectionId.Media)
         {
             return _streamRedirectionService.GetDeviceId(StreamRedirectionId.Game);
         }
