@@ -66,10 +66,11 @@ namespace QuaraTix.Services.SonarDevices
             _audioSessionService.SessionClosed += OnSessionClosed;
             var aSessions = _audioSessionService.GetDevicesAudioSessions(true, false);
 
-            // When there are no sessions, the method returns before _started is set. Events stay
-            // attached, and a later Start call attaches them again.
+            // When there are no sessions, the method returns early with events attached, and
+            // timers are created as sessions open.
             if (!aSessions.Any())
             {
+                _started = true;
                 return;
             }
 
