@@ -753,7 +753,7 @@ namespace QuaraTix.Services.SonarDevices
 
                         // The master only follows upward here; lowering a device never lowers
                         // ClassicMasterVolume.
-                        if (ClassicMasterVolume < e.MasterVolume)
+                        if (_masterRoles.Contains(vad.Role) && ClassicMasterVolume < e.MasterVolume)
                         {
                             ClassicMasterVolume = e.MasterVolume;
                         }
