@@ -232,8 +232,9 @@ namespace QuaraTix.Services.SonarDevices
             if (!_registered) { return; }
             _redirectionService.ModeChanged -= ModeChangedEventHandler;
             _audioDevicesInteropService.VolumeChanged -= VolumeChanged;
-            // _currentVadMuteState is not cleared, so Register after Unregister throws from Add on
-            // a device already present.
+            // _currentVadMuteState is cleared along with _vads, so Register after Unregister
+            // starts from fresh entries.
+            _currentVadMuteState.Clear();
             _vads.Clear();
             _registered = false;
         }
