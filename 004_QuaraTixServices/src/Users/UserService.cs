@@ -104,9 +104,13 @@ namespace QuaraTix.Services.Users
             {
                 _logger.Error(httpRequestException, "Can't get user information");
             }
-            catch (JsonSerializationException jsonSerializationException)
+            catch (JsonException jsonSerializationException)
             {
                 _logger.Error(jsonSerializationException, "Can't convert user data to model");
+            }
+            catch (OperationCanceledException operationCanceledException)
+            {
+                _logger.Error(operationCanceledException, "Can't get user information");
             }
 
             // Any failure yields an empty User rather than null or an exception, so construction
