@@ -38,7 +38,13 @@ public class DeviceRecorder : IDeviceRecorder
 
     public void Start(string deviceId, WaveFormat format)
     {
-        if (_isCapturing) return;
+        if (_isCapturing)
+        {
+            if (_captureThread?.IsAlive == true) return;
+
+            // The capture thread ended on an error; release the previous client before reopening.
+            Stop();
+        }
 
         _isCapturing = true;
 
