@@ -100,7 +100,8 @@ namespace QuaraTix.Executable
                 // mutex.
                 using(Mutex mutex = new Mutex(true, Constants.Mutex.QUARATIX_MUTEX))
                 {
-                    if(!mutex.WaitOne(TimeSpan.Zero))
+                    bool ownsMutex = mutex.WaitOne(TimeSpan.Zero);
+                    if(!ownsMutex)
                     {
                         logger.Fatal("Another instance of SteelSeriesQuaraTix.exe is already running");
                         // Execution continues past this call. Only the step loop below checks
@@ -222,7 +223,8 @@ namespace QuaraTix.Executable
                     // Quit Event" action.
                     quitEvent.WaitOne();
 
-                    mutex.ReleaseMutex();
+                    if(ownsMutex)
+                        mutex.ReleaseMutex();
                 }
             }
         }
