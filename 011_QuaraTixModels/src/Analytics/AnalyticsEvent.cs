@@ -506,22 +506,25 @@ namespace QuaraTix.Models.Analytics
         }
 
         /// <summary>
-        /// Dictionary order decides the result, and the event name is hashed case-sensitively. So
-        /// two events that compare equal can still give different hashes.
+        /// Dictionary order does not affect the result, and the event name is hashed ignoring case,
+        /// matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
             int hash = 2051492371;
-            hash = (hash * -1521134295) + EqualityComparer<string>.Default.GetHashCode(Event);
+            hash = (hash * -1521134295) + (Event == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Event));
 
+            int propertiesHash = 0;
             foreach (KeyValuePair<string, string> property in Properties)
             {
-                hash = (hash * -1521134295) + property.Key.GetHashCode(StringComparison.InvariantCulture);
-                // A null property value throws here, even though the factories allow null old or
+                int pairHash = property.Key.GetHashCode(StringComparison.InvariantCulture);
+                // A null property value hashes as zero, since the factories allow null old or
                 // new values.
-                hash = (hash * -1521134295) + property.Value.GetHashCode(StringComparison.InvariantCulture);
+                pairHash = (pairHash * -1521134295) + (property.Value?.GetHashCode(StringComparison.InvariantCulture) ?? 0);
+                propertiesHash += pairHash;
             }
 
+            hash = (hash * -1521134295) + propertiesHash;
             return hash;
         }
 
