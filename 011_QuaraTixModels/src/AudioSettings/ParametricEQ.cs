@@ -87,6 +87,7 @@ public record ParametricEQ
     /// <param name="filter8">The eighth filter.</param>
     /// <param name="filter9">The ninth filter.</param>
     /// <param name="filter10">The tenth filter.</param>
+    [JsonConstructor]
     public ParametricEQ(
         bool isEnabled,
         Filter filter1,
