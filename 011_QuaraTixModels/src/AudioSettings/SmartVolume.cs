@@ -55,6 +55,7 @@ public record SmartVolume
     /// <param name="isEnabled">Whether smart volume is enabled or not.</param>
     /// <param name="volumeLevel">The desired volume level.</param>
     /// <param name="loudness">The desired loudness.</param>
+    [JsonConstructor]
     public SmartVolume(bool isEnabled, float volumeLevel, LoudnessType loudness)
     {
         IsEnabled = isEnabled;
