@@ -24,6 +24,7 @@ public record StateWithFloatValue
     /// </summary>
     /// <param name="isEnabled">Indicates whether the state is enabled.</param>
     /// <param name="value">The value associated with the state.</param>
+    [JsonConstructor]
     public StateWithFloatValue(bool isEnabled, float value)
     {
         IsEnabled = isEnabled;
