@@ -24,7 +24,7 @@ public record User
     public bool LoginSkipped { get; set; }
 
     public Guid? Uuid { get; set; }
-    public List<string> ApplicationAccess { get; }
+    public List<string> ApplicationAccess { get; set; }
     public DateTime? CreatedAt { get; set; }
 
     /// <summary>
