@@ -29,6 +29,6 @@ public class SubAppErrorEvent : AnalyticsEvent
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Event, Properties);
+        return HashCode.Combine(Event, Properties.Count);
     }
 }
