@@ -22,6 +22,6 @@ public class SubAppShutdownEvent : AnalyticsEvent
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Event, Properties);
+        return HashCode.Combine(Event, Properties.Count);
     }
 }
