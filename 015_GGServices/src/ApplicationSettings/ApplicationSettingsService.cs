@@ -134,8 +134,13 @@ public class ApplicationSettingsService : IApplicationSettingsService
         {
             foreach (var appSetting in _applicationSettingsRepository.GetApplicationSettings())
             {
-                // An unknown key in the database throws here, and the outer catch then stops
-                // loading all remaining rows, not only that one row.
+                // An unknown key in the database is logged and skipped, so the remaining rows
+                // still load.
+                if (!s_settingKeyToPropName.ContainsKey(appSetting.Key))
+                {
+                    _logger.Error("setting '" + appSetting.Key + "' in DB is unknown");
+                    continue;
+                }
                 var propInfo = GetSettingProperty(appSetting.Key);
 
                 if (propInfo.PropertyType == typeof(string))
