@@ -25,25 +25,30 @@ public class ModuleInformationService : IModuleInformationService
                                            throw new ArgumentNullException(nameof(applicationConfigurationService));
     }
 
-    public Task<ModulesManifest> GetModulesManifest()
+    public async Task<ModulesManifest> GetModulesManifest()
     {
+        Task<ModulesManifest>? manifest = null;
         try
         {
-            // Loaded once per instance until ClearCache; a faulted task stays cached and every
-            // later await rethrows.
+            // Loaded once per instance until ClearCache; a failed load is dropped from the cache
+            // so a later call reads the file again.
             if (_cachedManifest == null)
             {
                 _cachedManifest = LoadModulesManifest();
             }
+            manifest = _cachedManifest;
+            return await manifest;
         }
-        catch (InvalidOperationException ex)
+        catch (Exception ex) when (ex is InvalidOperationException or IOException)
         {
+            if (_cachedManifest == manifest)
+            {
+                _cachedManifest = null;
+            }
             _logger.Debug("Failed to load the modules manifest.", ex);
             // Callers get an empty manifest with no modules rather than an exception.
-            return Task.FromResult(new ModulesManifest());
+            return new ModulesManifest();
         }
-
-        return _cachedManifest;
     }
 
     /// <summary>
