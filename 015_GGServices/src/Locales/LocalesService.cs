@@ -183,7 +183,7 @@ namespace GG.Services.Locales
                     // Reuses the cached document only when the resolved locale has not changed
                     // since the last load.
                     if (_lastLoaded == foundLocale && _localizedDocument is not null)
-                        return _localizedDocument;
+                        return JsonDocument.Parse(_localizedDocument.RootElement.GetRawText());
 
                     string searchPath = Path.Combine(_applicationConfigurationService.InstallPath, "localization", foundLocale + ".json");
 
@@ -208,7 +208,7 @@ namespace GG.Services.Locales
 
                 _lastLoaded = foundLocale;
 
-                return _localizedDocument;
+                return JsonDocument.Parse(_localizedDocument.RootElement.GetRawText());
             }
         }
 
@@ -216,7 +216,7 @@ namespace GG.Services.Locales
         {
             try
             {
-                var localDict = GetAllLocalizedText();
+                using var localDict = GetAllLocalizedText();
                 var currentElement = localDict.RootElement;
                 // Keys are looked up under a top-level "locale" object;
                 // "main.language.systemDefault" reads locale.main.language.systemDefault.
