@@ -4,6 +4,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using GG.Services.Shutdown;
 
 namespace GG.Tests;
 
@@ -123,5 +124,20 @@ public class GGStartRulesTests
              "Unsubscribe Power Events", "Flush Analytics", "Dispose Performance Coach Service", "SubAppsService", "Trigger Quit Event"],
             Regex.Matches(log, "Shutdown handler (.+) completed").Select(m => m.Groups[1].Value));
         Assert.Contains("process oldGG stopped (exit code 0)", log);
+    }
+
+    [Fact]
+    public void A_failing_shutdown_handler_leaves_the_other_handlers_and_the_exit_to_run()
+    {
+        using var host = new GGServicesHost();
+        var shutdown = host.Get<IShutdownStackService>();
+        var ran = false;
+        shutdown.Push("records", () => ran = true);
+        shutdown.Push("fails", () => throw new InvalidOperationException("handler failed"));
+
+        shutdown.Shutdown(ShutdownReasons.API);
+
+        Assert.True(ran);
+        GGServicesHost.WaitUntil(() => host.Exited);
     }
 }

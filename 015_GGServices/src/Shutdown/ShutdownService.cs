@@ -101,9 +101,18 @@ public class ShutdownStackService : IShutdownStackService
             // Each handler runs on the thread pool so a hung handler only costs its timeout; a
             // timed-out handler keeps running in the background.
             var task = Task.Run(() => shutdownEvent.Callback());
-            // Handler exceptions are rethrown here as AggregateException, which aborts the
-            // remaining handlers and the exit.
-            var completed = task.Wait(shutdownEvent.Timeout);
+            // Handler exceptions are rethrown here as AggregateException; they are logged and
+            // the remaining handlers and the exit still run.
+            bool completed;
+            try
+            {
+                completed = task.Wait(shutdownEvent.Timeout);
+            }
+            catch (AggregateException ex)
+            {
+                _logger.Error(CultureInfo.InvariantCulture, $"Shutdown handler {shutdownEvent.Name} failed: {ex.InnerException?.Message ?? ex.Message}");
+                continue;
+            }
             if (completed)
             {
                 _logger.Debug(CultureInfo.InvariantCulture, $"Shutdown handler {shutdownEvent.Name} completed");
