@@ -56,7 +56,7 @@ public class WebSocketClient : IWebSocketClient
                     if (sslPolicyErrors == SslPolicyErrors.None || sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
                     {
                         // Verify the certificate
-                        if (_certificate.Equals(certificate))
+                        if (certificate != null && _certificate.RawData.AsSpan().SequenceEqual(certificate.GetRawCertData()))
                         {
                             return true;
                         }
