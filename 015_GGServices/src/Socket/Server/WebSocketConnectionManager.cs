@@ -94,9 +94,15 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
                         continue;
                     }
 
-                    // A throw from any send jumps to the catch, so connections later in the loop,
-                    // and the whole Frontend group, get nothing for this message.
-                    connection.Value.SendText(buffer, true);
+                    // A throw from one send is logged and the loop moves on to the next connection.
+                    try
+                    {
+                        connection.Value.SendText(buffer, true);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Error("Unable to send message: " + message.Event + ". Error: " + e.Message);
+                    }
                 }
             }
 
@@ -109,7 +115,14 @@ public class WebSocketConnectionManager : IWebSocketConnectionManager
                         continue;
                     }
 
-                    connection.Value.SendText(buffer, true);
+                    try
+                    {
+                        connection.Value.SendText(buffer, true);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Error("Unable to send message: " + message.Event + ". Error: " + e.Message);
+                    }
                 }
             }
         }
