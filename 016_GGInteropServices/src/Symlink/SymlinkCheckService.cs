@@ -74,12 +74,12 @@ public class SymlinkCheckService : ISymlinkCheckService
 
         var data = _reparsePointService.ReadReparsePoint(path);
         // An empty buffer means the reparse data could not be read. It is logged and the entry is
-        // treated as not a link, so the walk continues.
+        // treated as a link, so the check fails.
         if (data.Length == 0)
         {
             var lastError = Marshal.GetLastWin32Error();
             _logger.Information($"SymlinkCheckService: Failed to read reparse point {lastError}");
-            return false;
+            return true;
         }
 
         var reparsePoint = ReparseData.ReadUsingBinaryReader(data);
