@@ -195,11 +195,10 @@ namespace SystemStatsOHM
                     //find the clocks and total usage
                     foreach (ISensor s in cpuSensors) {
                         if (s.SensorType == SensorType.Clock && s.Name != "Bus Speed") {
-                            // Value.Value throws when a sensor has no reading, and in Main that
-                            // exception ends the process.
-                            coreClock += s.Value.Value;
+                            // A sensor with no reading adds nothing to the sum.
+                            coreClock += s.Value ?? 0;
                         }else if (s.SensorType == SensorType.Load && s.Name == "CPU Total") {
-                            utilization = s.Value.Value;
+                            utilization = s.Value ?? 0;
                         }
                     }
                     //manage data
@@ -230,9 +229,9 @@ namespace SystemStatsOHM
 
                     foreach (ISensor s in gpuSensors) {
                         if (s.SensorType == SensorType.Clock && s.Name == "GPU Core") {
-                            coreClock = s.Value.Value;
+                            coreClock = s.Value ?? 0;
                         } else if (s.SensorType == SensorType.Load && s.Name == "GPU Core") {
-                            utilization = s.Value.Value;
+                            utilization = s.Value ?? 0;
                         }
                     }
 
@@ -271,9 +270,8 @@ namespace SystemStatsOHM
                         double tempValues = 0;
                         double count = 0;
                         foreach (ISensor s in cpuTempSensors) {
-                            if (s.SensorType == SensorType.Temperature) {
-                                // In the multi-sensor path a sensor with no reading throws here
-                                // instead of being skipped.
+                            if (s.SensorType == SensorType.Temperature && s.Value.HasValue) {
+                                // In the multi-sensor path a sensor with no reading is skipped.
                                 tempValues = tempValues + s.Value.Value;
                                 count+=1;
                             }
