@@ -22,6 +22,7 @@ namespace AimTrainer.Launcher
 
         public void Preserve()
         {
+            Directory.CreateDirectory(AppUtility.TempFolderPath);
             Move(SourcePath, TempPath);
         }
 
@@ -31,31 +32,19 @@ namespace AimTrainer.Launcher
         }
 
         /// <summary>
-        /// Failures are swallowed, so callers cannot tell whether anything moved. A missing source
+        /// Failures are passed on to the caller, so it can tell whether anything moved. A missing source
         /// does nothing.
         /// </summary>
         private static void Move(string source, string destination)
         {
             if (Directory.Exists(source))
             {
-                try
-                {
-                    Directory.Move(source, destination);
-                }
-                catch (Exception)
-                {
-                }
+                Directory.Move(source, destination);
             }
 
             if (File.Exists(source))
             {
-                try
-                {
-                    File.Move(source, destination);
-                }
-                catch (Exception)
-                {
-                }
+                File.Move(source, destination);
             }
         }
     }
