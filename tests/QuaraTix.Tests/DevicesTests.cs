@@ -145,7 +145,7 @@ public sealed class DevicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, IDi
             callback!(0, type, 0);
         }
 
-        Assert.Equal(["suspend", "suspend", "resume"], events);
+        Assert.Equal(["suspend", "resume"], events);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 namespace QuaraTix.Services.PowerMonitoring;
 
 using System;
-using System.Runtime.InteropServices;
 using QuaraTix.Interop.Services.Interfaces;
 using QuaraTix.Interop.Services.WindowsAPI;
 
@@ -60,12 +59,10 @@ public class PowerMonitoringService : IPowerMonitoringService, IDisposable
         if (_disposed)
             return;
 
-        // Unregistering comes before the memory is freed, and the handle is reset to zero so a
-        // later call does nothing.
+        // The handle is reset to zero after unregistering, so a later call does nothing.
         if (disposing && _registrationHandle != 0)
         {
             _powrProfService.PowerUnregisterSuspendResumeNotification(_registrationHandle);
-            Marshal.FreeHGlobal(_registrationHandle);
             _registrationHandle = 0;
         }
 
@@ -76,9 +73,10 @@ public class PowerMonitoringService : IPowerMonitoringService, IDisposable
     {
         switch (type)
         {
-            // A resume-from-suspend notification raises SuspendEvent, just as a suspend
-            // notification does.
+            // A resume-from-suspend notification raises nothing; the automatic resume notification
+            // that follows every resume raises ResumeEvent.
             case PbtApmResumeSuspend:
+                break;
             case PbtApmSuspend:
                 SuspendEvent?.Invoke(this, EventArgs.Empty);
                 break;
