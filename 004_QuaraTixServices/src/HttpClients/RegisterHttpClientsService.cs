@@ -128,7 +128,7 @@ namespace QuaraTix.Services.HttpClients
 
         /// <summary>
         /// The work runs in Task.Run and is not awaited, so these catch blocks only see exceptions
-        /// thrown while scheduling; failures inside the task are not logged here.
+        /// thrown while scheduling; failures inside the task are logged by its continuation.
         /// </summary>
         private void RegisterEngineHttpsClient()
         {
@@ -163,7 +163,15 @@ namespace QuaraTix.Services.HttpClients
                             _logger.Information("Unable to register to engine client: No Engine connection information");
                         }
                     }
-                );
+                ).ContinueWith(t =>
+                    {
+                        foreach (var exc in t.Exception!.InnerExceptions)
+                        {
+                            _logger.Debug(exc, "RegisterEngineHttpsClient inner exception");
+                        }
+
+                        _logger.Error(t.Exception, "Unable to register to engine client");
+                    }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (AggregateException e)
             {
