@@ -45,9 +45,10 @@ namespace QuaraTix.Services.ShutdownStack
 
         public void PushWithTimeout(string name, TimeSpan timeout, Action callback)
         {
-            // Pushing after shutdown has begun changes the stack during enumeration, which makes
-            // the loop throw.
-            _callbacks.Push(new ShutdownEvent { Name = name, Timeout = timeout, Callback = callback });
+            lock (_callbacks)
+            {
+                _callbacks.Push(new ShutdownEvent { Name = name, Timeout = timeout, Callback = callback });
+            }
         }
 
         public void Shutdown(ShutdownReason reason, string shutdownDetails, bool shouldIgnoreInDebug = false)
@@ -87,9 +88,14 @@ namespace QuaraTix.Services.ShutdownStack
             LogShutdownMessage(shutdownDetails);
 
             _logger.TimeAnalysisBegin("Stop services");
-            // Enumerating a Stack yields the most recently pushed callback first, so teardown runs
-            // in reverse order of registration.
-            foreach (var handler in _callbacks)
+            // A Stack's copy lists the most recently pushed callback first, so teardown runs in
+            // reverse order of registration. A push during shutdown does not change the copy.
+            ShutdownEvent[] callbacks;
+            lock (_callbacks)
+            {
+                callbacks = _callbacks.ToArray();
+            }
+            foreach (var handler in callbacks)
             {
                 try
                 {
