@@ -180,7 +180,9 @@ namespace QuaraTix.Services.GGWebSocket
                 if (_status != ConnectionStatus.Connected)
                 {
                     // A new token source per connect lets Disconnect cancel only this attempt and
-                    // the reconnect loop tied to it, leaving the global timer token untouched.
+                    // the reconnect loop tied to it, leaving the global timer token untouched. A
+                    // connect or reconnect loop still running on the previous token is stopped.
+                    _connectionTokenSource?.Cancel();
                     _connectionTokenSource = new CancellationTokenSource();
                     _status = ConnectionStatus.Connecting;
                     try
@@ -210,13 +212,14 @@ namespace QuaraTix.Services.GGWebSocket
         {
             using (_logger.TimeAnalysis())
             {
+                // Cancelled in every status, and before Close, so the Closed event that follows
+                // Close does not trigger Reconnect, and a reconnect loop waiting between attempts
+                // stops.
+                _connectionTokenSource?.Cancel();
                 switch (_status)
                 {
                     case ConnectionStatus.Connecting:
                     case ConnectionStatus.Connected:
-                        // Cancelling first sets IsCancellationRequested, so the Closed event that
-                        // follows Close does not trigger Reconnect.
-                        _connectionTokenSource?.Cancel();
                         // Closing is not Connected, so OnWebSocketClose sees a non-Connected last
                         // status and skips reconnection.
                         _status = ConnectionStatus.Closing;
@@ -231,11 +234,10 @@ namespace QuaraTix.Services.GGWebSocket
         {
             // The first registration for a name wins; a later duplicate is silently ignored rather
             // than replacing the handler.
-            if (_events.ContainsKey(eventName))
+            lock (_events)
             {
-                return;
+                _events.TryAdd(eventName, new WebSocketEventHandler(callback));
             }
-            _events.Add(eventName, new WebSocketEventHandler(callback));
         }
 
         public void RegisterEvent<TPayload>(string eventName, Action<TPayload> callback)
@@ -243,22 +245,17 @@ namespace QuaraTix.Services.GGWebSocket
             // The typed callback is wrapped so that JSON data is converted to TPayload and
             // conversion errors are logged instead of thrown.
             GGWebSocketEvent webSocketsEvent = CreateGGWebSocketEvent(eventName, callback);
-            if (_events.ContainsKey(webSocketsEvent.EventName))
+            lock (_events)
             {
-                return;
+                _events.TryAdd(eventName, new WebSocketEventHandler(webSocketsEvent.Callback));
             }
-            _events.Add(eventName, new WebSocketEventHandler(webSocketsEvent.Callback));
         }
 
         public void UnregisterEvent(string eventName)
         {
             using (_logger.TimeAnalysis())
+            lock (_events)
             {
-                if (!_events.ContainsKey(eventName))
-                {
-                    return;
-                }
-
                 _events.Remove(eventName);
             }
         }
@@ -376,7 +373,12 @@ namespace QuaraTix.Services.GGWebSocket
             {
                 var webSocketEvent = JsonConvert.DeserializeObject<WebSocketEvent>(webSocketData);
                 // Events with no registered handler are ignored without logging.
-                if (_events.TryGetValue(webSocketEvent.Event, out WebSocketEventHandler? eventHandler))
+                WebSocketEventHandler? eventHandler;
+                lock (_events)
+                {
+                    _events.TryGetValue(webSocketEvent.Event, out eventHandler);
+                }
+                if (eventHandler != null)
                 {
                     _logger.Debug($"Received a websocket message of event type {webSocketEvent.Event} on the GG websocket");
                     try
@@ -476,9 +478,16 @@ namespace QuaraTix.Services.GGWebSocket
             try
             {
                 // Races the retry loop against a 10 second delay; whichever finishes first decides
-                // the outcome, and the losing connect loop is not cancelled by the timeout.
-                var task = await Task.WhenAny(ConnectionTaskAsync(ct),
+                // the outcome. A timeout cancels the connect loop and waits for it to end.
+                using var attemptSource = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                Task connectionTask = ConnectionTaskAsync(attemptSource.Token);
+                var task = await Task.WhenAny(connectionTask,
                     Task.Delay(TimeSpan.FromSeconds(_connectTimeoutSec), ct)).ConfigureAwait(true);
+                if (task != connectionTask)
+                {
+                    attemptSource.Cancel();
+                    await Task.WhenAny(connectionTask).ConfigureAwait(true);
+                }
 
                 // Only a faulted winner is rethrown; a cancelled Task.Delay propagates through the
                 // await of WhenAny's result only if awaited, so it falls through to the status
