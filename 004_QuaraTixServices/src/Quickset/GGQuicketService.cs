@@ -121,6 +121,11 @@ namespace QuaraTix.Services.Quickset
 
         public async Task UpdateProfilesConfigAsync(Guid deletedConfigId)
         {
+            if (Profiles == null)
+            {
+                UpdateProfilesData();
+            }
+
             // Matches on the string form of the Guid. ToString() yields 36 lowercase hyphenated
             // characters, e.g. "0f8fad5b-d9cb-469f-a165-70867728950e", so a stored id in another
             // case or format will not match.
