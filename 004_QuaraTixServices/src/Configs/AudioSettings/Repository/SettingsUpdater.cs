@@ -71,8 +71,8 @@ namespace QuaraTix.Services.Configs.AudioSettings.Repository
                 // tracked as "2" and "5".
                 analyticsService.Track(Models.Analytics.AnalyticsEvent.CreateVadSettingsChangeEvent(
                                             repositoryId, settingEventID,
-                                            string.Format(System.Globalization.CultureInfo.InvariantCulture, currentValue.ToString()),
-                                            string.Format(System.Globalization.CultureInfo.InvariantCulture, newValue.ToString())));
+                                            string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", currentValue),
+                                            string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", newValue)));
             }
         }
     }
