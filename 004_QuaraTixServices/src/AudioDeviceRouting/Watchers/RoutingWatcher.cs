@@ -40,8 +40,9 @@ public class RoutingWatcher : IRoutingWatcher, IDisposable
         _audioSessionService.SessionOpened += OnSessionOpened;
         _audioSessionService.SessionClosed += OnSessionClosed;
 
-        // System.Timers.Timer repeats by default, so after the interval the timer keeps firing
-        // until disposed.
+        // The timer fires once after watchDuration; AutoReset is turned off so the check runs a
+        // single time when the watch duration ends.
+        _timer.AutoReset = false;
         _timer.Interval = watchDuration.TotalMilliseconds;
         _timer.Elapsed += OnTimerEnded;
         _timer.Start();
