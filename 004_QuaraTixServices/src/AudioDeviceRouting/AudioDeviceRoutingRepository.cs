@@ -55,7 +55,7 @@ namespace QuaraTix.Services.AudioDeviceRouting
     public void IncrementUsage(DeviceRole role, DeviceRole fromRole, int count = 1)
     {
       // Usage entries are keyed by the role name, for example "Game".
-      if (_usages.TryGetValue(role.ToString(), out var usage))
+      if (GetUsages().TryGetValue(role.ToString(), out var usage))
       {
         // Each call adds count to the total and to the counter for the source role. For example,
         // IncrementUsage(Chat, Game, 2) raises the Chat entry's total and its from-game counter by
