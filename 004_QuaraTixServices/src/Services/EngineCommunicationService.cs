@@ -125,9 +125,12 @@ namespace QuaraTix.Services.Services
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(id);
 
-            return _deviceMetadata.TryGetValue(id, out var deviceData)
-                ? deviceData.SupportedFeatures
-                : Array.Empty<Feature>();
+            lock (_deviceMetadataLock)
+            {
+                return _deviceMetadata.TryGetValue(id, out var deviceData)
+                    ? deviceData.SupportedFeatures
+                    : Array.Empty<Feature>();
+            }
         }
 
         /// <inheritdoc/>
