@@ -96,15 +96,15 @@ namespace QuaraTix.Services.ChatMix.ChatMixDeviceHelper
         }
 
         /// <inheritdoc/>
-        public (string streamDeviceId, string monitorDeviceId, bool isSingleDevice) GetAudioDeviceIds()
+        public (string gameDeviceId, string chatDeviceId, bool isMonitorDevice) GetAudioDeviceIds()
         {
             if (_modeService.ModeId == ModeId.Classic)
             {
-                var monitorDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Default);
-                var streamDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Communication);
+                var gameDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Default);
+                var chatDeviceId = _classicRedirectionService.GetDeviceId(RedirectionId.Communication);
 
                 // Classic mode always reports false as the third value.
-                return (monitorDeviceId, streamDeviceId, false);
+                return (gameDeviceId, chatDeviceId, false);
             }
 
             // Stream mode.

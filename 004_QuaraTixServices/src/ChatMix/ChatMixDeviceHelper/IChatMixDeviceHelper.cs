@@ -15,7 +15,7 @@ namespace QuaraTix.Services.ChatMix.ChatMixDeviceHelper
         /// Returns the audio device that chat is routed to.
         /// </summary>
         AudioDevice GetChatAudioDevice();
-        (string stereoMixId, string micId, bool isConnected) GetAudioDeviceIds();
+        (string gameDeviceId, string chatDeviceId, bool isMonitorDevice) GetAudioDeviceIds();
         /// <summary>
         /// Lists the features reported for the given device id.
         /// </summary>
