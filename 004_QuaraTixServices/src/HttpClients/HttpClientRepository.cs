@@ -36,48 +36,60 @@ public class HttpClientRepository : IHttpClientRepository
     {
         // Registration is first-wins: a duplicate name returns false and keeps the existing
         // client.
-        if (_clients.ContainsKey(name))
+        lock (_clients)
         {
-            return false;
+            if (_clients.ContainsKey(name))
+            {
+                return false;
+            }
+
+            // The token is read once here, so a token change needs UnRegister and Register to take
+            // effect.
+            var client = new HttpClient(_httpClientFactory, uri,
+                useAuth ? _applicationConfigurationService.GGAPIAuthenticationToken : null, _logger);
+
+            _clients.Add(name, client);
+
+            return true;
         }
-
-        // The token is read once here, so a token change needs UnRegister and Register to take
-        // effect.
-        var client = new HttpClient(_httpClientFactory, uri,
-            useAuth ? _applicationConfigurationService.GGAPIAuthenticationToken : null, _logger);
-
-        _clients.Add(name, client);
-
-        return true;
     }
 
     /// <inheritdoc />
     public IHttpClient Resolve(string name)
     {
         // Returns null for an unknown name instead of throwing.
-        _clients.TryGetValue(name, out var client);
+        lock (_clients)
+        {
+            _clients.TryGetValue(name, out var client);
 
-        return client;
+            return client;
+        }
     }
 
     /// <inheritdoc />
     public bool UnRegister(string name)
     {
-        _clients.TryGetValue(name, out var client);
-
-        if (client != null)
+        lock (_clients)
         {
-            _clients.Remove(name);
+            _clients.TryGetValue(name, out var client);
 
-            return true;
+            if (client != null)
+            {
+                _clients.Remove(name);
+
+                return true;
+            }
+
+            return false;
         }
-
-        return false;
     }
 
     /// <inheritdoc />
     public bool DoesClientExist(string name)
     {
-        return _clients.ContainsKey(name);
+        lock (_clients)
+        {
+            return _clients.ContainsKey(name);
+        }
     }
 }

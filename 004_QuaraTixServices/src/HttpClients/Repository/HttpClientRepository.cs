@@ -8,8 +8,8 @@ using QuaraTix.Services.HttpClients.Client;
 namespace QuaraTix.Services.HttpClients.Repository
 {
     /// <summary>
-    /// Keeps one named client per name. The dictionary has no locking, so concurrent Register and
-    /// UnRegister calls are not coordinated.
+    /// Keeps one named client per name. Every access to the dictionary takes its lock, so a
+    /// registration from a background task and lookups from other threads do not overlap.
     /// </summary>
     public class HttpClientRepository : IHttpClientRepository
     {
@@ -35,18 +35,21 @@ namespace QuaraTix.Services.HttpClients.Repository
         /// </summary>
         public bool Register(string name, Uri uri, bool useAuth)
         {
-            if (_clients.ContainsKey(name))
+            lock (_clients)
             {
-                return false;
-            }
+                if (_clients.ContainsKey(name))
+                {
+                    return false;
+                }
 
-            var httpClient = new Client.HttpClient(
-                _httpClientFactory,
-                uri,
-                useAuth ? _applicationConfigurationService.GGAPIAuthenticationToken : null,
-                _logger);
-            _clients.Add(name, httpClient);
-            return true;
+                var httpClient = new Client.HttpClient(
+                    _httpClientFactory,
+                    uri,
+                    useAuth ? _applicationConfigurationService.GGAPIAuthenticationToken : null,
+                    _logger);
+                _clients.Add(name, httpClient);
+                return true;
+            }
         }
 
         /// <summary>
@@ -54,8 +57,11 @@ namespace QuaraTix.Services.HttpClients.Repository
         /// </summary>
         public IHttpClient Resolve(string name)
         {
-            _clients.TryGetValue(name, out IHttpClient? httpClient);
-            return httpClient;
+            lock (_clients)
+            {
+                _clients.TryGetValue(name, out IHttpClient? httpClient);
+                return httpClient;
+            }
         }
 
         /// <summary>
@@ -63,19 +69,25 @@ namespace QuaraTix.Services.HttpClients.Repository
         /// </summary>
         public bool UnRegister(string name)
         {
-            _clients.TryGetValue(name, out IHttpClient? httpClient);
-            if (httpClient is not null)
+            lock (_clients)
             {
-                _clients.Remove(name);
-                return true;
-            }
+                _clients.TryGetValue(name, out IHttpClient? httpClient);
+                if (httpClient is not null)
+                {
+                    _clients.Remove(name);
+                    return true;
+                }
 
-            return false;
+                return false;
+            }
         }
 
         public bool DoesClientExist(string name)
         {
-            return _clients.ContainsKey(name);
+            lock (_clients)
+            {
+                return _clients.ContainsKey(name);
+            }
         }
     }
 }
