@@ -69,6 +69,8 @@ public sealed class SettingsServicesTests(GGStandIns gg) : IClassFixture<GGStand
 
         Assert.All([RedirectionId.Chat, RedirectionId.Media, RedirectionId.Aux], id => Assert.Equal(speakers, redirections.GetDeviceId(id)));
         Assert.True(new LinkAllSettingRepository(_host.Get<IKeyValueService>()).IsRenderLinkAllEnabled);
+        // A capture source links nothing, and its shortcuts step returns the list as it is.
+        Assert.True(linkAll.Link(DeviceRole.ChatCapture).GetAwaiter().GetResult().IsEnabled);
     }
 
     [Fact]

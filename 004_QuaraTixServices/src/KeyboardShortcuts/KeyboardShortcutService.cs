@@ -145,6 +145,12 @@ namespace QuaraTix.Services.KeyboardShortcuts
         /// </summary>
         public async Task<IEnumerable<KeyboardShortcut>> LinkRenderDeviceChangeShortcutsAsync(DeviceRole sourceRole)
         {
+            // A non-render source role has no render shortcut to copy, so nothing is linked.
+            if (!VadsRole.RenderRoles.Contains(sourceRole))
+            {
+                return GetShortcuts();
+            }
+
             var allSonarShortcuts = GetShortcuts().ToList();
 
             var (changeDeviceShortcut, changeDeviceShortcuts) = GetRenderShortcutsData(sourceRole, Type.NextDevice,

@@ -140,6 +140,12 @@ namespace QuaraTix.Services.Services
         /// </summary>
         public async Task<IEnumerable<KeyboardShortcut>> LinkRenderDeviceChangeShortcutsAsync(DeviceRole sourceRole)
         {
+            // A non-render source role has no render shortcut to copy, so nothing is linked.
+            if (!VadsRole.RenderRoles.Contains(sourceRole))
+            {
+                return GetShortcuts();
+            }
+
             var shortcuts = GetShortcuts().ToList();
             var (sourceDevice, renderShortcuts) = GetRenderShortcutsData(sourceRole, Models.KeyboardShortcuts.Type.Device, shortcuts);
             var (sourcePreviousDevice, renderPreviousDeviceShortcuts) = GetRenderShortcutsData(sourceRole, Models.KeyboardShortcuts.Type.PreviousDevice, shortcuts);
@@ -154,8 +160,7 @@ namespace QuaraTix.Services.Services
         {
             var shortcuts = allSonarShortcuts.Where(s => IsRenderShortcut(s.Id) && Shortcuts.GetShortcutType(s.Id) == type).ToList();
 
-            // Single throws unless exactly one shortcut of this type has the source role. A source
-            // role with no render shortcut therefore throws here.
+            // Single throws unless exactly one shortcut of this type has the source role.
             return (shortcuts.Single(s => Shortcuts.GetShortcutRole(s.Id) == sourceRole), shortcuts);
         }
 
