@@ -7,6 +7,9 @@ using QuaraTix.Models.Events.Action;
 using QuaraTix.Models.EventsActions;
 using QuaraTix.Models.KeyboardShortcuts;
 using QuaraTix.Models.Overlays;
+using QuaraTix.Models.Overlays.OverlayEvent;
+using QuaraTix.Models.Redirection;
+using QuaraTix.Models.SubAppActions;
 using QuaraTix.Services.Engine;
 using QuaraTix.Services.GGDeviceEvent;
 using QuaraTix.Services.GGLocalization;
@@ -135,6 +138,14 @@ public sealed class GGServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, 
         Assert.All(settings.Settings, o => Assert.Equal((int)OverlayPosition.BottomLeft, o.Position));
         Assert.False(settings.Settings.Single(o => o.Name == "muteOverlay").IsEnabled);
         Assert.True(settings.Settings.Single(o => o.Name == "volumeOverlay").IsEnabled);
+
+        // An event with no label fails to show; its batch is dropped, and the next event is shown.
+        int Shown() => gg.Output.All.Count(l => l.Contains("volumeOverlay shown"));
+        var shown = Shown();
+        overlays.AddOverlayEvent(new VolumeOverlayEvent(null, StreamRedirectionId.Mic, 0.5f, OverlayVolumeDirection.Up, ActionSource.Web));
+        Thread.Sleep(500);
+        overlays.AddOverlayEvent(new VolumeOverlayEvent(DeviceRole.Game, null, 0.5f, OverlayVolumeDirection.Up, ActionSource.Web));
+        Assert.True(SpinWait.SpinUntil(() => Shown() > shown, TimeSpan.FromSeconds(5)));
     }
 
     [Fact]

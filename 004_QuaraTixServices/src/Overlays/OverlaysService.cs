@@ -410,45 +410,52 @@ namespace QuaraTix.Services.Overlays
         {
             lock (_overlaysEventsLock)
             {
-                if (_overlayEvents.Count > 0)
+                // The batch is dropped and the timer stopped even when showing it throws, so one
+                // event without a label or icon does not block every later overlay.
+                try
                 {
-                    if (_overlayEvents.Count > 1)
+                    if (_overlayEvents.Count > 0)
                     {
-                        var overlaysToShow = new List<IOverlayEvent>();
-                        // Within each event type, events are grouped by their Group() key and only
-                        // the last one of each group is kept, so it holds the most recent state.
-                        // For example, three volume steps on the same channel followed by one mute
-                        // produce two lines. Types keep the order in which each first appeared.
-                        foreach (var eventType in _overlayEvents.Select(x => x.EventType).Distinct())
+                        if (_overlayEvents.Count > 1)
                         {
-                            var overlaysById = _overlayEvents
-                                .Where(x => x.EventType == eventType)
-                                .GroupBy(a => a.Group())
-                                .Select(b => b.Last())
-                                .ToList();
+                            var overlaysToShow = new List<IOverlayEvent>();
+                            // Within each event type, events are grouped by their Group() key and only
+                            // the last one of each group is kept, so it holds the most recent state.
+                            // For example, three volume steps on the same channel followed by one mute
+                            // produce two lines. Types keep the order in which each first appeared.
+                            foreach (var eventType in _overlayEvents.Select(x => x.EventType).Distinct())
+                            {
+                                var overlaysById = _overlayEvents
+                                    .Where(x => x.EventType == eventType)
+                                    .GroupBy(a => a.Group())
+                                    .Select(b => b.Last())
+                                    .ToList();
 
-                            overlaysToShow.AddRange(overlaysById);
-                        }
+                                overlaysToShow.AddRange(overlaysById);
+                            }
 
-                        // Several events that all collapse into one group are shown as a normal
-                        // single overlay instead of a one-line combined notice.
-                        if (overlaysToShow.Count == 1)
-                        {
-                            ShowSingleActionOverlay(overlaysToShow[0]);
+                            // Several events that all collapse into one group are shown as a normal
+                            // single overlay instead of a one-line combined notice.
+                            if (overlaysToShow.Count == 1)
+                            {
+                                ShowSingleActionOverlay(overlaysToShow[0]);
+                            }
+                            else
+                            {
+                                ShowMultipleActionsOverlay(overlaysToShow);
+                            }
                         }
                         else
                         {
-                            ShowMultipleActionsOverlay(overlaysToShow);
+                            ShowSingleActionOverlay(_overlayEvents[0]);
                         }
                     }
-                    else
-                    {
-                        ShowSingleActionOverlay(_overlayEvents[0]);
-                    }
                 }
-
-                _overlayEvents.Clear();
-                _timer.Stop();
+                finally
+                {
+                    _overlayEvents.Clear();
+                    _timer.Stop();
+                }
             }
         }
 
