@@ -15,6 +15,7 @@ using QuaraTix.Services.Mode;
 using QuaraTix.Services.Onboarding;
 using QuaraTix.Services.Onboarding.Repository;
 using QuaraTix.Services.Redirections;
+using QuaraTix.Services.SonarDevices.Repositories;
 
 namespace QuaraTix.Tests;
 
@@ -105,6 +106,7 @@ public sealed class SettingsServicesTests(GGStandIns gg) : IClassFixture<GGStand
         var game = Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Game).ID;
         Devices.SetAudioDeviceAsDefault(game, DeviceDefaultRoles.Console);
         Devices.SetDeviceState(Devices.GetAudioDeviceList(State.Active).Single(d => d.Role == DeviceRole.Aux).ID, false);
+        _host.Get<ISonarDeviceUsagesSettingsRepository>().IncrementDuration(DeviceRole.Media, DeviceDataFlow.Render, TimeSpan.FromMinutes(3));
         var heartbeat = _host.Get<IHeartbeatService>();
 
         heartbeat.Start();
@@ -114,6 +116,7 @@ public sealed class SettingsServicesTests(GGStandIns gg) : IClassFixture<GGStand
 
         var properties = Assert.Single(posted)["properties"]!;
         Assert.Equal(("Defaulted", "Activated", "Disabled"), ((string?)properties["game"], (string?)properties["media"], (string?)properties["aux"]));
+        Assert.Equal("00:03:00", (string?)properties["media_render_duration"]);
         Assert.Equal(DateTime.UtcNow.Date, DateTime.Parse(_host.Get<IKeyValueService>().GetSetting("HEART_BEAT").Value).ToUniversalTime().Date);
     }
 

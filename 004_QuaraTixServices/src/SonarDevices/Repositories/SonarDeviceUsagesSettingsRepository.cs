@@ -25,11 +25,11 @@ public class SonarDeviceUsagesSettingsRepository : ISonarDeviceUsagesSettingsRep
     [
         new(DeviceRole.Game, DeviceDataFlow.Render),
         new(DeviceRole.ChatRender, DeviceDataFlow.Render),
-        new(DeviceRole.Media, DeviceDataFlow.Capture),
+        new(DeviceRole.Media, DeviceDataFlow.Render),
         new(DeviceRole.Aux, DeviceDataFlow.Render),
         new(DeviceRole.Stream, DeviceDataFlow.Render),
         new(DeviceRole.Stream, DeviceDataFlow.Capture),
-        new(DeviceRole.ChatCapture, DeviceDataFlow.Render),
+        new(DeviceRole.ChatCapture, DeviceDataFlow.Capture),
     ];
 
     private Dictionary<string, VadUsage> _usages = [];
