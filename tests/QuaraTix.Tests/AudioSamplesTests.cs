@@ -40,6 +40,8 @@ public class AudioSamplesTests : IDisposable
         Assert.Equal([new AudioSample(DeviceRole.ChatCapture, "record", false)], _samples.GetSamples(DeviceRole.ChatCapture));
         Assert.Single(_engine.SentData("SONAR_EVENT_PLAYER_STOPPED"));
         Assert.Single(_engine.SentData("SONAR_EVENT_RECORDING_STOPPED"));
+        _engine.Get<IAudioDevicesInteropService>().SetDeviceState("{0.0.1.00000000}.{vad-mic}", false);
+        Assert.False(_samples.StartRecord());
     }
 
     [Fact]

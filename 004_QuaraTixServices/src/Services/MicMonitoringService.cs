@@ -116,8 +116,13 @@ namespace QuaraTix.Services.Services
                 if (!IsRecording)
                 {
                     // Find returns null when no active capture device has the Communications role,
-                    // and that null is passed on to the recorder.
+                    // and then nothing is recorded.
                     var captureDevice = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Capture, State.Active).Find(x => x.Role == DeviceRole.Communications);
+                    if (captureDevice == null)
+                    {
+                        return false;
+                    }
+
                     _recorder.SetInputDevice(captureDevice);
                     _recorder.Start();
                     // Enabling the timer starts the 60 s countdown again from zero.

@@ -79,10 +79,15 @@ namespace QuaraTix.Services.AudioSamples.Recorders
             {
                 if (!IsRecording)
                 {
-                    // Takes the first active capture device flagged as VAD. If none is found, a
-                    // null device is passed on.
+                    // Takes the first active capture device flagged as VAD. If none is found,
+                    // nothing is recorded.
                     var inputDevice = _audioDevicesInformationService.GetAudioDevices(DeviceDataFlow.Capture, state: State.Active, onlySteelSeriesVad: true).Find(x => x.Role == DeviceRole.ChatCapture);
-                    _recorder!.SetInputDevice(inputDevice!);
+                    if (inputDevice is null)
+                    {
+                        return false;
+                    }
+
+                    _recorder!.SetInputDevice(inputDevice);
                     _recorder.Start();
                     _timer.Enabled = true;
                     _stopwatch.Start();
