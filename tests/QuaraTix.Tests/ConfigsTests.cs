@@ -77,6 +77,8 @@ public class ConfigsTests(GGStandIns gg) : IClassFixture<GGStandIns>
         var render = configs.GetConfig(oldRender);
         Assert.Equal(5, render.SchemaVersion);
         Assert.Equal(6, ((JObject)render.DefaultData).ToObject<ChatRenderConfig>()!.ParametricEQ.Filter6.Gain);
+        var chatEq = ((JObject)configs.GetConfig(oldChat).Data).ToObject<ChatCaptureConfig>()!.ParametricEQ;
+        Assert.Equal((Filter.FilterType.LowShelving, Filter.FilterType.HighShelving), (chatEq.Filter1.Type, chatEq.Filter10.Type));
         Assert.Equal(2, configs.GetConfigs(null).Count(c => c.Id == oldGame || c.Id == oldChat || c.Id == unknown));
     }
 

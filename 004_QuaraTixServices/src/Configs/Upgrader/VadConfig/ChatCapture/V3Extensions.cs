@@ -16,9 +16,9 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.ChatCapture
             ArgumentNullException.ThrowIfNull(config, nameof(config));
 
             // Each band's gain is carried onto a filter at the same centre frequency, with Q
-            // 0.7071 and the filter turned on. The 31 Hz band becomes a 6 dB high-pass, the 16 kHz
-            // band becomes a 12 dB low-pass, and the rest become peaking filters. The equalizer's
-            // enabled flag moves to the parametric EQ as a whole.
+            // 0.7071 and the filter turned on. The 31 Hz band becomes a low shelf, the 16 kHz band
+            // a high shelf, and the rest become peaking filters. The equalizer's enabled flag moves
+            // to the parametric EQ as a whole.
             return new V4.ChatCaptureConfig
             {
                 AcousticEchoCancelingState = config.AcousticEchoCancelingState,
@@ -31,7 +31,7 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.ChatCapture
                 NoiseCancelingState = new StateWithFloatValue(config.NoiseCancelingState),
                 ParametricEQ = new ParametricEQ(
                     config.Equalizer.IsEnabled,
-                    new Filter(true, 0.7071f, 31, config.Equalizer.ThirtyOneHz, Filter.FilterType.HighPass),
+                    new Filter(true, 0.7071f, 31, config.Equalizer.ThirtyOneHz, Filter.FilterType.LowShelving),
                     new Filter(true, 0.7071f, 62, config.Equalizer.SixtyTwoHz, Filter.FilterType.PeakingEQ),
                     new Filter(true, 0.7071f, 125, config.Equalizer.OneHundredTwentyFiveHz, Filter.FilterType.PeakingEQ),
                     new Filter(true, 0.7071f, 250, config.Equalizer.TwoHundredFiftyHz, Filter.FilterType.PeakingEQ),
@@ -40,7 +40,7 @@ namespace QuaraTix.Services.Configs.Upgrader.VadConfig.ChatCapture
                     new Filter(true, 0.7071f, 2000, config.Equalizer.TwokHz, Filter.FilterType.PeakingEQ),
                     new Filter(true, 0.7071f, 4000, config.Equalizer.FourkHz, Filter.FilterType.PeakingEQ),
                     new Filter(true, 0.7071f, 8000, config.Equalizer.EightkHz, Filter.FilterType.PeakingEQ),
-                    new Filter(true, 0.7071f, 16000, config.Equalizer.SixteenkHz, Filter.FilterType.LowPass))
+                    new Filter(true, 0.7071f, 16000, config.Equalizer.SixteenkHz, Filter.FilterType.HighShelving))
             };
         }
     }
