@@ -1,4 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
+using QuaraTix.Models.Events.GgLocalization;
+using QuaraTix.Models.Localization.QuaraTix;
 using QuaraTix.Services.Contentful;
+using QuaraTix.Services.GGLocalization;
 
 namespace QuaraTix.Tests;
 
@@ -16,5 +20,18 @@ public class ContentfulTests(GGStandIns gg) : IClassFixture<GGStandIns>
 
         Assert.Equal(("toast-1", "Audio settings are ready", "Ready", "Open", "https://example.com/"), (toast!.Id, toast.Title, toast.ShortTitle, toast.ButtonText, toast.ButtonLink));
         Assert.Null(toast.MediaSrc);
+        // A GG locale that the map lacks gets the default locale's toast.
+        using var french = new EngineServices(gg, services => services.AddSingleton<IGGLocalizationService>(new GGLocale("fr_FR")));
+        Assert.Equal("toast-1", (await french.Get<IContentfulService>().GetInAppToastContent())?.Id);
+    }
+
+    private sealed class GGLocale(string iso) : IGGLocalizationService
+    {
+        public string CurrentGGLocale => iso;
+        public CommonLocalizations Common => null!;
+        public QuaratixLocalizations Quaratix => null!;
+        public event EventHandler<GgLocaleEventArgs>? GgLocaleChanged { add { } remove { } }
+        public void Register() { }
+        public void Unregister() { }
     }
 }

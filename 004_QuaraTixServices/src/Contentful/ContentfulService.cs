@@ -30,10 +30,9 @@ public class ContentfulService : IContentfulService
     private readonly IContentfulRepository _contentfulRepository;
 
     /// <summary>
-    /// Maps app locale codes to content service locale codes; the keys are case-sensitive exactly
-    /// as written here.
+    /// Maps app locale codes to content service locale codes; the keys match in any case.
     /// </summary>
-    private static readonly Dictionary<string, string> _contentfulLocales = new Dictionary<string, string>
+    private static readonly Dictionary<string, string> _contentfulLocales = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
     {
         { DefaultLocale,    "en-US" },
         { "es",             "es" },
@@ -221,7 +220,7 @@ public class ContentfulService : IContentfulService
 
     private static string GetContentfulLocale(string ggIso)
     {
-        // Throws KeyNotFoundException for any locale missing from the map.
-        return _contentfulLocales[ggIso];
+        // A locale missing from the map gets the default locale's content.
+        return _contentfulLocales.TryGetValue(ggIso, out var locale) ? locale : _contentfulLocales[DefaultLocale];
     }
 }

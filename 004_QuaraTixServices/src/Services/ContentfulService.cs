@@ -38,10 +38,10 @@ public class ContentfulService : IContentfulService
     private const int MaxRetry = 5;
 
     /// <summary>
-    /// Maps app locale codes to Contentful locale codes. An app locale missing here makes
-    /// GetContentfulLocale throw KeyNotFoundException before any request is sent.
+    /// Maps app locale codes to Contentful locale codes, in any case. An app locale missing here
+    /// gets the default locale's content.
     /// </summary>
-    private static readonly Dictionary<string, string> _contentfulLocales = new()
+    private static readonly Dictionary<string, string> _contentfulLocales = new(StringComparer.OrdinalIgnoreCase)
     {
         { "en_US", "en-US" },
         { "es", "es" },
@@ -95,8 +95,7 @@ public class ContentfulService : IContentfulService
     /// <returns>The in-app toast message model.</returns>
     public async Task<InAppToastMessage?> GetInAppToastContent()
     {
-        // A null locale falls back to DefaultLocale; a non-null locale not found in
-        // _contentfulLocales still throws.
+        // A null locale, or one not found in _contentfulLocales, falls back to DefaultLocale.
         var currentGGLocale = _ggLocalizationService.CurrentGGLocale ?? DefaultLocale;
 
         // Asks only for live entries in the mapped locale. Include(1) resolves one level of links,
@@ -274,6 +273,6 @@ public class ContentfulService : IContentfulService
     /// <returns>The translate Contentful locale string.</returns>
     private static string GetContentfulLocale(string ggIso)
     {
-        return _contentfulLocales[ggIso];
+        return _contentfulLocales.TryGetValue(ggIso, out var locale) ? locale : _contentfulLocales[DefaultLocale];
     }
 }
