@@ -1,4 +1,7 @@
+using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using QuaraTix.Models.AudioSettings;
 using QuaraTix.Models.Events.ChatMix;
 using QuaraTix.Models.Events.DeviceConnection;
@@ -10,6 +13,7 @@ using QuaraTix.Models.Overlays;
 using QuaraTix.Models.Overlays.OverlayEvent;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Models.SubAppActions;
+using QuaraTix.Services.Configs;
 using QuaraTix.Services.Engine;
 using QuaraTix.Services.GGDeviceEvent;
 using QuaraTix.Services.GGLocalization;
@@ -153,13 +157,31 @@ public sealed class GGServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, 
     {
         var quickset = _host.Get<IQuicksetService>();
 
-        await quickset.RegisterAsync();
+        await Task.WhenAll(quickset.RegisterAsync(), quickset.RegisterAsync());
 
         Assert.True(quickset.IsEnabled);
         Assert.Equal("Default", quickset.SelectedProfile?.Name);
         using var client = gg.Client();
         var configs = JsonNode.Parse(await client.GetStringAsync("/v1/loadouts/active"))!["activeLoadout"]!["configs"]!.AsArray();
         Assert.Contains(configs, c => (string?)c!["config_type"] == "sonar");
+        // Registered once, however many calls overlap: a selected game config reaches GG once.
+        var updates = 0;
+        using var ggClient = gg.Client();
+        using var counting = new LoopbackServer(app => app.Map("/{**path}", async (HttpContext context) =>
+        {
+            if (context.Request.Path == "/v1/loadouts/defaultConfig/addOrUpdate") Interlocked.Increment(ref updates);
+            using var forward = new HttpRequestMessage(new HttpMethod(context.Request.Method), context.Request.Path + context.Request.QueryString);
+            if (context.Request.ContentType != null) forward.Content = new StreamContent(context.Request.Body) { Headers = { ContentType = MediaTypeHeaderValue.Parse(context.Request.ContentType) } };
+            using var answer = await ggClient.SendAsync(forward);
+            context.Response.StatusCode = (int)answer.StatusCode;
+            await answer.Content.CopyToAsync(context.Response.Body);
+        }));
+        _host.Get<IHttpClientRepository>().UnRegister("gg");
+        _host.Get<IHttpClientRepository>().Register("gg", counting.Address, true);
+        _host.Get<IConfigsService>().SelectConfig(QuaraTix.Services.Constants.Config.GameDefaultPresetId);
+        Assert.True(SpinWait.SpinUntil(() => updates > 0, TimeSpan.FromSeconds(5)));
+        Thread.Sleep(500);
+        Assert.Equal(1, updates);
     }
 
     public void Dispose() => _host.Dispose();

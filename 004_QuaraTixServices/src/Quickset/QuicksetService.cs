@@ -86,16 +86,17 @@ public class QuicksetService : IQuicksetService
 
         using var timeAnalysis = _logger.TimeAnalysis();
         // The flag keeps handlers from being attached twice; a second call only re-syncs the
-        // selected config.
+        // selected config. It is set before the first await, so a call made while the first one
+        // initializes does not attach them again.
         if (!_registered)
         {
+            _registered = true;
             await InitializeQuickSet();
             _configsService.ConfigSelected += OnConfigSelected;
             _configsService.ConfigDeleted += OnConfigDeleted;
             _ggQuicksetService.ProfileChanged += ProfileChangedEventHandler;
             _ggQuicksetService.ProfileModified += ProfileModifiedEventHandler;
             _ggQuicksetService.ApplicationsScanned += ApplicationsScannedEventHandler;
-            _registered = true;
         }
 
         // Runs on every call, so the audio config follows the active profile even when the service

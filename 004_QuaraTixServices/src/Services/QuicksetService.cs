@@ -74,9 +74,11 @@ public class QuicksetService : IQuicksetService
 		using (_logger.TimeAnalysis())
 		{
 			// The guard keeps handlers from being attached twice on repeated calls, while the sync
-			// below still runs every time.
+			// below still runs every time. It is set before the first await, so a call made while
+			// the first one initializes does not attach them again.
 			if (!_registered)
 			{
+				_registered = true;
 				await InitializeQuickSet();
 
 				_configsService.ConfigSelected += OnConfigSelected;
@@ -84,7 +86,6 @@ public class QuicksetService : IQuicksetService
 				_ggQuicksetService.ProfileChanged += ProfileChangedEventHandler;
 				_ggQuicksetService.ProfileModified += ProfileModifiedEventHandler;
 				_ggQuicksetService.ApplicationsScanned += ApplicationsScannedEventHandler;
-				_registered = true;
 			}
 
 			// After every registration the selected config is pulled from the active Quickset
