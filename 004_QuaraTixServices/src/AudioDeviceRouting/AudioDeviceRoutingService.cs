@@ -146,9 +146,8 @@ public class AudioDeviceRoutingService : IAudioDeviceRoutingService
     }
 
     /// <summary>
-    /// Failure is recorded before unsubscribing. A watcher may raise this more than once, for
-    /// example a success followed by the timer, and later raises after removal still record
-    /// failures.
+    /// Failure is recorded before unsubscribing. The first raise also disposes the watcher, which
+    /// releases its timer and its session handlers.
     /// </summary>
     private void OnAudioSessionRouted(object sender, AudioSessionRoutedEventArgs e)
     {
@@ -161,6 +160,7 @@ public class AudioDeviceRoutingService : IAudioDeviceRoutingService
         {
             watcher.AudioSessionRouted -= OnAudioSessionRouted;
             _routingWatchers.Remove(watcher);
+            (watcher as IDisposable)?.Dispose();
         }
     }
 

@@ -159,8 +159,8 @@ namespace QuaraTix.Services.Services
         }
 
         /// <summary>
-        /// Runs once per watcher. It unsubscribes and drops the watcher whether or not routing
-        /// failed.
+        /// Runs once per watcher. It unsubscribes, drops and disposes the watcher whether or not
+        /// routing failed.
         /// </summary>
         private void OnAudioSessionRouted(object sender, AudioSessionRoutedEventArgs e)
         {
@@ -173,6 +173,7 @@ namespace QuaraTix.Services.Services
             {
                 watcher.AudioSessionRouted -= OnAudioSessionRouted;
                 _routingWatchers.Remove(watcher);
+                (watcher as IDisposable)?.Dispose();
             }
         }
 

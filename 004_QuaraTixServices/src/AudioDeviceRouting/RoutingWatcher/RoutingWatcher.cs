@@ -9,7 +9,7 @@ namespace QuaraTix.Services.AudioDeviceRouting.RoutingWatcher
   /// <summary>
   /// Implementation for <see cref="IRoutingWatcher"/>
   /// </summary>
-  public class RoutingWatcher : IRoutingWatcher
+  public class RoutingWatcher : IRoutingWatcher, IDisposable
   {
     private readonly Timer _timer = new();
     private readonly object _lock = new();
