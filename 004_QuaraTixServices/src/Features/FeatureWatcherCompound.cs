@@ -38,9 +38,9 @@ public class FeatureWatcherCompound : IFeatureWatcherCompound
         AddFeature(Feature.ProSonarSsdkForce8AndPrior, sonarCiaranX);
         AddFeature(Feature.ProSonarSsdkForce9AndPrior, sonarCiaranX);
 
-        AddFeature<MicStreamDeviceBindableFeatureWatcher>(Feature.MicStreamMonitoringBind);
-        AddFeature<MicHeadphoneOutFeatureWatrcher>(Feature.MicStreamMonitoringBindWithHeadphoneOut);
-        AddFeature<MicLineOutFeatureWatcher>(Feature.MicStreamMonitoringBindWithLineOut);
+        AddFeature<MicStreamDeviceBindableFeatureWatcher>(Feature.MicrophoneStreamDeviceBindable);
+        AddFeature<MicHeadphoneOutFeatureWatrcher>(Feature.MicrophoneHeadphoneOut);
+        AddFeature<MicLineOutFeatureWatcher>(Feature.MicrophoneLineOut);
         AddFeature<BuiltInEqFeatureWatcher>(Feature.ProSonarBuiltInEq);
 
         foreach (var featureId in _developmentFeatureIds)
