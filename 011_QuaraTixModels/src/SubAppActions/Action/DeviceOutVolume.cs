@@ -5,7 +5,7 @@ using QuaraTix.Models.Modes;
 namespace QuaraTix.Models.SubAppActions.Action;
 
 public record DeviceOutVolume<T>(Guid Id, string Name, ActionType Type, ModeId SupportedMode, Feature Feature, EventAction EventAction,
-    Action<T> SetActionValueFromClient, Func<T> GetActionValue, Action<T> SetActionValueFromSystem) : GenericAction<T>(Id, Name, Type, SupportedMode, EventAction, SetActionValueFromClient,
+    Action<T> SetActionValueFromClient, Func<T> GetActionValue, Action<T> SetActionValueFromSystem) : GenericAction<T>(Id, Name, Type, EventAction, _tags,
     GetActionValue, SetActionValueFromSystem)
 {
     public Feature Feature { get; init; } = Feature;
