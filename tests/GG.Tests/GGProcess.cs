@@ -18,6 +18,7 @@ public sealed class GGProcess : IDisposable
 {
     private static readonly string s_root = FindRoot(AppContext.BaseDirectory);
     private static readonly string s_configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+    private static int s_lastPort = int.Parse(File.ReadAllText("/proc/sys/net/ipv4/ip_local_port_range").Split('\t', ' ')[0]) - Random.Shared.Next(1000, 10000);
 
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "gg-start-" + Guid.NewGuid());
     private readonly Process _process;
@@ -135,10 +136,28 @@ public sealed class GGProcess : IDisposable
     private static string FindRoot(string folder) =>
         File.Exists(Path.Combine(folder, "QuaraTix.slnx")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd('/'))!);
 
+    /// <summary>
+    /// The next free port below the system's ephemeral range: GG binds it only once it has started,
+    /// and by then a port that the system hands out could be taken by a server that the other test
+    /// project starts.
+    /// </summary>
     private static int FreePort()
     {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
+        while (true)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, Interlocked.Increment(ref s_lastPort));
+            try
+            {
+                listener.Start();
+                return ((IPEndPoint)listener.LocalEndpoint).Port;
+            }
+            catch (SocketException)
+            {
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
