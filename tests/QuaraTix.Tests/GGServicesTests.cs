@@ -143,13 +143,19 @@ public sealed class GGServicesTests(GGStandIns gg) : IClassFixture<GGStandIns>, 
         Assert.False(settings.Settings.Single(o => o.Name == "muteOverlay").IsEnabled);
         Assert.True(settings.Settings.Single(o => o.Name == "volumeOverlay").IsEnabled);
 
-        // An event with no label fails to show; its batch is dropped, and the next event is shown.
+        // An event with no label fails to show; its batch is dropped, and a later event is shown. A
+        // slow timer can take the next event into the dropped batch too, so it is sent again.
         int Shown() => gg.Output.All.Count(l => l.Contains("volumeOverlay shown"));
         var shown = Shown();
         overlays.AddOverlayEvent(new VolumeOverlayEvent(null, StreamRedirectionId.Mic, 0.5f, OverlayVolumeDirection.Up, ActionSource.Web));
-        Thread.Sleep(500);
-        overlays.AddOverlayEvent(new VolumeOverlayEvent(DeviceRole.Game, null, 0.5f, OverlayVolumeDirection.Up, ActionSource.Web));
-        Assert.True(SpinWait.SpinUntil(() => Shown() > shown, TimeSpan.FromSeconds(5)));
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        do
+        {
+            Thread.Sleep(500);
+            overlays.AddOverlayEvent(new VolumeOverlayEvent(DeviceRole.Game, null, 0.5f, OverlayVolumeDirection.Up, ActionSource.Web));
+        }
+        while (!SpinWait.SpinUntil(() => Shown() > shown, TimeSpan.FromSeconds(1)) && DateTime.UtcNow < deadline);
+        Assert.True(Shown() > shown);
     }
 
     [Fact]
