@@ -5,7 +5,6 @@ using QuaraTix.Models.Redirection;
 using QuaraTix.Services.ActionNotification;
 using QuaraTix.Services.ChatMix;
 using QuaraTix.Services.GGLocalization;
-using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.Mode;
 using QuaraTix.Services.Redirections;
 using QuaraTix.Services.SonarDevices;
@@ -39,7 +38,7 @@ public class ActionNotificationTests(GGStandIns gg) : IClassFixture<GGStandIns>
     public void A_change_of_GGs_locale_sends_the_actions_to_the_audio_engine()
     {
         using var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         engine.Get<IActionNotificationService>();
         engine.Get<IGGLocalizationService>().Register();
 
@@ -55,7 +54,7 @@ public class ActionNotificationTests(GGStandIns gg) : IClassFixture<GGStandIns>
     public void Volume_and_chat_mix_changes_are_sent_to_GG_as_the_values_of_their_actions()
     {
         using var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         engine.Get<IActionNotificationService>();
         engine.Get<IClassicRedirectionService>().SetDeviceId(RedirectionId.Game, GGStandIns.Speakers);
         engine.Get<IClassicRedirectionService>().SetDeviceId(RedirectionId.Chat, GGStandIns.Speakers);

@@ -5,7 +5,6 @@ using QuaraTix.Models.Redirection;
 using QuaraTix.Services.ChatMix;
 using QuaraTix.Services.Engine;
 using QuaraTix.Services.Exceptions;
-using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.Redirections;
 using ChatMix = QuaraTix.Models.AudioSettings.ChatMix;
 
@@ -63,7 +62,7 @@ public class ChatMixTests(GGStandIns gg) : IClassFixture<GGStandIns>
     public void A_headset_wheel_sets_the_balance_of_its_own_device_and_the_engine_is_asked_for_the_wheel()
     {
         using var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         engine.Get<IEngineCommunicationService>().UpdateCache();
         var chatMix = engine.Get<IChatMixService>();
         engine.Get<IClassicRedirectionService>().SetDeviceId(RedirectionId.Game, Speakers);

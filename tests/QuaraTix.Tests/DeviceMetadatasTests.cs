@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using QuaraTix.Models.Features;
 using QuaraTix.Services.DeviceMetadatas;
-using QuaraTix.Services.GGWebSocket;
 
 namespace QuaraTix.Tests;
 
@@ -14,7 +13,7 @@ public class DeviceMetadatasTests(GGStandIns gg) : IClassFixture<GGStandIns>
     public void Each_metadata_event_replaces_the_features_of_the_devices()
     {
         using var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         var metadata = engine.Get<IDeviceMetadataService>();
         var updates = 0;
         metadata.MetadataUpdated += (_, _) => Interlocked.Increment(ref updates);

@@ -4,7 +4,6 @@ using QuaraTix.Models.Modes;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Services.DeviceOut;
 using QuaraTix.Services.Engine;
-using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.Mode;
 using QuaraTix.Services.Redirections;
 
@@ -56,7 +55,7 @@ public class DeviceOutTests(GGStandIns gg) : IClassFixture<GGStandIns>
     private EngineServices OnHeadset()
     {
         var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         engine.Get<IEngineCommunicationService>().UpdateCache();
         engine.Get<IModeService>().ModeId = ModeId.Stream;
         engine.Get<IStreamRedirectionService>().SetDeviceId(StreamRedirectionId.Monitoring, GGStandIns.Speakers);

@@ -303,6 +303,18 @@ public sealed class GGStandIns : IDisposable
     public ProcessOutput Output { get; } = new();
 
     /// <summary>
+    /// Connects the engine's GG websocket and waits until old GG has taken its token, as old GG
+    /// sends its events to authenticated clients only.
+    /// </summary>
+    public void Connect(EngineServices engine)
+    {
+        int Authenticated() => Output.All.Count(l => l.Contains("websocket client") && l.EndsWith(" authenticated"));
+        var before = Authenticated();
+        engine.Get<IGGWebSocketService>().Connect();
+        EngineServices.WaitUntil(() => Authenticated() > before);
+    }
+
+    /// <summary>
     /// Has old GG push one of GG's events to its websocket clients.
     /// </summary>
     public void Push(string eventName, JsonNode data)

@@ -4,7 +4,6 @@ using QuaraTix.Models.Modes;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Services.Engine;
 using QuaraTix.Services.Engine.Repository;
-using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.Redirections;
 
 namespace QuaraTix.Tests;
@@ -42,7 +41,7 @@ public class EngineTests(GGStandIns gg) : IClassFixture<GGStandIns>
         using var engine = new EngineServices(gg);
         var communication = engine.Get<IEngineCommunicationService>();
         communication.UpdateCache();
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         var wireless = new System.Collections.Concurrent.ConcurrentQueue<(string, bool)>();
         communication.WirelessConnectionStatusChanged += (_, e) => wireless.Enqueue((e.Id, e.IsConnected));
 

@@ -4,7 +4,6 @@ using QuaraTix.Models.Modes;
 using QuaraTix.Models.Redirection;
 using QuaraTix.Services.EventActionHandlers;
 using QuaraTix.Services.Fallback;
-using QuaraTix.Services.GGWebSocket;
 using QuaraTix.Services.Mode;
 using QuaraTix.Services.Redirections;
 using QuaraTix.Services.SonarDevices;
@@ -57,7 +56,7 @@ public class EventActionHandlersTests(GGStandIns gg) : IClassFixture<GGStandIns>
     private EngineServices Registered()
     {
         var engine = new EngineServices(gg);
-        engine.Get<IGGWebSocketService>().Connect();
+        gg.Connect(engine);
         engine.Get<IFallbackService>();
         engine.Get<IEventActionHandlerService>().Register();
         return engine;
